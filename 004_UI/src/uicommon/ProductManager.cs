@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
+using FileInfo = System.IO.FileInfo;
 using AsyncClient;
 using AsyncClient.DataTypes.Full;
 using LordaRio.Protection;

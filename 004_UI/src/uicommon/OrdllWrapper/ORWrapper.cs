@@ -890,6 +890,25 @@ namespace ORDllWrapper
 			}
 		}
 
+		// Drops the rows without a name and trims the texts of the report
+		private RecoveryResults RefineResults(RecoveryResults results)
+		{
+			var names = new List<string>();
+			var values = new List<string>();
+			var ratings = new List<string>();
+			var descs = new List<string>();
+			for (int i = 0; i < results.ArrNames.Length; i++)
+			{
+				if (string.IsNullOrWhiteSpace(results.ArrNames[i]))
+					continue;
+				names.Add(results.ArrNames[i].Trim());
+				values.Add((results.ArrValues[i] ?? "").Trim());
+				ratings.Add((results.ArrRating[i] ?? "").Trim());
+				descs.Add((results.ArrDesc[i] ?? "").Trim());
+			}
+			return new RecoveryResults { ArrNames = names.ToArray(), ArrValues = values.ToArray(), ArrRating = ratings.ToArray(), ArrDesc = descs.ToArray() };
+		}
+
 		private void Log( string text )
 		{
 			if(_log!=null) _log(text);

@@ -1,0 +1,6 @@
+namespace AsyncClient.DataTypes.Enums
+{
+    public enum ContainerType
+    {
+    }
+}

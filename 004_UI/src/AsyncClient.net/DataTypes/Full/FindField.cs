@@ -1,0 +1,8 @@
+namespace AsyncClient.DataTypes.Full
+{
+    public class FindField
+    {
+        public string FieldName { get; set; }
+        public string FindString { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace AsyncClient.DataTypes.Full
+{
+    public class Progress
+    {
+        public string Action { get; set; }
+        public int Percent { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace AsyncClient.DataTypes.Full
+{
+    public class SearchResultInfo : ObjId
+    {
+    }
+}
