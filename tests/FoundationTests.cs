@@ -7,7 +7,6 @@ using LordaRio.ServiceClasses;
 using LordaRio.UI.Common;
 using Xunit;
 
-[Collection("Program")]
 public class FoundationTests
 {
     [Fact]

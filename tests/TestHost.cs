@@ -3,6 +3,9 @@ using System.IO;
 using System.Reflection;
 using LordaRio.ServiceClasses;
 using LordaRio.UI.Common;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
 /// Starts the program's settings behind the product XML integrity check (CONVENTIONS: tests begin behind it):

@@ -16,6 +16,7 @@ namespace LordaRio.ServiceClasses
         private static readonly object _lock = new object();
         private static readonly List<string> _pending = new List<string>();
         private static string _product = "";
+        private static LogViewer.MainForm _debugForm;
 
         public static bool UseUpdaterLog { get; set; }
 
@@ -50,6 +51,11 @@ namespace LordaRio.ServiceClasses
             if (type == LogType.FileAndConsole || type == LogType.FileAndConsoleWithTrace || type == LogType.CONSOLE)
             {
                 Console.WriteLine(text);
+            }
+
+            if (_debugForm != null)
+            {
+                _debugForm.AddEntry(new LogViewer.LogEntry(DateTime.Now, _product, (LogViewer.EntryType)Enum.Parse(typeof(LogViewer.EntryType), GetEntryType(type)), text));
             }
 
             lock (_lock)
@@ -118,6 +124,19 @@ namespace LordaRio.ServiceClasses
                 {
                 }
             }
+        }
+
+        /// <summary>
+        /// Shows the log viewer in debug mode, fed with the entries logged from now on.
+        /// </summary>
+        public static void ShowDebugForm()
+        {
+            if (_debugForm == null || _debugForm.IsDisposed)
+            {
+                _debugForm = new LogViewer.MainForm { IsStandAlone = false };
+            }
+            _debugForm.Show();
+            _debugForm.BringToFront();
         }
 
         public static void LogCurrentProduct()

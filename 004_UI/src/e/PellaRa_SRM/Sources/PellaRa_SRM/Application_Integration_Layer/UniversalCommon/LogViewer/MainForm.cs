@@ -7,16 +7,9 @@ using System.Windows.Forms;
 using System.IO;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
-using Telerik.WinControls;
 
-using TaskConfiguration = UniversalCommon.TaskConfiguration;
-using AgentServiceInfo = UniversalCommon.ServiceInfo;
-using UniversalCommon;
-using System.Data.Sql;
-using System.Data.SqlClient;
 using System.Security;
 using System.Security.Cryptography;
-using BackEnd;
 
 namespace LordaRio.LogViewer
 {
@@ -70,6 +63,7 @@ namespace LordaRio.LogViewer
 
             SizeChanged += fmMain_SizeChanged;
             FormClosing += MainForm_FormClosing;
+            exitToolStripMenuItem.Click += (sender, e) => Close();
 
             InitializeCheckBoxes();
             EnableToolbarItems( false );
@@ -219,9 +213,11 @@ namespace LordaRio.LogViewer
         {
             lock (_filterSyncObj)
             {
+                string filterText = null; bool showDebug = false, showInfo = false, showWarnings = false, showErrors = false;
                 // Update UI state
                 MethodInvoker preFilter = () =>
                 {
+                    filterText = tbFilter.Text; showDebug = cbShowDebug.Checked; showInfo = cbShowInfo.Checked; showWarnings = cbShowWarnings.Checked; showErrors = cbShowErrors.Checked;
                     if (IsStandAlone)
                     {
                         EnableToolbarItems(false);
@@ -248,19 +244,19 @@ namespace LordaRio.LogViewer
                         continue;
 
                     // If filter text specified
-                    if (!String.IsNullOrEmpty(tbFilter.Text) &&
-                        entry.Message.IndexOf(tbFilter.Text, StringComparison.OrdinalIgnoreCase) == -1)
+                    if (!String.IsNullOrEmpty(filterText) &&
+                        entry.Message.IndexOf(filterText, StringComparison.OrdinalIgnoreCase) == -1)
                     {
                         continue;
                     }
 
-                    if (entry.Type == EntryType.Debug && !cbShowDebug.Checked)
+                    if (entry.Type == EntryType.Debug && !showDebug)
                         continue;
-                    if (entry.Type == EntryType.Info && !cbShowInfo.Checked)
+                    if (entry.Type == EntryType.Info && !showInfo)
                         continue;
-                    if (entry.Type == EntryType.Warning && !cbShowWarnings.Checked)
+                    if (entry.Type == EntryType.Warning && !showWarnings)
                         continue;
-                    if (entry.Type == EntryType.Error && !cbShowErrors.Checked)
+                    if (entry.Type == EntryType.Error && !showErrors)
                         continue;
 
                     _filteredItemList.Add( item );
@@ -385,9 +381,6 @@ namespace LordaRio.LogViewer
 
         private void OnLogFileLoaded( object sender, EventArgs e )
         {
-            if ( _logFile.Entries.Count == 0 )
-                return;
-
             // Clearing some containers
             _fullItemList.Clear();
 
