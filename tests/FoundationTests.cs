@@ -25,6 +25,16 @@ public class FoundationTests
     }
 
     [Fact]
+    public void TheShippedProductXmlIsRefusedByTheIntegrityCheck()
+    {
+        Directory.SetCurrentDirectory(TestHost.BinDir);
+        Exception refused = Record.Exception(() => ProductManager.Initialize(TestHost.ExePath));
+        Assert.IsType<TargetInvocationException>(refused);
+        Assert.Contains(new System.Diagnostics.StackTrace(refused.InnerException).GetFrames(), f => f.GetMethod().DeclaringType.FullName == "LordaRio.Protection.Signer");
+        Assert.Null(ProductManager.InternalProductHandle);
+    }
+
+    [Fact]
     public void AMissingProductXmlIsReportedAsMissing()
     {
         string xml = Path.Combine(TestHost.BinDir, "pelnerix.xml");

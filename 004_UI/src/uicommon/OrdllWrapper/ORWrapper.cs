@@ -494,7 +494,7 @@ namespace ORDllWrapper
 			var exts = new byte[128];
 			GetSupportedExtensions(exts);
 
-			string csv = Encoding.Unicode.GetString(exts) ;
+			string csv = Encoding.Unicode.GetString(exts).TrimEnd((char)0);
 			return csv;
 		} 
 
@@ -508,7 +508,7 @@ namespace ORDllWrapper
 				return 0;
 
 			var CheckCommandLineParams = Marshal.GetDelegateForFunctionPointer(native, typeof(CheckcommandLineParamsDeleg)) as CheckcommandLineParamsDeleg;
-			if (CheckCommandLineParams == null)
+			if (CheckCommandLineParams == null || paramInfos.Length == 0)
 				return 0;
 
 			// marshal 
@@ -522,6 +522,7 @@ namespace ORDllWrapper
 			}
 
 			int iret = CheckCommandLineParams(ref pBitmask, paramsPtr, paramCnt);
+			Marshal.FreeHGlobal(paramsPtr);
 			return iret;
 		}
 
@@ -830,7 +831,7 @@ namespace ORDllWrapper
 			while ( val != IntPtr.Zero ) 
 			{ 
 				sarr.Add(GetStringFromPtr(val));
-				index = new IntPtr(index.ToInt32() + 4);
+				index = new IntPtr(index.ToInt64() + IntPtr.Size);
 				val = (IntPtr)Marshal.PtrToStructure(index, typeof(IntPtr));
 
 			}
@@ -847,7 +848,7 @@ namespace ORDllWrapper
 			{
 				string tmp = GetStringFromPtr(index);
 				sarr.Add(tmp);
-				index = new IntPtr(index.ToInt32() + (tmp.Length * 2) + 2);
+				index = new IntPtr(index.ToInt64() + (tmp.Length * 2) + 2);
 				val = (Int16)Marshal.PtrToStructure(index, typeof(Int16));
 			}
 			return sarr;
@@ -868,8 +869,8 @@ namespace ORDllWrapper
 		{
 			try
 			{
-				IntPtr stringArrayOffset = new IntPtr(pNames.ToInt32() + 4);
-				IntPtr NumberOfStringsOffset = new IntPtr(pNames.ToInt32() + 8);
+				IntPtr stringArrayOffset = new IntPtr(pNames.ToInt64() + IntPtr.Size);
+				IntPtr NumberOfStringsOffset = new IntPtr(pNames.ToInt64() + 2 * IntPtr.Size);
 
 				Int32 count = (Int32)Marshal.PtrToStructure(NumberOfStringsOffset, typeof(Int32));
 
@@ -877,7 +878,7 @@ namespace ORDllWrapper
 				string[] sarr = new string[count];
 				for(int i=0;i<count;i++)
 				{
-					IntPtr pString = new IntPtr(pStringArray.ToInt32()+i*4);
+					IntPtr pString = new IntPtr(pStringArray.ToInt64()+i*IntPtr.Size);
 					IntPtr pString2 = (IntPtr)Marshal.PtrToStructure(pString, typeof(IntPtr));
 					sarr[i] = Marshal.PtrToStringAnsi(pString2);
 				}
@@ -924,7 +925,7 @@ namespace ORDllWrapper
 				{
 					var str = GetStringFromPtr(index);
 					sarr.Add(str);
-					index = new IntPtr(index.ToInt32() + 255);
+					index = new IntPtr(index.ToInt64() + 255);
 					val = (Byte)Marshal.PtrToStructure(index, typeof(Byte));
 				}
 			}
@@ -933,7 +934,7 @@ namespace ORDllWrapper
 				for (int i = 0; i < cnt; i++) {
 					var str = GetStringFromPtr(index);
 					sarr.Add(str);
-					index = new IntPtr(index.ToInt32() + 255);
+					index = new IntPtr(index.ToInt64() + 255);
 					val = (Byte)Marshal.PtrToStructure(index, typeof(Byte));
 				}
 			}
@@ -949,7 +950,7 @@ namespace ORDllWrapper
 				while (val != IntPtr.Zero)
 				{
 					sarr.Add(GetStringFromPtr(val));
-					index = new IntPtr(index.ToInt32() + 4);
+					index = new IntPtr(index.ToInt64() + IntPtr.Size);
 					val = (IntPtr)Marshal.PtrToStructure(index, typeof(IntPtr));
 				}
 			}
@@ -958,7 +959,7 @@ namespace ORDllWrapper
 				for (int i = 0; i < cnt; i++) {
 					var str = GetStringFromPtr(val);
 					sarr.Add(str);
-					index = new IntPtr(index.ToInt32() + 4);
+					index = new IntPtr(index.ToInt64() + IntPtr.Size);
 					val = (IntPtr)Marshal.PtrToStructure(index, typeof(IntPtr));
 				}
 			}
@@ -1006,7 +1007,7 @@ namespace ORDllWrapper
 				int nodeId = (int)Marshal.PtrToStructure(currentPos, typeof(int));
 
 				// Move ahead 4 bytes. In this position we have a folder name in Unicode format
-				currentPos = new IntPtr((int)currentPos + 4);
+				currentPos = new IntPtr((long)currentPos + 4);
 
 				// Until we have reached a double ASCII \0 we add each folder name as a new entry of the list
 				while ((Int16)Marshal.PtrToStructure(currentPos, typeof(Int16)) != 0)
@@ -1016,11 +1017,11 @@ namespace ORDllWrapper
 					current = GetFolderItem(item, nodeId, current, ref folderList);
 
 					// Move ahead item.Lenght*2 bytes (UNICODE)
-					currentPos = new IntPtr((int)currentPos + item.Length * 2 + 2);
+					currentPos = new IntPtr((long)currentPos + item.Length * 2 + 2);
 				}
 
 				// Skip the next ASCII \0
-				currentPos = new IntPtr((int)currentPos + 2);
+				currentPos = new IntPtr((long)currentPos + 2);
 
 			} while ((Int16)Marshal.PtrToStructure(currentPos, typeof(Int16)) != 0);
 

@@ -23,6 +23,16 @@ namespace AsyncClient.DataTypes.Full
             return other != null && other.Id == Id && other.SubId == SubId && other.RootId == RootId;
         }
 
+        public static bool operator ==(BaseId a, BaseId b)
+        {
+            return ReferenceEquals(a, b) || (!ReferenceEquals(a, null) && a.Equals(b));
+        }
+
+        public static bool operator !=(BaseId a, BaseId b)
+        {
+            return !(a == b);
+        }
+
         public override int GetHashCode()
         {
             return Key.GetHashCode();
