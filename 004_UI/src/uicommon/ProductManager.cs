@@ -503,6 +503,20 @@ namespace LordaRio.UI.Common
         }
 
         /// <summary>
+        /// Gets the display names of the product types.
+        /// </summary>
+        public static Dictionary<ProductTypeClient, string> TypeDisplayName
+        {
+            get
+            {
+                return new Dictionary<ProductTypeClient, string>
+                {
+                    { ProductTypeClient.ExchangeServer, ReadResource("App/Strings/ProductTypes/ExchangeServer") }
+                };
+            }
+        }
+
+        /// <summary>
         /// Gets beta text.
         /// </summary>
         public static string BetaText

@@ -1,0 +1,10 @@
+namespace LordaRio.ServiceClasses
+{
+    /// <summary>
+    /// Product whose display name a message names.
+    /// </summary>
+    public enum ProductTypeClient
+    {
+        ExchangeServer
+    }
+}
