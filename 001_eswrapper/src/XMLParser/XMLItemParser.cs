@@ -548,11 +548,11 @@ namespace injector.eswrapper.xmlparser
 
                 value.InnerText = item.Body.Value;
 
-                ExchangeWebServices.ExtendedPropertyType prop = ESWUtils.GetExtendedPropertyByID(item.ExtendedProperty, 4105);
-                if (prop != null)
+                ExchangeWebServices.ExtendedPropertyType rtfProp = ESWUtils.GetExtendedPropertyByID(item.ExtendedProperty, 4105);
+                if (rtfProp != null)
                 {
                     XmlNode value2 = body.AppendChild(m_XmlDoc.CreateElement("RtfBody"));
-                    byte[] rtfData = Convert.FromBase64String((string)prop.Item);
+                    byte[] rtfData = Convert.FromBase64String((string)rtfProp.Item);
                     string ssss = Convert.ToBase64String(LZFU.LZFu.decode(rtfData));
                                         var ttt = ssss.Trim(new char[] { '\0' });
 

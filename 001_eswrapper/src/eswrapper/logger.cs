@@ -72,6 +72,8 @@ namespace injector.eswrapper
         {
             lock(synch)
             {
+               try
+               {
                   int iStart = xml.IndexOf("<ItemPathFull>") + 14;
                   int iEnd = xml.IndexOf("</ItemPathFull>", iStart);
                   string sItemPathFull = "ItemPathFull: " + xml.Substring(iStart, iEnd - iStart);
@@ -81,8 +83,6 @@ namespace injector.eswrapper
                   string sItemClassType = "ItemClassType: " + xml.Substring(iStart, iEnd - iStart);
 
 
-               try
-               {
                   string str;
 
                   WriteLine("------------------------------[EXPORT ERROR INFO]---------------------------------------------");

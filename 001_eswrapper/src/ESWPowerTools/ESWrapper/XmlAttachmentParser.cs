@@ -92,7 +92,7 @@ namespace injector.eswrapper.xmlparser
                 else
                 {
                     type.InnerText = (ItemTypesEnum.Item).ToString();
-                    XmlItemParser itemparser = new XmlItemParser(null);
+                    XmlItemParser itemparser = new XmlItemParser((XmlNode)null);
                     attach.AppendChild(itemparser.GetXml((realAttch as ExchangeWebServices.ItemAttachmentType).Item));
                 }
             }

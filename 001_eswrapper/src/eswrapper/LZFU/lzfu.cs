@@ -11,7 +11,7 @@ namespace injector.eswrapper.LZFU
         private static int HEADERSIZE = 16;
 
         public static string LZFU_HEADER = @"{\rtf1\ansi\mac\deff0\deftab720{\fonttbl;}{\f0\fnil \froman \fswiss \fmodern \fscript " +
-            @"\fdecor MS Sans SerifSymbolArialTimes New RomanCourier{\colortbl\red0\green0\blue0" + "\n\r\\par \\pard\\plain\\f0\\fs20\\b\\i\\u\\tab\\tx";
+            @"\fdecor MS Sans SerifSymbolArialTimes New RomanCourier{\colortbl\red0\green0\blue0" + "\r\n\\par \\pard\\plain\\f0\\fs20\\b\\i\\u\\tab\\tx";
 
         public static byte[] encode(byte[] strRtf)
         {

@@ -6,7 +6,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using injector.sqlwrapper;
 using AsyncClient.DataTypes.Full;
-using Injector.EdbSource.SQL.Types.Enums;
 
 using EnumDefinesViewMode = AsyncClient.DataTypes.Enums.ViewMode;
 using EnumListMode = AsyncClient.DataTypes.Enums.ListMode;
@@ -27,6 +26,11 @@ namespace injector.sqlwrapper
         private ulong _currentId = 1152921504606846976; //(ulong)Math.Pow(2, 60);
 
         private bool IsLocalTimeZone { get; set; }
+
+        static SQLWrapper()
+        {
+            Logger.SetPath(System.IO.Path.GetTempPath());
+        }
 
         public SQLWrapper(List<InitParam> initParams = null)
         {
@@ -373,7 +377,7 @@ namespace injector.sqlwrapper
                 string length = "";
                 if (type == row["DataTypeName"].ToString())
                 {
-                    if (((string)row["DataTypeName"])[0] == 'n' || (string)row["DataTypeName"] == "varbinary")// any unicode type(n[var,text,char]) and varbinary too. 
+                    if (((string)row["DataTypeName"])[0] == 'n' || ((string)row["DataTypeName"]).EndsWith("char") || ((string)row["DataTypeName"]).EndsWith("binary"))// any unicode type(n[var,text,char]) and varbinary too. 
                     {
                         length = String.Format("({0})", (int)row["ColumnSize"] == Int32.MaxValue ? "max" : row["ColumnSize"]);
                     }
@@ -449,7 +453,7 @@ namespace injector.sqlwrapper
 
             List<ConstraintInfo> constraintsList = constraintInfoList.FindAll(delegate(ConstraintInfo c)
                                                                                  {
-                                                                                     return c.Id == tableID;
+                                                                                     return (ulong)c.Id == tableID;
                                                                                  });
 
             foreach (ConstraintInfo item in constraintsList)
@@ -867,6 +871,51 @@ namespace injector.sqlwrapper
             return null;
         }
 
+        public NodeInfo CreateFolder(ObjId objFolder, string folderName, EnumIconID iconId = EnumIconID.IDI_FOLDER)
+        {
+            return null;
+        }
+
+        public bool RenameFolder(ObjId objFolder, string newName)
+        {
+            return false;
+        }
+
+        public bool DeleteFolder(ObjId objFolder)
+        {
+            return false;
+        }
+
+        public bool DeleteItem(ObjId objItem)
+        {
+            return false;
+        }
+
+        public bool IsOriginal(ObjId id, string inXML)
+        {
+            return false;
+        }
+
+        public List<string> GetCasServers()
+        {
+            throw new NotSupportedException();
+        }
+
+        public ConnectionParameters GetConnectionParametersByMailboxGuid(string guid, bool bCheckConnection = true, string username = null, string password = null)
+        {
+            throw new NotSupportedException();
+        }
+
+        public List<string> GetDiagnostics(ConnectionParameters pars)
+        {
+            throw new NotSupportedException();
+        }
+
+        public string GetDiagnosticsForExpert(ConnectionParameters pars)
+        {
+            throw new NotSupportedException();
+        }
+
         public void SetLocalTimeZone(bool flag)
         {
             IsLocalTimeZone = flag;
@@ -1151,7 +1200,7 @@ namespace injector.sqlwrapper
                             regex = new Regex(@"CREATE\s\w+\s()(.+?)[\s\(]", RegexOptions.IgnoreCase);
                             break;
                         default:
-                            regex = new Regex(@"CREATE\s\w+\s\[(.+)\]\.\[(.+)\]", RegexOptions.IgnoreCase);
+                            regex = new Regex(@"CREATE\s\w+\s\[(.+?)\]\.\[(.+?)\]", RegexOptions.IgnoreCase);
                             break;
                     }
                     match = regex.Match(part);

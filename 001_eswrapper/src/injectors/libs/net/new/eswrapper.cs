@@ -156,7 +156,7 @@ namespace injector.eswrapper
 				if (foundExchangeServers.Count == 0)
 				{
 					Logger.WriteLine("Can not to find Exchange servers in AD");
-					return null;
+					return casServers;
 				}
                 //Exchange 2007
                 //CAS role = 16385
@@ -182,7 +182,7 @@ namespace injector.eswrapper
                 if (casResults.Count == 0)
 				{
 					Logger.WriteLine("Can not to find CAS in AD");
-					return null;
+					return casServers;
 				}
 
                 Logger.WriteLine("CAS Count: " + casResults.Count);

@@ -3,7 +3,7 @@ using System.Xml;
 using System.Collections.Generic;
 
 using System.Globalization;
-using ExchangeWebServices;
+using injector.ExchangeWebServices;
 
 namespace injector.eswrapper.xmlparser
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Xml;
 using System.Diagnostics;
 
-using ExchangeWebServices;
+using injector.ExchangeWebServices;
 
 namespace injector.eswrapper.xmlparser
 {
@@ -44,8 +44,8 @@ namespace injector.eswrapper.xmlparser
                     break;
                 case MapiPropertyTypeType.StringArray:
                     {
-                        var valueLongBinary = new NonEmptyArrayOfPropertyValuesType();
-                        valueLongBinary.Items = (value as String).Split(new string[] { " " }, StringSplitOptions.None);
+                        var valueLongBinary = value as NonEmptyArrayOfPropertyValuesType ?? new NonEmptyArrayOfPropertyValuesType();
+                        valueLongBinary.Items = valueLongBinary.Items ?? (value as String).Split(new string[] { " " }, StringSplitOptions.None);
                         extProp.Item = valueLongBinary;
                     }
                     break;

@@ -1,9 +1,6 @@
 using System.Security;
-using AsyncClient.SendStrategy;
 using AsyncClient.DataTypes.Full;
-using AsyncClient.Util;
 
-using injector.REST;
 
 namespace injector
 {

@@ -5,7 +5,10 @@ namespace injector
     public enum InjectorType
     {
         ESWrapper = 0,
-        SQLWrapper = 1
+        SQLWrapper = 1,
+        Es = ESWrapper,
+        ExternalSQL = SQLWrapper,
+        Microsoft365 = 2
     }
 
     public enum SQLVersions
@@ -14,6 +17,7 @@ namespace injector
         SQL_Server_2008 = 100,
         SQL_Server_2008R2 = 105,
         SQL_Server_2012 = 110,
+        SQLServer2012 = SQL_Server_2012,
         SQL_Server_2014 = 120,
         SQL_Server_2016 = 130,
     }

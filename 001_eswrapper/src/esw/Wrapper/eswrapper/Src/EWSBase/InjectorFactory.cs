@@ -4,11 +4,11 @@ namespace injector
 {
     public static class InjectorFactory
     {
-        public static iInjector CreateInjector(List<AsyncClient.DataTypes.Full.InitParam> initParams, int type)
+        public static iInjector CreateInjector(List<AsyncClient.DataTypes.Full.InitParam> initParams, InjectorType type)
         {
             iInjector newInjector = null;
 
-            switch (type)
+            switch ((int)type)
             {
                 case (int)InjectorType.ESWrapper:
                     {

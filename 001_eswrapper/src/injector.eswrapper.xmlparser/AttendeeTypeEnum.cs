@@ -1,0 +1,10 @@
+namespace injector.eswrapper.xmlparser
+{
+    public enum AttendeeTypeEnum
+    {
+        Required,
+        Optional,
+        Organizer,
+        Resources
+    }
+}

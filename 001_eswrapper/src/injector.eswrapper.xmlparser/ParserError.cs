@@ -1,0 +1,8 @@
+namespace injector.eswrapper.xmlparser
+{
+    public enum ParserError
+    {
+        OK,
+        NoNode
+    }
+}

@@ -1,0 +1,23 @@
+using System.Xml;
+using injector.ExchangeWebServices;
+
+namespace injector.eswrapper.xmlparser
+{
+    class XmlDefaultParser : XmlEmailParser
+    {
+        public XmlDefaultParser(ItemTypesEnum id, XmlNode node = null, ExchangeVersion ver = ExchangeVersion.ES2016) : base(node, ver)
+        {
+            m_parserType = id;
+            m_parserTag = id.ToString();
+        }
+
+        public override XmlNode GetXml(ItemType item)
+        {
+            XmlNode email = base.GetXml(item);
+            XmlNode node = m_XmlDoc.CreateElement(m_parserTag);
+            while (email.FirstChild != null)
+                node.AppendChild(email.FirstChild);
+            return node;
+        }
+    }
+}
