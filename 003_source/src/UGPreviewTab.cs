@@ -15,19 +15,20 @@ using AsyncClient;
 using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Full;
 using Be.Windows.Forms;
-using LordaRio.DataTransferObjects.ProgressDialog;
 using LordaRio.Resources;
 using LordaRio.ServiceClasses;
 using LordaRio.UI.Common;
 using LordaRio.UI.Controls;
-using LordaRio.UI.Messages;
 using FileInfo = AsyncClient.DataTypes.Full.FileInfo;
+using Control = System.Windows.Forms.Control;
 
 namespace LordaRio.UI.UserControls
 {
     
     public class UGPreviewTab : UGContainer
     {
+        public const string DescriptorName = "UGPreviewTab";
+
         public bool LastPreviewIsNode { get; private set; }
 
         public static string PendingItemText = "Loading preview...";
@@ -3313,7 +3314,7 @@ namespace LordaRio.UI.UserControls
             base.Dispose(disposing);
         }
 
-        private IContainer components = null;
+        private System.ComponentModel.IContainer components = null;
 
         #region Controls
         private Label PreviewLabel;

@@ -16,6 +16,9 @@ using LordaRio.Protection;
 using LordaRio.Resources;
 using Microsoft.API;
 using UiCommon.src;
+using About = LordaRio.UI.Common.About;
+using OpenFileDialog = System.Windows.Forms.OpenFileDialog;
+using Wizard = LordaRio.UI.Common.Wizard;
 
 namespace LordaRio.UI
 {
@@ -1184,7 +1187,7 @@ namespace LordaRio.UI
                 }
             }
 
-            if (!e.Cancel)
+            if (e.Cancel)
             {
                 Log(LogType.Info, "Form close canceled");
             }

@@ -11,7 +11,6 @@ using LordaRio.Resources;
 using AsyncClient;
 using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Full;
-using UGSettings = LordaRio.UI.Common.UGSettings;
 
 namespace LordaRio.UI
 {
@@ -273,31 +272,31 @@ namespace LordaRio.UI
                 Initted.Invoke();
         }
 
-        public delegate void OnPreviewGot(ObjId obj, DataInfo data, bool fromRootFolder, string controlOwned);
+        public delegate QueryState OnPreviewGot(ObjId obj, DataInfo data, bool fromRootFolder, string controlOwned);
         public event OnPreviewGot DataPreviewGot;
 
-        public delegate void OnHighlightedWordsGot(FindQuery query, HighlightedWords hWords, string controlOwned);
+        public delegate QueryState OnHighlightedWordsGot(FindQuery query, HighlightedWords hWords, string controlOwned);
         public event OnHighlightedWordsGot HighlightedWordsGot;
 
-        public delegate void OnFilteredWordsGot(FindQuery query, HighlightedWords hWords, string controlOwned);
+        public delegate QueryState OnFilteredWordsGot(FindQuery query, HighlightedWords hWords, string controlOwned);
         public event OnFilteredWordsGot FilteredWordsGot;
 
-        public delegate void OnNotifyGot(Notify notify, string controlOwned);
+        public delegate QueryState OnNotifyGot(Notify notify);
         public event OnNotifyGot NotifyGot;
 
-        public delegate void OnSearchStartDelegate(string fullOrEdbSearch);
+        public delegate QueryState OnSearchStartDelegate(AsyncClient.SearchSystem.Searcher searcher);
         public event OnSearchStartDelegate StartedSearch;
 
-        public delegate void OnRealtimeIndexEndedDelegate();
+        public delegate QueryState OnRealtimeIndexEndedDelegate(IndexTask task);
         public event OnRealtimeIndexEndedDelegate RealtimeIndexEnded;
 
-        public delegate void OnGotParamsDelegate();
+        public delegate QueryState OnGotParamsDelegate(ParamList paramList);
         public event OnGotParamsDelegate GotParams;
 
-        public delegate void OnGotInjectionDataDelegate();
+        public delegate QueryState OnGotInjectionDataDelegate(InjectionData injectionInfo);
         public event OnGotInjectionDataDelegate GotInjectionData;
 
-        public delegate void OnGotCreationScriptDelegate(bool injectionIsUpdated);
+        public delegate QueryState OnGotCreationScriptDelegate(ObjId id, string script);
         public event OnGotCreationScriptDelegate GotCreationScript;
 
         public void OnCancelFinished(bool stopParse, bool stopRecover)

@@ -9,6 +9,7 @@ using AsyncClient.DataTypes.Full;
 using LordaRio.Resources;
 using LordaRio.ServiceClasses;
 using LordaRio.UI.Common;
+using Control = System.Windows.Forms.Control;
 
 namespace LordaRio.UI.UserControls
 {
@@ -23,7 +24,7 @@ namespace LordaRio.UI.UserControls
         private string _injectionErrorMask = "Count: {0}. {1}";
         private bool _showReopenTip = true;
 
-        private IContainer components;
+        private System.ComponentModel.IContainer components;
         private ContextMenuStrip ctxMenuBrowser;
         private ToolStripMenuItem mCopy;
         private PictureBox bCloseControl;

@@ -346,7 +346,7 @@ namespace LordaRio.UI.UserControls {
                 int num = (int) this.mPublisher.Request(UGCommand.GetSearchItemsCountForNode, node, ((ControlOwned) this.ControlOwned).ToString());
                 if((((long) num) != node.TotalItemsCount) || (node.NodeInfo.Description.Id == 1L)) {
                     node.ItemsCountGot = false;
-                    this.OnItemsCntGot(node.NodeInfo.Description.obj_id, (long) num, ((ControlOwned) this.ControlOwned).ToString());
+                    this.OnItemsCntGot(node.NodeInfo.Description.obj_id, num, ((ControlOwned) this.ControlOwned).ToString());
                     node.TotalNodesCount = 0;
                     foreach(UGTreeNode node2 in node.Nodes) {
                         node.TotalNodesCount++;

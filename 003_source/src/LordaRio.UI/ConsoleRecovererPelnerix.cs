@@ -7,7 +7,6 @@ using System.Linq;
 using System.Threading;
 using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Full;
-using AsyncClient.QueryStates;
 using AsyncClient.SearchSystem;
 using LordaRio.Resources;
 using LordaRio.UI.Common;
@@ -991,7 +990,7 @@ namespace LordaRio.UI
                     {
                         string outputFileName = "";
 
-                        if (args[i].Length > OutDirParam.Length + 1)
+                        if (args[i].Length > OutputFileParam.Length + 1)
                         {
                             outputFileName = args[i].Substring(OutputFileParam.Length + 1);
                         }

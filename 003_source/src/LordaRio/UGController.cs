@@ -5,19 +5,18 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using AsyncClient;
-using AsyncClient.DataTypes.Commands;
 using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Full;
-using AsyncClient.DataTypes.Framework;
 using LordaRio.ServiceClasses;
 using LordaRio.Resources;
-using LordaRio.ServiceClasses.Algorithm;
 using LordaRio.UI.Common;
 using System.Collections.Generic;
 using LordaRio.UI.UserControls;
 using LordaRio.UI.UserForms;
 using System.Drawing;
 using Control = System.Windows.Forms.Control;
+using UGStatusBar = LordaRio.Resources.UGStatusBar;
+using UGPreviewTab = LordaRio.UI.UserControls.UGPreviewTab;
 
 namespace LordaRio.UI
 {

@@ -5,11 +5,7 @@ using System.IO;
 using System.Media;
 using System.Web;
 using LordaRio.UI.Controls;
-using LordaRio.UI.Wizards;
-using LordaRio.UI.PropertyBrowsers;
-using LordaRio.UI.Panels;
 using LordaRio.UI.UserControls;
-using UiCommon;
 using UiCommon.src;
 
 

@@ -5,15 +5,12 @@ using System.Net;
 using System.Threading;
 using System.Windows.Forms;
 using AsyncClient;
-using AsyncClient.BackgroundResources;
 using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Full;
 using LordaRio.Resources;
 using LordaRio.ServiceClasses;
 using LordaRio.UI.Common;
 using LordaRio.UI.Controls;
-using LordaRio.UI.Readers;
-using WRecover.ExchangePlugin;
 using ContainerType = AsyncClient.DataTypes.Enums.ContainerType;
 using OpenMode = AsyncClient.DataTypes.Enums.OpenMode;
 using TAFactory.IconPack;
@@ -29,7 +26,8 @@ namespace LordaRio.UI
         public enum TimeZones
         {
             Local,
-            UTC
+            UTC,
+            Gmt = UTC
         }
         #endregion
 

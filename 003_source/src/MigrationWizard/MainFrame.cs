@@ -4,17 +4,14 @@ using System.Windows.Forms;
 using LordaRio.ServiceClasses;
 using Microsoft.API;
 using System.Drawing;
-using LordaRio.UI.Common.ESWrapper;
 using LordaRio.Resources;
 using LordaRio.UI.UserControls;
-using ESWrapper;
-using LordaRio.UI.UserControls.MessageConfiguration;
-using LordaRio.Core;
 using LordaRio.UI.Controls;
-using LordaRio.UI.Common.DialogUtils;
 using LordaRio.UI.Common;
 using System.Diagnostics;
 using UiCommon.src;
+using UGState = LordaRio.ServiceClasses.State;
+using UGPreviewTab = LordaRio.UI.UserControls.UGPreviewTab;
 
 namespace LordaRio.UI
 {

@@ -6,19 +6,14 @@ using LordaRio.UI.Controls;
 using System.Threading;
 using System.Diagnostics;
 using System.Resources;
-using SourceLibrary.Model;
 using LordaRio;
 using AsyncClient.DataTypes.Full;
 using LordaRio.UI.Common;
 using AsyncClient.DataTypes.Enums;
 using LordaRio.Resources;
-using LordaRio.Data;
 using LordaRio.UI.UserControls;
-using LordaRio.UI.CommonSettings;
-using LordaRio.Security;
 using System.Xml;
-using eswrapper;
-using AsyncClient.DataTypes.Enums.Response;
+using UGTreeControl = LordaRio.UI.UserControls.UGTreeControl;
 
 
 namespace LordaRio.UI

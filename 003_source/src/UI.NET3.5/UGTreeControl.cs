@@ -679,7 +679,7 @@ namespace LordaRio.UI.UserControls
                                 UGTreeNode rootNode = NodeTree.FindNode(nodes[0].Description.Parent);
                                 {
                                     Thread thread = new Thread(
-                                        delegate
+                                        delegate()
                                             {
                                                 AdditionalCheckMailboxForContent(rootNode);
                                             });

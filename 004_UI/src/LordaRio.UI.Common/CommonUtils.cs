@@ -195,5 +195,49 @@ namespace LordaRio.UI.Common
             }
             return result.ToString();
         }
+
+        /// <summary>
+        /// Takes the Alt hot key from the '&amp;' mnemonic of a caption ("&amp;Search" gives S); keeps the key if there is none.
+        /// </summary>
+        public static void SetHotKeyFromText(string text, ref Keys key)
+        {
+            int index = string.IsNullOrEmpty(text) ? -1 : text.IndexOf('&');
+            while (index >= 0 && index + 1 < text.Length && text[index + 1] == '&')
+                index = text.IndexOf('&', index + 2);
+            if (index >= 0 && index + 1 < text.Length && char.IsLetterOrDigit(text[index + 1]))
+                key = (Keys)char.ToUpperInvariant(text[index + 1]);
+        }
+
+        /// <summary>
+        /// Shortens a long path for a caption, keeping its end: "...\folder\sub folder".
+        /// </summary>
+        public static string TruncatePath(string path)
+        {
+            const int maxLength = 40;
+            if (string.IsNullOrEmpty(path) || path.Length <= maxLength)
+                return path;
+            string tail = path.Substring(path.Length - (maxLength - 3));
+            int separator = tail.IndexOfAny(new[] { '\\', '/' });
+            if (separator > 0 && separator < tail.Length - 1)
+                tail = tail.Substring(separator);
+            return "..." + tail;
+        }
+
+        /// <summary>
+        /// Draws the etched vertical separator of the connect forms.
+        /// </summary>
+        public static void DrawVerticalLine(System.Drawing.Graphics graphics, int x, int top, int bottom)
+        {
+            graphics.DrawLine(System.Drawing.SystemPens.ControlDark, x, top, x, bottom);
+            graphics.DrawLine(System.Drawing.SystemPens.ControlLightLight, x + 1, top, x + 1, bottom);
+        }
+
+        public static void InvokeIfRequired(Control control, MethodInvoker method)
+        {
+            if (control.InvokeRequired)
+                control.Invoke(method);
+            else
+                method();
+        }
     }
 }

@@ -11,7 +11,8 @@ namespace LordaRio.UI.Common
     /// </summary>
     public static class UGStartup
     {
-        public static MainMode RunMode = MainMode.RunNormal;
+        // The main window is the default run; the console and the licence manager modes are set from the arguments.
+        public static MainMode RunMode = MainMode.Wizard;
         public static bool IsIncorrectParams;
         public static bool SetLanguageAndCloseApp;
         public static bool InitDirSet;

@@ -90,7 +90,7 @@ namespace LordaRio.UI.Common
 
             _keyWorker = CommonUtils.GetKeyWorker();
 
-            pAbout_lCopyright.Text = _copyright;
+            pAbout_lCopyright.Text = string.Format(_copyright, DateTime.Now.Year);
             _product = ProductManager.ProductName;
             if (ProductManager.ShowDetailBuildVersionInAboutForm)
             {
@@ -235,7 +235,7 @@ namespace LordaRio.UI.Common
             Size size = new Size(64, 64);
             Icon productIcon = Images.GetProductIcon(product, size);
             pbBrandIcon.Size = size;
-            pbBrandIcon.Image = productIcon.ToBitmap();
+            pbBrandIcon.Image = productIcon == null ? null : productIcon.ToBitmap();
         }
 
         private void pAbout_lnkSupport_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)

@@ -21,6 +21,8 @@ using System.Xml;
 using belrara.src.UGNET.UGControls;
 using LordaRio;
 using Microsoft.API;
+using Control = System.Windows.Forms.Control;
+using UGStatusBar = LordaRio.Resources.UGStatusBar;
 
 namespace LordaRio.UI.Controls
 {
@@ -2332,7 +2334,7 @@ namespace LordaRio.UI.Controls
                 e.NewValue = e.CurrentValue;
         }
 
-        public bool SelectItem(int index, UGListItem it)
+        public bool SelectItem(int index, UGListItem it = null)
         {
             if (index >= 0 && index < ListItems.Count)
             {

@@ -7,6 +7,7 @@ using LordaRio.ServiceClasses;
 using LordaRio.UI.Common;
 using LordaRio.Resources;
 using injector.sqlwrapper;
+using Logger = LordaRio.ServiceClasses.Logger;
 
 namespace LordaRio.UI.UserForms
 {

@@ -748,7 +748,7 @@ namespace LordaRio.UI.UserControls
         {
             try
             {
-                if (UGSearchControl.SqlSearchMode != UGSearchControl.SqlSearchModes.SqlQuery || !sqlQuerySearchControl.AutoCompleteVisible)
+                if (UGSearchControl.SqlSearchMode != UGSearchControl.SqlSearchMods.Query || !sqlQuerySearchControl.AutoCompleteVisible)
                 {
                     mPublisher.Notify(UGCommand.HideAdvancedSearch, null);
                 }

@@ -8,6 +8,7 @@ using LordaRio.ServiceClasses;
 using LordaRio.UI.Common;
 using injector;
 using injector.eswrapper;
+using Logger = LordaRio.ServiceClasses.Logger;
 
 namespace LordaRio.UI.UserForms
 {

@@ -8,12 +8,10 @@ using System.Threading;
 using System.Windows.Forms;
 using AsyncClient;
 using AsyncClient.DataTypes.Full;
-using AsyncClient.networking;
 using LordaRio.Resources;
 using LordaRio.ServiceClasses;
 using LordaRio.UI.Common;
 using LordaRio.UI.Controls;
-using LordaRio.UI.Interfaces;
 using Microsoft.API;
 using MethodInvoker = System.Windows.Forms.MethodInvoker;
 

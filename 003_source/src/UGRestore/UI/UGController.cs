@@ -14,6 +14,7 @@ using LordaRio.UI.UserForms;
 using LordaRio.Resources;
 using System.Drawing;
 using LordaRio.UI.Common;
+using UGStatusBar = LordaRio.Resources.UGStatusBar;
 
 namespace LordaRio.UI
 {

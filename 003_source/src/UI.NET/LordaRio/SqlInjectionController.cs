@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Threading;
 using LordaRio.UI.UserControls;
+using Logger = LordaRio.ServiceClasses.Logger;
 
 namespace LordaRio.UI
 {
@@ -165,9 +166,7 @@ namespace LordaRio.UI
                         return 1;
                     if (nodesTypesPriority.IndexOf(p1.SourceNode.NodeInfo.Type).CompareTo(nodesTypesPriority.IndexOf(p2.SourceNode.NodeInfo.Type)) > 0)
                         return -1;
-                    if (p1.SourceNode.NodeId.Id.CompareTo(p2.SourceNode.NodeId.Id) < 0)
-                        return -1;
-                    return 0;
+                    return p1.SourceNode.NodeId.Id.CompareTo(p2.SourceNode.NodeId.Id);
                 });
 
             foreach( var objectToInject in _objectsInjectionList )

@@ -15,6 +15,8 @@ namespace LordaRio.UI.UserControls
     using System.Threading;
     using System.Windows.Forms;
     using TranspControl;
+    using Control = System.Windows.Forms.Control;
+    using States = LordaRio.ServiceClasses.State;
 
     public class UGListControl : UGContainer
     {
@@ -33,7 +35,7 @@ namespace LordaRio.UI.UserControls
         private bool _canDrag = true;
         private bool _canDrop = true;
 
-        private IContainer components;
+        private System.ComponentModel.IContainer components;
         public UGList ItemList;
         private Label lNoItemsForPreview;
         private Panel pNoItems;
@@ -116,6 +118,7 @@ namespace LordaRio.UI.UserControls
         private UGListItem _contextMenuItem;
         private string _relatedSearchText = "Search for data related to {0}";
 
+        public const string DescriptorName = "UGListControl";
         private readonly object _lockAddItemObject = new object();
         private readonly object _lockNodeCheckChangedObject = new object();
 
@@ -549,7 +552,7 @@ namespace LordaRio.UI.UserControls
 
             if (UGTree.NodeIsSearch(ItemList.CurrentNode.NodeInfo) && _itemCounter == 1)
             {
-                var splitterStruct = UGContainer.ConstructSplitterInfo(SplitterInfo.SplitterId.Preview, 1);
+                var splitterStruct = UGContainer.ConstructSplitterInfo(SplitterInfo.SplitterId.Preview, 1, false);
                 mPublisher.Notify(UGCommand.SetSplitterInfo, splitterStruct, ControlOwned.ToString());
             }
 

@@ -6,17 +6,11 @@ using AsyncClient;
 using AsyncClient.DataTypes;
 using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Full;
-using LordaRio.ReportsPreview;
-using LordaRio.ScreensContent;
-using LordaRio.ScreensContent.FullRestore;
-using LordaRio.ScreensContent.PIT;
 using LordaRio.ServiceClasses;
 using LordaRio.UI.Controls;
-using LordaRio.UI.Dialogs;
-using LordaRio.xml;
-using ESWinTabs;
 using injector.eswrapper;
 using LordaRio.Resources;
+using Logger = LordaRio.ServiceClasses.Logger;
 
 namespace LordaRio.UI.UserControls
 {

@@ -1230,7 +1230,7 @@ namespace LordaRio.UI.UserControls
                         fileName = File.ReadAllText("stream.txt");
                         if (!mPublisher.CheckFileNameLenght(fileName))
                         {
-                            Utils.ShowError(Errors.StreamPathTooLongText);
+                            Utils.ShowError(Errors.StreamPathTooLongText, UGStartup.RunMode);
                             CurrentState = State.ST_NONE;
                             return false;
                         }

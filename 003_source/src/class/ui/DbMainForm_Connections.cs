@@ -6,13 +6,14 @@ using System.Security.Cryptography;
 using System.Windows.Forms.VisualStyles;
 using AsyncClient.DataTypes.Full;
 using AsyncClient.DataTypes.Enums;
-using LordaRio.EseLib;
 using LordaRio.ServiceClasses;
 using LordaRio.Resources;
-using LordaRio.SqlLib.PrimarySql;
 using LordaRio.UI.Common;
 using LordaRio.UI.Controls;
 using LordaRio.UI.UserControls;
+using Control = System.Windows.Forms.Control;
+using UGStatusBar = LordaRio.Resources.UGStatusBar;
+using UGPreviewTab = LordaRio.UI.UserControls.UGPreviewTab;
 
 namespace LordaRio.UI
 {

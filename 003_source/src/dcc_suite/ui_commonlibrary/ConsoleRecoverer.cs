@@ -2374,6 +2374,8 @@ namespace LordaRio.UI
             if (Arguments[0].IndexOf(ListParam) != -1)
             {
                 SourceType = CommandType.List;
+                if (Arguments[0].Length <= ListParam.Length + 1)
+                    return ConsoleResult.Error_FileListDoesntExist;
                 if (Arguments[0][ListParam.Length + 1] == '{')
                 {
                     GetCommandList(ref curParamInd);
@@ -2722,7 +2724,7 @@ namespace LordaRio.UI
                             ProductManager.ReadResource("App/Strings/CommandLine/Errors/InvalideLogParametr");
 
                     string ss = ZlpPathHelper.GetDirectoryName(Logger.LogFile);
-                    ss.TrimEnd(new[] {'\\'});
+                    ss = ss.TrimEnd(new[] {'\\'});
                     ss += @"\";
 
                     invLogText = string.Format(invLogText, LogParam, ss);

@@ -12,6 +12,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
 using TinyPG.Controls;
+using Control = System.Windows.Forms.Control;
 
 namespace LordaRio.UI.UserControls
 {

@@ -10,6 +10,8 @@ namespace LordaRio.UI
 	using ZetaLongPaths;
 	using belrara.src.UGNET.UserControls.FileDlgExtenders;
 	using LordaRio.UI.Common;
+	using LiveServerModes = LordaRio.ServiceClasses.LiveServerMode;
+	using ShowDeletedItemsModes = LordaRio.UI.UGController.ShowDeletedItemsMode;
 
 	/// <summary>
 	/// Main form for module.
@@ -25,7 +27,7 @@ namespace LordaRio.UI
 
 			standardSaveToES.Available = esDllInUse;
 
-			if (_controller.ShowDeletedItems != ShowDeletedItemsModes.Unknown) //if mode is defined by command line
+			if (_controller.ShowDeletedItems != UGController.ShowDeletedItemsMode.Unknown) //if mode is defined by command line
 				mShowDeletedItems.Available = esDllInUse;
 
 			// if "restricting" resource exists, no radiobuttons will be available

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using AsyncClient.DataTypes.Full;
 using LordaRio.ServiceClasses;
-using SourceLibrary.Text;
+using Control = System.Windows.Forms.Control;
 
 namespace LordaRio.UI.UserControls
 {

@@ -17,7 +17,6 @@ namespace LordaRio.UI
   using LordaRio.UI.UserForms;
   using LordaRio.ServiceClasses;
   using LordaRio.Protection;
-  using ESWrapper;
   using System.Drawing.Drawing2D;
   using Microsoft.API;
 
@@ -366,7 +365,7 @@ namespace LordaRio.UI
     private void InitializeDemoBanner()
     {
       if (_controller == null) return;
-      if (_controller.DemoMode == DemoMode.DemoNone) return;
+      if (_controller.DemoMode == DemoModes.DemoNone) return;
       
       Invoke((MethodInvoker)delegate()
       {
@@ -772,7 +771,7 @@ namespace LordaRio.UI
           if (!String.IsNullOrEmpty(message))
           {
             if (messageType == NotificationMessage.MessageTypes.Error)
-              Notification(UGCommand.ShowNotificationPanel);
+              Notification(UGCommand.ShowNotificationPanel, null);
               ugMessageControl1.AddMessage(new NotificationMessage(NotificationMessage.MessageId.CurrentVersion, messageType, message, "", true, true));
           }
         }

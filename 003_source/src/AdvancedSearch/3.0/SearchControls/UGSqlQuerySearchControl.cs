@@ -4,6 +4,7 @@ using System.Text;
 using System.Windows.Forms;
 using LordaRio.UI.Controls;
 using System.Drawing;
+using LordaRio.ServiceClasses;
 
 namespace LordaRio.UI.UserControls
 {

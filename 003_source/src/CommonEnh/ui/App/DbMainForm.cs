@@ -14,17 +14,15 @@ using System.ComponentModel;
 using Microsoft.API;
 
 using AsyncClient;
-using AsyncClient.DataTypes.Base;
 using AsyncClient.DataTypes.Enums;
-using AsyncClient.DataTypes.Events;
 using AsyncClient.DataTypes.Full;
-using AsyncClient.DataTypes.Helpers;
 
 using LordaRio.ServiceClasses;
 using LordaRio.UI;
 using LordaRio.UI.Common;
 using LordaRio.UI.Controls;
 using LordaRio.UI.UserControls;
+using Control = System.Windows.Forms.Control;
 
 namespace LordaRio.UI
 {

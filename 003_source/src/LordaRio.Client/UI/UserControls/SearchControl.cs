@@ -1,21 +1,10 @@
 using System;
 using AsyncClient;
-using AsyncClient.ControlEventAgrs;
 using AsyncClient.DataTypes;
 using AsyncClient.DataTypes.Full;
-using AsyncClient.DataTypes.Full.Special;
-using AsyncClient.DataTypes.Special;
 using AsyncClient.SearchSystem;
-using LordaRio.Plugin.V1.Integration;
 using LordaRio.ServiceClasses;
 using LordaRio.UI.Controls;
-using LordaRio.UI.Controls.TreeViewAdv;
-using LordaRio.UI.Controls.TreeViewAdv.Tree;
-using LordaRio.Utilities;
-using LordaRio.Utilities.Compliance;
-using LordaRio.Utilities.PELNERIXConversion;
-using LordaRio.Utilities.Extensions;
-using LordaRio.Utilities.RalbetorResources;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
@@ -33,6 +22,7 @@ namespace LordaRio.UI.UserControls
 			Query,
 			Simplified,
 			Related,
+			Form,
 		}
 
 		public static SqlSearchMods SqlSearchMode = SqlSearchMods.Simplified;
@@ -64,7 +54,7 @@ namespace LordaRio.UI.UserControls
 		}
 
 		#region Initialization
-		public void StartSearch(bool fromExtededSearchForm)
+		public void StartSearch(bool fromExtededSearchForm = false)
 		{
 			_pelnerixSearchControl.StartSearch(fromExtededSearchForm);
 			_sqlSearchControl.StartSearch();

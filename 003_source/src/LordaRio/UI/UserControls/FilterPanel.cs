@@ -8,6 +8,7 @@ using LordaRio.Resources;
 using LordaRio.ServiceClasses;
 using LordaRio.UI;
 using LordaRio.UI.UserControls;
+using IContainer = System.ComponentModel.IContainer;
 
 namespace belrara.src.UGNET.UserControls
 {

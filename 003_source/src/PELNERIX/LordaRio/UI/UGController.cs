@@ -14,14 +14,12 @@ using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Full;
 using LordaRio.ServiceClasses;
 using LordaRio.UI.Common;
-using LordaRio.UI.Common.Col;
 using LordaRio.UI.Controls;
-using LordaRio.UI.DisplayClasses;
-using LordaRio.UI.LanguagePack;
 using LordaRio.UI.UserForms;
 using injector.eswrapper;
 using LordaRio.UI.UserControls;
 using ZetaLongPaths;
+using Logger = LordaRio.ServiceClasses.Logger;
 
 #endregion
 

@@ -8,11 +8,11 @@ using System.Drawing.Imaging;
 using System.Net.Sockets;
 
 using LordaRio.ServiceClasses;
-using LordaRio.Controls;
 using LordaRio.UI;
 using LordaRio.UI.UserControls;
 using LordaRio.UI.Common;
 using UiCommon.src;
+using ControllerState = LordaRio.ServiceClasses.State;
 
 namespace LordaRio.UI
 {

@@ -12,6 +12,7 @@ using LordaRio.UI.Controls;
 using LordaRio.Resources;
 
 using Drawing = System.Drawing;
+using Control = System.Windows.Forms.Control;
 
 namespace LordaRio.UI.UserControls
 {

@@ -11,6 +11,7 @@ using LordaRio.Resources;
 using LordaRio.UI.Common;
 using System.Globalization;
 using LordaRio.UI.Controls;
+using Control = System.Windows.Forms.Control;
 
 namespace LordaRio.UI
 {

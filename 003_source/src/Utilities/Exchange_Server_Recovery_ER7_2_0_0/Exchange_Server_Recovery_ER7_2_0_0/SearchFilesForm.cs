@@ -6,7 +6,6 @@ using AsyncClient.DataTypes.Full;
 using LordaRio.UI;
 using LordaRio.UI.Common;
 using LordaRio.UI.Controls;
-using LordaRio.UI.Controls.Wizards.FileRecovery;
 using LordaRio.ServiceClasses;
 using LordaRio.ServiceClasses.Mhd;
 using belrara.src.UGNET.UGControls;
@@ -1393,7 +1392,7 @@ namespace LordaRio.UI.UserForms
             try
             {
                 var item = (FoundListViewItem)lvFoundFiles.FocusedItem;
-                if (item.Type == FileSearcher.FoundItemType.Unmount)
+                if (item != null && item.Type == FileSearcher.FoundItemType.Unmount)
                     return;
                 if (item == null)
                 {

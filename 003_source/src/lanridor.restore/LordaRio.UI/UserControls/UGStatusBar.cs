@@ -21,13 +21,19 @@ namespace LordaRio.UI.UserControls
         private const int StatusBarLeftOffset = 30;
         private const int SelectedLeftOffset = 40;
 
+        public static string ReadyText { get { return UGStatusBarResources.ReadyText; } }
+        public static string StGetFileText { get { return UGStatusBarResources.StGetFileText; } }
+        public static string StGetItemsText { get { return UGStatusBarResources.StGetItemsText; } }
+        public static string StCloseEngText { get { return UGStatusBarResources.StCloseEngText; } }
+        public static string Initializing { get { return UGStatusBarResources.Initializing; } }
+
         private int _activeWorkspaceId;
         private bool _needPauseTimer;
         private bool _stStatusReadyText;
         private bool _timerThreadStarted;
         private int _maxTextLength;
 
-        private IContainer components;
+        private System.ComponentModel.IContainer components;
         private StatusStrip stStatusBar;
         private AutoEllipsis.ToolStripStatusLabelEllipsis stStatusText;
         private ToolStripProgressBar stProgressBar;

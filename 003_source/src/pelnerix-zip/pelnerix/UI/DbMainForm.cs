@@ -10,23 +10,13 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Web;
 using System.Windows.Forms;
-using LordaRio.Export.Plugin;
-using LordaRio.LicenseManager;
 using LordaRio.Protection;
 using LordaRio.ServiceClasses;
-using LordaRio.UI.Actions;
 using LordaRio.UI.Common;
 using LordaRio.UI.Controls;
 using LordaRio.UI.UserControls;
-using LordaRio.UI.UserControls.Style;
 using LordaRio.UI.UserForms;
 using Microsoft.API;
-using Microsoft.API.Mail;
-using Microsoft.API.Mail.Protocols;
-using Microsoft.API.MAPI;
-using Microsoft.API.MAPI.FieldProvider;
-using Microsoft.API.MAPI.Structures;
-using Microsoft.API.Win32;
 using Microsoft.Win32;
 using Szotar.WindowsForms;
 using UiCommon.src;
@@ -633,7 +623,7 @@ namespace LordaRio.UI
 			{
 				return Win32.CallNextHookEx(IntPtr.Zero, code, wParam, lParam);
 			}
-			if (lParam.ToInt32() > 0 && !MainMenuIsSelected() && !Microsoft.API.Win32.Win32.IsKeyPushedDown(Keys.Menu) && !Microsoft.API.Win32.Win32.IsKeyPushedDown(Keys.ControlKey))
+			if (lParam.ToInt32() > 0 && !MainMenuIsSelected() && !Win32.IsKeyPushedDown(Keys.Menu) && !Win32.IsKeyPushedDown(Keys.ControlKey))
 			{
 				GetCurrentListControl().OnFilterChanged((Keys)wParam.ToInt32());
 			}

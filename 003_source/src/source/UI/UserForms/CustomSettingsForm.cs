@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using Logger = LordaRio.ServiceClasses.Logger;
 using AsyncClient.DataTypes.Full;
-using AsyncClient.DataTypes.Objects.Base;
 using LordaRio.UI.Controls;
 using System.Drawing;
 using LordaRio.UI.Common;

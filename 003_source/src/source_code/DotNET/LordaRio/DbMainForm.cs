@@ -2,29 +2,22 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using LordaRio.Controller.FtpDownload;
-using LordaRio.EseLoad;
 using LordaRio.ServiceClasses;
 using LordaRio.UI;
 using LordaRio.UI.Common;
 using LordaRio.UI.Controls;
 using LordaRio.UI.UserControls;
-using LordaRio.UI.Windows;
-using LordaRio.Update;
 using Microsoft.API;
-using Microsoft.Security.Application;
 using Microsoft.Win32;
 using UiCommon.src;
 using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Full;
-using AsyncClient.DataTypes.Xml;
 using System.Diagnostics;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Windows.Forms.Design;
 using System.Xml;
-using LordaRio.UI.Forms;
-using eswrapper;
+using Control = System.Windows.Forms.Control;
 
 namespace LordaRio.UI
 {
@@ -582,7 +575,7 @@ namespace LordaRio.UI
                 foreach (XmlNode node in parentNode.ChildNodes)
                 {
                     var type = InjectionTypes.eSeminar;
-                    if (!XmlManager.GetConnectionType(node.Name, out type))
+                    if (!XmlManager.GetConnectionType(node.Name, ref type))
                         continue;
 
                     if (node.ChildNodes.Count == 0 || node.Attributes.Count != 1 || node.Attributes[0].Name != "ID" ||

@@ -2,15 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using AsyncClient.DataTypes.Objects.Files;
 using LordaRio.UI.Common;
-using LordaRio.UI.Enums;
-using UDM.BasicLib.Interface;
 using LordaRio.UI.UserControls;
 using Logger = LordaRio.ServiceClasses.Logger;
 using AsyncClient.DataTypes.Full;
 using LordaRio.UI;
-using LordaRio.UI.Interfaces;
 using AsyncClient.DataTypes.Enums;
 using LordaRio.UI.Controls;
 

@@ -586,7 +586,7 @@ namespace LordaRio.UI.Common
                         }
                     }
 
-                    if (visiblePages.Count >= 1)
+                    if (visiblePages.Count >= 2)
                     {
                         if (Currentpage == visiblePages[visiblePages.Count - 2])
                         {

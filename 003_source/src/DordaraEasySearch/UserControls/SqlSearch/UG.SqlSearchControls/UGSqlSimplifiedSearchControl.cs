@@ -6,6 +6,7 @@ using LordaRio.UI.Common;
 using LordaRio.UI.Controls;
 using AsyncClient.DataTypes.Full;
 using TinyPG.Sql;
+using Control = System.Windows.Forms.Control;
 
 
 namespace LordaRio.UI.UserControls

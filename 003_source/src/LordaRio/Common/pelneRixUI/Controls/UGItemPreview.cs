@@ -18,9 +18,7 @@ using belrara.src.UGNET.UserControls;
 using SourceGrid2;
 using SourceGrid2.Cells.Real;
 using TAFactory.IconPack;
-using IrpUi.Base;
 using LordaRio.Resources;
-using LordaRio.UI.Base;
 using LordaRio.ServiceClasses;
 using LordaRio.UI.Common;
 using LordaRio.UI.Controls;
@@ -32,6 +30,7 @@ using Data=AsyncClient.DataTypes.Full.Data;
 using DevAgeCommon=SourceGrid2.VisualModels.Common;
 using ICell=SourceGrid2.Cells.ICell;
 using ICellVirtual=SourceGrid2.Cells.ICellVirtual;
+using Control = System.Windows.Forms.Control;
 
 namespace LordaRio.UI.UserControls
 {
@@ -45,7 +44,7 @@ namespace LordaRio.UI.UserControls
         private const int IncrementHeightPerTick = 12;
         public const Keys HideFilterPanel = Keys.Escape;
 
-        private IContainer components;
+        private System.ComponentModel.IContainer components;
         private Button bExpand;
         private Panel panel1;
         private Label lTo;
@@ -1970,7 +1969,7 @@ namespace LordaRio.UI.UserControls
             {
                 return 0;
             }
-            return NodeSorter.Compare(x.Name, y.Name);
+            return UGTreeControl.NodeSorter.Compare(x.Name, y.Name);
         }
 
         private void attachmentsGrid_MouseMove(object sender, MouseEventArgs e)

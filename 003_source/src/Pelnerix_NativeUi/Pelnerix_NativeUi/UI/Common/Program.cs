@@ -99,7 +99,7 @@ namespace LordaRio.UI
                 ProductManager.Initialize(exe_name);
 
                 Logger.WriteInfo("CMD=" + Environment.CommandLine, false);
-                ProductManager.WriteTerminationInfo();
+                ProductManager.WriteTerminationInfo(false);
 
                 if (ProductManager.IsDemo || ProductManager.ShowSplashScreen)
                 {
@@ -127,7 +127,7 @@ namespace LordaRio.UI
                     {
                         string productName = ProductManager.ProductName;
                         string message = ProductManager.ReadResource("App/Strings/LicenseManager/NotLicensed");
-                        MessageBox.Show(string.Format(message, productName), Common.CompanyName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        MessageBox.Show(string.Format(message, productName), Resources.Common.CompanyName, MessageBoxButtons.OK, MessageBoxIcon.Error);
 
                         Logger.FlushXml();
                         result = 0;
@@ -229,7 +229,7 @@ namespace LordaRio.UI
                 }
                 catch (UnauthorizedAccessException)
                 {
-                    MessageBox.Show(Errors.LimitedRightsError, Common.CompanyName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show(Errors.LimitedRightsError, Resources.Common.CompanyName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     result = 0;
                     return null;
                 }
@@ -250,7 +250,7 @@ namespace LordaRio.UI
                     }
                     catch (UnauthorizedAccessException)
                     {
-                        MessageBox.Show(Errors.LimitedRightsError, Common.CompanyName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        MessageBox.Show(Errors.LimitedRightsError, Resources.Common.CompanyName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                         result = 0;
                         return null;
                     }
@@ -425,7 +425,7 @@ namespace LordaRio.UI
                         if (args.Length > 0 && recoverer.KeyError)
                         {
                             string error = ProductManager.ReadResource("App/Strings/CommandLine/Errors/KeyError");
-                            MessageBox.Show(error, Common.CompanyName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            MessageBox.Show(error, Resources.Common.CompanyName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             Process.Start(Application.ExecutablePath);
                             return;
                         }
@@ -437,7 +437,7 @@ namespace LordaRio.UI
                             ShowAbnormalTerminationDialog(UGStartup.RunMode);
                         }
 
-						ProductManager.WriteTerminationInfo();
+						ProductManager.WriteTerminationInfo(false);
                         ProductManager.LogLicenseInfo(recoverer.KeyWorker);
 
 
@@ -478,7 +478,7 @@ namespace LordaRio.UI
                                 catch (UnauthorizedAccessException)
                                 {
                                     string errorMessage = Errors.LimitedRightsError;
-                                    MessageBox.Show(errorMessage, Common.CompanyName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                    MessageBox.Show(errorMessage, Resources.Common.CompanyName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                                     return;
                                 }
                                 if (!wizardForm.IsDisposed)
@@ -753,7 +753,7 @@ namespace LordaRio.UI
                     string message = ex.Message;
                     if (ex.InnerException != null && ex is TypeInitializationException && ex.InnerException is FileNotFoundException)
                         message = ex.InnerException.Message;
-                    string caption = Common.CompanyName;
+                    string caption = Resources.Common.CompanyName;
                     if (caption == "[NORESOURCE]")
                         caption = "Error";
                     MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -778,7 +778,7 @@ namespace LordaRio.UI
             var wb = new WebBrowser();
             if (wb.Version.Major < 6)
             {
-                ORMessageBox.Execute(Common.CompanyName, Errors.OldIeMessage, "http://www.microsoft.com/download/", SystemIcons.Warning);
+                ORMessageBox.Execute(Resources.Common.CompanyName, Errors.OldIeMessage, "http://www.microsoft.com/download/", SystemIcons.Warning);
                 Application.Exit();
 
                 return false;
@@ -806,7 +806,7 @@ namespace LordaRio.UI
                 {
                     if (MessageBox.Show(
                         Messages.AbnormalTerminationMessage,
-                        Common.CompanyName,
+                        Resources.Common.CompanyName,
                         MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                     {
                         Process.Start(SupportForumUrl);

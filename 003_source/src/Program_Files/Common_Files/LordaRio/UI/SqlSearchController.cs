@@ -12,7 +12,6 @@ using System.Text.RegularExpressions;
 using LordaRio.UI.UserForms;
 using TinyPG.Controls;
 using AsyncClient.DataTypes.Full;
-using AsyncClient.DataTypes.Simplest;
 
 using ParseTree = TinyPG.Sql.ParseTree;
 using ParseNode = TinyPG.Sql.ParseNode;
@@ -481,6 +480,7 @@ namespace LordaRio.UI
 
                     parenthesesExprNodes = GetParenthesesExprNodes(tree.Nodes[0]);
                 }
+                else break;
             }
 
             string replacedQuery = tree.Nodes[0].ToString();
@@ -1139,7 +1139,7 @@ namespace LordaRio.UI
         /// <returns></returns>
         public static bool FieldIsValid(KeyField field, string value)
         {
-            var key1 = new KeyValuePair<string, string>(field.Id, value);
+            var key1 = new KeyValuePair<string, string>(field.Id + "|" + field.Type + "|" + field.RegExp, value);
             if (FieldsValidStates.ContainsKey(key1))
                 return FieldsValidStates[key1];
 
@@ -1166,7 +1166,7 @@ namespace LordaRio.UI
 
                 while (enumerator.MoveNext())
                 {
-                    if (enumerator.Current.Key.Equals(field.Id))
+                    if (enumerator.Current.Key.Equals(key1.Key))
                         keys.Add(new KeyValuePair<string, string>(enumerator.Current.Key, enumerator.Current.Value));
                 }
 

@@ -681,7 +681,7 @@ namespace LordaRio.UI.Controls
                         }
                         else
                         {
-                            nodes.Sort(new NodeSorter<UGTreeNode>());
+                            nodes.Sort(new NodeSorter());
                             parent.Nodes.AddRange(nodes.ToArray());
                         }
                         if (parent != null && parent.Nodes.Count - FakeNodesCount(parent) == parent.TotalNodesCount && !process)
@@ -2353,6 +2353,69 @@ namespace LordaRio.UI.Controls
                 del();
             }
             return newNode;
+        }
+
+        /// <summary>
+        /// The server nodes of the tree.
+        /// </summary>
+        public IEnumerable<UGTreeNode> ServersList
+        {
+            get
+            {
+                foreach (var id in ServersIdList)
+                {
+                    var node = FindNode(id);
+                    if (node != null)
+                    {
+                        yield return node;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The node of the given type and id: among all nodes, or among the top nodes only.
+        /// </summary>
+        public UGTreeNode FindTypedNode(ObjectType type, BaseId id, bool recursive)
+        {
+            IEnumerable nodes = recursive ? (IEnumerable)NodeCache : Nodes;
+            foreach (UGTreeNode node in nodes)
+            {
+                if (node.NodeInfo.Description.obj_id.Type == (uint)type && node.EqualsId(id))
+                {
+                    return node;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Puts the node an injection (or a search) created under its parent in this tree, or at the top when it has
+        /// none; the node of that id already in the tree is returned as it is.
+        /// </summary>
+        public UGTreeNode AddExchangeMailboxTreeNode(InjectionNodeStruct ins)
+        {
+            var existing = FindNode(ins.CreatedNode.NodeId);
+            if (existing != null)
+            {
+                return existing;
+            }
+            UGTreeNode parent = null;
+            if (ins.SourceNode != null)
+            {
+                parent = FindNode(ins.SourceNode.NodeId);
+                if (parent == null)
+                {
+                    return null;
+                }
+            }
+            var node = ins.CreatedNode.TreeView == null ? ins.CreatedNode : new UGTreeNode(ins.CreatedNode.Text, ins.CreatedNode.NodeInfo);
+            ControlAdd(parent, node, false);
+            if (parent == null && RootNode == null)
+            {
+                RootNode = node;
+            }
+            return node;
         }
 
         public void SortTree()

@@ -9,14 +9,14 @@ using System.Security.Principal;
 using System.Text;
 using System.Windows.Forms;
 using AsyncClient.DataTypes.Full;
-using AsyncClient.Objects.NotExported;
 using LordaRio.ServiceClasses;
 using LordaRio.UI.Common;
 using LordaRio.UI.Controls;
-using LordaRio.UI.SimpleForms;
 using LordaRio.UI.UserControls;
 using LordaRio.UI.UserForms;
 using LordaRio.Resources;
+using Control = System.Windows.Forms.Control;
+using UGStatusBar = LordaRio.Resources.UGStatusBar;
 
 namespace LordaRio.UI
 {
@@ -720,28 +720,22 @@ namespace LordaRio.UI
         #region EventHandlers
 
         public delegate void Initialize(Init init);
-        public delegate void OnNodeGot(Node node, int level);
-        public delegate void OnNodesGot(object[] nodes, int level);
-        public delegate void OnObjectGot(object[] objects);
-        public delegate void OnItemGot(ItemInfo item);
-        public delegate void OnItemPageRead(ItemPage page);
-        public delegate void OnObjectCountGot(int cnt);
-        public delegate void OnProgressChange(ProgressInfo pi);
+        public delegate AsyncClient.QueryState OnNodeGot(NodeInfo node, string toElement);
+        public delegate AsyncClient.QueryState OnNodesGot(List<NodeInfo> nodes, string toElement);
+        public delegate AsyncClient.QueryState OnObjectGot(ObjId obj);
+        public delegate AsyncClient.QueryState OnItemGot(ItemInfo item, string toElement);
+        public delegate AsyncClient.QueryState OnItemPageRead(ItemPage page, string toElement);
+        public delegate AsyncClient.QueryState OnObjectCountGot(ObjId obj, int count, string toElement);
+        public delegate void OnProgressChange(Progress pi);
 
-        public delegate void OnCorruptionChange(Report report);
-        public delegate void OnNotifyGot(Notification notif);
-        public delegate void OnShowForm(Types.UgForms type);
-        public delegate void EmptyDel();
-        public delegate void CancelFinishDelegate(bool isCancelled, System.Exception exception);
-        public delegate void OnAfterGetHierarchy();
+        public delegate void OnCorruptionChange(Corruption report);
+        public delegate void OnShowForm(UserForm form);
+        public delegate AsyncClient.QueryState EmptyDel();
+        public delegate void CancelFinishDelegate(bool stopParse, bool stopRecover);
+        public delegate AsyncClient.QueryState OnAfterGetHierarchy(ObjId obj, string fullPath, List<NodeInfo> nodes);
 
         #region QSF
 
-        private delegate void OnSearchStartDelegate(SearchStart searchStart);
-        private delegate void OnRealtimeIndexEndedDelegate(RealtimeIndexEnded realtimeIndexEnded);
-        private delegate void OnGotParamsDelegate(KeyValuePair[] keyValuePairs);
-        private delegate void OnGotInjectionDataDelegate();
-        private delegate void OnGotCreationScriptDelegate();
 
         #endregion
 
@@ -770,17 +764,14 @@ namespace LordaRio.UI
 
         #region Nested type: OnFilteredWordsGot
 
-        private delegate void OnFilteredWordsGot(string[] words, FilterArrows arrows);
         #endregion
 
         #region Nested type: OnHighlightedWordsGot
 
-        private delegate void OnHighlightedWordsGot(string[] words);
         #endregion
 
         #region Nested type: OnPreviewGot
 
-        private delegate void OnPreviewGot(ObjId id, string preview);
         #endregion
 
         #endregion
@@ -852,7 +843,7 @@ namespace LordaRio.UI
             return string.Empty;
         }
 
-        public void Notify(UGCommand command, object obj, string toElement = "")
+        public void Notify(UGCommand command, object obj = null, string toElement = "")
         {
             for (int i = 0; i < Controls.Count; i++)
             {
@@ -863,7 +854,7 @@ namespace LordaRio.UI
             }
         }
 
-        public object Request(UGCommand command, object obj, string toElement = "")
+        public object Request(UGCommand command, object obj = null, string toElement = "")
         {
             for (int i = 0; i < Controls.Count; i++)
             {

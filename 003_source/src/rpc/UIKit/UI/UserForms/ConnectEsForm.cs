@@ -255,7 +255,7 @@ namespace LordaRio.UI.UserForms
 				{
 					if (ci.FromOriginal)
 					{
-						DialogResult = DialogResult.OK;
+						Invoke((MethodInvoker)(() => DialogResult = DialogResult.OK));
 					}
 					else
 					{

@@ -6,7 +6,7 @@ using LordaRio.UI.Controls;
 using LordaRio.UI.Common;
 using AsyncClient.DataTypes.Full;
 using LordaRio.ServiceClasses;
-using AsyncClient.DataTypes.Simplest;
+using Control = System.Windows.Forms.Control;
 
 namespace LordaRio.UI.UserControls
 {

@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Runtime.InteropServices;
 using LordaRio.UI.Common;
 using Microsoft.API;
-using Microsoft.API.Win32;
 using Microsoft.Win32.SafeHandles;
 
 

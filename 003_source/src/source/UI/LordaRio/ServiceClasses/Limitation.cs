@@ -5,7 +5,6 @@ using System.IO;
 using ORDllWrapper;
 using Microsoft.API;
 using System.Runtime.InteropServices;
-using Microsoft.API.Win32;
 
 
 namespace LordaRio.ServiceClasses

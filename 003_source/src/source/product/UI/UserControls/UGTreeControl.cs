@@ -3,15 +3,11 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading;
 using System.Windows.Forms;
-using LordaRio.Proxies;
 using LordaRio.Resources;
 using LordaRio.ServiceClasses;
 using LordaRio.UI.Controls;
-using LordaRio.UI.Dialogs;
-using LordaRio.UI.Utils;
 using AsyncClient.DataTypes.Enums;
 using injector.eswrapper;
-using Watermark;
 using AsyncClient.DataTypes.Full;
 using ItemInfo=AsyncClient.DataTypes.Full.ItemInfo;
 using injector;  
@@ -448,7 +444,7 @@ namespace LordaRio.UI.UserControls
 						break;
 
 					case UGCommand.AddSearchRoot:
-						EmptyDel addSearchRootCB = null;
+						MethodInvoker addSearchRootCB = null;
 						var notifyArgs = (NotifyArgs)obj;
 						if (notifyArgs.WorkspaceId != WorkspaceId)
 							return;
@@ -460,7 +456,7 @@ namespace LordaRio.UI.UserControls
 							{
 								var searchRootNode = NodeTree.FindNode(node1.NodeId);
 								if (searchRootNode == null)
-									searchRootNode = NodeTree.AddExchangeMailboxTreeNode(null);
+									searchRootNode = NodeTree.AddExchangeMailboxTreeNode(new InjectionNodeStruct { CreatedNode = new LordaRio.UI.Controls.UGTreeNode(node1.Text, new NodeInfo(node1.NodeInfo)) });
 
 								if (!node1.GuidXml.IsNullOrEmptyOrZero())
 									searchRootNode.GuidXml = node1.GuidXml;
@@ -639,7 +635,8 @@ namespace LordaRio.UI.UserControls
 						RenameFolderStruct rfs = (RenameFolderStruct)obj;
 						MethodInvoker renameFolderDelegate = delegate()
 						{
-							rfs.Node.Text = rfs.NewCaattion;
+							var renamedNode = NodeTree.FindNode(rfs.NodeInfo.Description.obj_id);
+							if (renamedNode != null) renamedNode.Text = rfs.Name;
 						};
 						this.InvokeIfRequired(renameFolderDelegate);
 						break;
@@ -648,9 +645,10 @@ namespace LordaRio.UI.UserControls
 						RemoveItemStruct ris = (RemoveItemStruct)obj;
 						MethodInvoker removeItemsDelegate = delegate()
 						{
-							if (ris.Node.Nodes.Contains(ris.N))
-								ris.Node.Nodes.Remove(ris.N);
-							ris.Node.TotalItemsCount -= 1;
+							var itemNode = NodeTree.FindNode(ris.NodeId);
+							if (itemNode == null) return;
+							itemNode.NodeInfo.Items.Remove(ris.ItemId);
+							itemNode.TotalItemsCount -= 1;
 						};
 						this.InvokeIfRequired(removeItemsDelegate);
 						break;
@@ -672,7 +670,7 @@ namespace LordaRio.UI.UserControls
 						var nodeToRemove1 = (UGTreeNode) obj;
 						MethodInvoker removeExportedNodeDelegate1 = delegate()
 						{
-							nodeToRemove1.UnexportNode(NodeTree.UnexportedNodes);
+							NodeTree.UnselectExportedNode(nodeToRemove1);
 						};
 						this.InvokeIfRequired(removeExportedNodeDelegate1);
 						break;
@@ -858,7 +856,7 @@ namespace LordaRio.UI.UserControls
 							                        			return;
 							                        		}
 
-							                        		SetSelectedNodes(NodeTree.RootNode, true, false);
+							                        		SetSelectedNodes(NodeTree.RootNode);
 
 							                        		// рекурсивное выполнение следующих действий
 

@@ -4,15 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using AsyncClient.DataTypes.Full;
 using Microsoft.API;
-using Microsoft.Exchange.EsDbUtil;
-using Microsoft.Exchange.EsDbUtil.Edb;
-using LordaRio.Common.Exceptions;
-using LordaRio.Common.Helpers;
-using LordaRio.Common.Settings.Path;
-using LordaRio.Properties;
 using LordaRio.ServiceClasses;
-using LordaRio.ServiceClasses.Interfaces;
-using LordaRio.Sr.Interface.Data;
 using LordaRio.UI.Controls;
 using Logger = LordaRio.ServiceClasses.Logger;
 

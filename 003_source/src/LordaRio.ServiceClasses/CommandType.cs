@@ -1,0 +1,13 @@
+namespace LordaRio.ServiceClasses
+{
+    /// <summary>
+    /// What a command line path names.
+    /// </summary>
+    public enum CommandType
+    {
+        File,
+        Dir,
+        Mask,
+        List
+    }
+}

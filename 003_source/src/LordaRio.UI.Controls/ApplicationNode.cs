@@ -1,0 +1,20 @@
+namespace LordaRio.UI.Controls
+{
+    /// <summary>
+    /// The top node of a live-server tree, over its server nodes.
+    /// </summary>
+    public class ApplicationNode
+    {
+        private ApplicationNode(UGTreeNode node)
+        {
+            Node = node;
+        }
+
+        public UGTreeNode Node { get; private set; }
+
+        public static explicit operator ApplicationNode(UGTreeNode node)
+        {
+            return node == null ? null : new ApplicationNode(node);
+        }
+    }
+}

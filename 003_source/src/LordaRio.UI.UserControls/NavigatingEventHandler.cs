@@ -1,0 +1,4 @@
+namespace LordaRio.UI.UserControls
+{
+    public delegate void NavigatingEventHandler(object sender, NavigatingEventArgs e);
+}

@@ -1,0 +1,6 @@
+namespace LordaRio.UI
+{
+    public partial class UGController : AsyncClient.IClientHost
+    {
+    }
+}

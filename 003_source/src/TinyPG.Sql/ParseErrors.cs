@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace TinyPG.Sql
+{
+    public class ParseErrors : List<ParseError>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace TinyPG.Sql
+{
+    public class ParseTree : ParseNode
+    {
+        public ParseErrors Errors = new ParseErrors();
+
+        public ParseTree() : base(new Token(), "ParseTree")
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace TinyPG.Sql
+{
+    public class Token
+    {
+        public TokenType Type;
+        public string Text;
+    }
+}

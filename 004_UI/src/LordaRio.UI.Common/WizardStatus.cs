@@ -1,0 +1,11 @@
+namespace LordaRio.UI.Common
+{
+    public enum WizardStatus
+    {
+        Ready,
+        Running,
+        Executing,
+        Disabled,
+        Success
+    }
+}
