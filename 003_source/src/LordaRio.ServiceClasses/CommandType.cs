@@ -5,7 +5,7 @@ namespace LordaRio.ServiceClasses
     /// </summary>
     public enum CommandType
     {
-        File,
+        File = 1,
         Dir,
         Mask,
         List

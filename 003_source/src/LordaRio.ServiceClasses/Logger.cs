@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security;
 using System.Text;
+using System.Xml;
 
 namespace LordaRio.ServiceClasses
 {
@@ -47,7 +49,7 @@ namespace LordaRio.ServiceClasses
         public static void Log(LogType type, string text, bool flush = false)
         {
             string entry = string.Format("<Entry time=\"{0:yyyy-MM-ddTHH:mm:ss.fff}\" product=\"{1}\" type=\"{2}\">{3}</Entry>\n",
-                                         DateTime.Now, SecurityElement.Escape(_product), GetEntryType(type), SecurityElement.Escape(text ?? ""));
+                                         DateTime.Now, SecurityElement.Escape(_product), GetEntryType(type), ToXmlText(text));
             if (type == LogType.FileAndConsole || type == LogType.FileAndConsoleWithTrace || type == LogType.CONSOLE)
             {
                 Console.WriteLine(text);
@@ -201,6 +203,14 @@ namespace LordaRio.ServiceClasses
 
                 File.WriteAllText(LogFile, "<" + RootTag + ">\n</" + RootTag + ">\n");
             }
+        }
+
+        /// <summary>
+        /// The text escaped for the XML log, without the characters XML cannot hold (such as NUL).
+        /// </summary>
+        private static string ToXmlText(string text)
+        {
+            return SecurityElement.Escape(new string((text ?? "").Where(c => XmlConvert.IsXmlChar(c) || char.IsSurrogate(c)).ToArray()));
         }
 
         private static string GetEntryType(LogType type)

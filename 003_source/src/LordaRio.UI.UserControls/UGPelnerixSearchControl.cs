@@ -960,8 +960,8 @@ namespace LordaRio.UI.UserControls
         {
             switch (field)
             {
-                case SearchField.HasWords: return "HasWords";
-                case SearchField.DoesntHaveWords: return "NoWords";
+                case SearchField.HasWords: return "HaveWords";
+                case SearchField.DoesntHaveWords: return "DoesntHaveWords";
                 case SearchField.From: return "From";
                 case SearchField.To: return "To";
                 case SearchField.Subject: return "Subject";

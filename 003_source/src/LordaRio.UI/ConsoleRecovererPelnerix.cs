@@ -1118,7 +1118,7 @@ namespace LordaRio.UI
             parametrs = parametrs.TrimStart(' ');
             while (true)
             {
-                int argumentPosition = parametrs.IndexOf("/");
+                int argumentPosition = IndexOfSwitch(parametrs);
                 if (argumentPosition != -1)
                 {
                     if (parametrs.Substring(argumentPosition).ToLower().StartsWith(QueryParam) && !queryParametrIsSet)
@@ -1137,7 +1137,7 @@ namespace LordaRio.UI
                 }
                 if (argumentPosition == 0)
                 {
-                    argumentPosition = parametrs.Substring(1).IndexOf("/");
+                    argumentPosition = IndexOfSwitch(parametrs.Substring(1));
                     if (argumentPosition != -1)
                     {
                         argumentPosition++;
@@ -1153,6 +1153,17 @@ namespace LordaRio.UI
                 parametrs = parametrs.Substring(argumentPosition);
             }
             return argsList.ToArray();
+        }
+
+        // a switch starts the string or follows a blank; a '/' inside a value (a path) does not start one
+        private static int IndexOfSwitch(string parametrs)
+        {
+            int position = parametrs.IndexOf("/");
+            while (position > 0 && parametrs[position - 1] != ' ')
+            {
+                position = parametrs.IndexOf("/", position + 1);
+            }
+            return position;
         }
 
         // format: 'paremetrName1=value1 | paremetrName2=value2'

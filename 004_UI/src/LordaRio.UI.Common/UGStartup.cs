@@ -25,7 +25,7 @@ namespace LordaRio.UI.Common
         public static bool ShowSearchEdbForm;
         public static bool IsDebugMode;
         public static bool FullDebug;
-        public static bool ShowErrorInConsole;
+        public static bool ShowErrorInConsole = Environment.GetCommandLineArgs().Length > 1;
         public static bool KeepConsoleAfterFinish;
         public static bool UseStream;
         public static bool UseStreamFile;

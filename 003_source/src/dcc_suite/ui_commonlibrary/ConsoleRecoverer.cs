@@ -2187,7 +2187,7 @@ namespace LordaRio.UI
             {
                 return 0;
             }
-            int lastSlashPosition = fileMask.LastIndexOf(@"\");
+            int lastSlashPosition = fileMask.LastIndexOf(Path.DirectorySeparatorChar);
             string root = fileMask.Substring(0, lastSlashPosition + 1);
             Log(LogType.FileOnly, "GetCommandType fileRoot = " + root);
             if (!ZlpIOHelper.DirectoryExists(root))
@@ -2312,7 +2312,7 @@ namespace LordaRio.UI
             }
             else
             {
-                if (OutputPath.EndsWith("\\"))
+                if (OutputPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 {
                     return ConsoleResult.Error_FileOutputSFNoFilename;
                 }
@@ -2412,7 +2412,7 @@ namespace LordaRio.UI
                 }
             }
 
-            if (prms.Length == 1 || prms[curParamInd].StartsWith("/"))
+            if (prms.Length == 1 || (prms[curParamInd].StartsWith("/") && prms[curParamInd].Split('=', ':')[0].IndexOf(Path.DirectorySeparatorChar, 1) == -1))
             {
                 if (SourceType != CommandType.List)
                 {
@@ -2724,8 +2724,8 @@ namespace LordaRio.UI
                             ProductManager.ReadResource("App/Strings/CommandLine/Errors/InvalideLogParametr");
 
                     string ss = ZlpPathHelper.GetDirectoryName(Logger.LogFile);
-                    ss = ss.TrimEnd(new[] {'\\'});
-                    ss += @"\";
+                    ss = ss.TrimEnd(new[] {Path.DirectorySeparatorChar});
+                    ss += Path.DirectorySeparatorChar;
 
                     invLogText = string.Format(invLogText, LogParam, ss);
                     Console.WriteLine(invLogText);
@@ -2735,9 +2735,9 @@ namespace LordaRio.UI
             else
             {
                 string logPath = Logger.LogParameterPath;
-                if (!logPath.EndsWith(@"\"))
+                if (!logPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 {
-                    logPath += @"\";
+                    logPath += Path.DirectorySeparatorChar;
                 }
                 _logPath = logPath + ProductManager.InternalProductHandle + "_log.log";
 
@@ -2778,9 +2778,9 @@ namespace LordaRio.UI
                     ProductManager.ReadResource("App/Strings/CommandLine/Errors/InvalideTempParametr");
 
                 string temppath = CreateTempPath(ProductManager.GetTempPath(), ProductManager.ProductHandle);
-                if (!temppath.EndsWith(@"\"))
+                if (!temppath.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 {
-                    temppath += @"\";
+                    temppath += Path.DirectorySeparatorChar;
                 }
 
                 invTmpText = String.Format(invTmpText, TdParam, temppath);
@@ -3816,7 +3816,7 @@ namespace LordaRio.UI
                 CalculateUtcOffset();
                 WriteStartMessages();
 
-                var logPath = ProductManager.GetLogFolder() + "\\log_" + ProductManager.InternalProductHandle + ".log";
+                var logPath = ProductManager.GetLogFolder() + Path.DirectorySeparatorChar + "log_" + ProductManager.InternalProductHandle + ".log";
 
                 Replace = IsReplace;
                 if (SingleFile && ZlpIOHelper.FileExists(OutputPath))
@@ -4119,8 +4119,8 @@ namespace LordaRio.UI
                     fullOutPathReportRecover = !ZlpIOHelper.FileExists(OutputReportPath)
                                                    ? OutputReportPath
                                                    : ZlpPathHelper.GetDirectoryName(OutputReportPath);
-                    fullOutPathReportRecover = fullOutPathReportRecover.TrimEnd(new[] { '\\' });
-                    fullOutPathReportRecover = fullOutPathReportRecover + @"\";
+                    fullOutPathReportRecover = fullOutPathReportRecover.TrimEnd(new[] { Path.DirectorySeparatorChar });
+                    fullOutPathReportRecover = fullOutPathReportRecover + Path.DirectorySeparatorChar;
 
                     var launchRecoPath = fullOutPathReportRecover;
                     if (!ProductManager.RecoveryToSubfolderCmd &&
@@ -4252,7 +4252,7 @@ namespace LordaRio.UI
                 }
                 else
                 {
-                    int end = file.LastIndexOf(@"\");
+                    int end = file.LastIndexOf(Path.DirectorySeparatorChar);
                     string s1 = file.Substring(0, end + 1);
                     s1 = s1.Substring(FileRoot.Length - 1, s1.Length - FileRoot.Length);
                     if (s1 != "")
@@ -4508,7 +4508,7 @@ namespace LordaRio.UI
                     _resultHash.Add(recoverHash);
                 }
 
-                string logFullPath = ProductManager.GetLogFolder() + "\\log_" + ProductManager.InternalProductHandle + ".log";
+                string logFullPath = ProductManager.GetLogFolder() + Path.DirectorySeparatorChar + "log_" + ProductManager.InternalProductHandle + ".log";
                 if (IsLogPathSet)
                 {
                     logFullPath = _logPath;
@@ -4702,7 +4702,7 @@ namespace LordaRio.UI
                 SetConsoleProgressBar,
                 OnConsoleRecoverEnds,
                 OnConsoleWrapperLog,
-                ProductManager.GetLogFolder() + "\\log_" + ProductManager.InternalProductHandle + ".log");
+                ProductManager.GetLogFolder() + Path.DirectorySeparatorChar + "log_" + ProductManager.InternalProductHandle + ".log");
         }
 
         public void HideProcessWindow(Process process, bool hide)
@@ -4787,7 +4787,12 @@ namespace LordaRio.UI
                 SetConsoleProgressBar,
                 OnConsoleRecoverEnds,
                 OnConsoleWrapperLog,
-                ProductManager.GetLogFolder() + "\\log_" + ProductManager.InternalProductHandle + ".log");
+                ProductManager.GetLogFolder() + Path.DirectorySeparatorChar + "log_" + ProductManager.InternalProductHandle + ".log");
+            string dllHelp = "";
+            if (wrapper.GetDllCommandLineHelp(ref dllHelp) >= 0 && !string.IsNullOrEmpty(dllHelp))
+            {
+                help += Environment.NewLine + dllHelp;
+            }
 
             if (UGStartup.KeepConsoleAfterFinish)
             {

@@ -312,7 +312,7 @@ namespace LordaRio.UI
       if (!_controller.StandardExportMode)
         rightPanelDifference = splitPanel.Width;
 
-      int width = splitDBs.Panel1.Width - rightPanelDifference + MainTabControl.Bounds.Width - border.Width - 1;
+      int width = splitDBs.Panel1.Size.Width - rightPanelDifference + MainTabControl.Bounds.Width - border.Width - 1;
       int height = splitDBs.Panel1.Size.Height + MainTabControl.Bounds.Height - border.Height - 1;
 
       MainTabControl.Location = new Point(-border.Left, 0);
@@ -332,7 +332,7 @@ namespace LordaRio.UI
 
       if (destRect.Width > borderDest.Width)
       {
-        int widthDest = splitDBs.Panel2.Width + destRect.Width - borderDest.Width - 2;
+        int widthDest = splitDBs.Panel2.Size.Width + destRect.Width - borderDest.Width - 2;
         int heightDest = splitDBs.Panel2.Size.Height + DestinationTabControl.Bounds.Height - borderDest.Height - 1;
 
         DestinationTabControl.Size = new Size(widthDest, heightDest);

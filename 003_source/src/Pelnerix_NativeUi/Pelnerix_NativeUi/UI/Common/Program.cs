@@ -379,6 +379,7 @@ namespace LordaRio.UI
                     ConsoleRecoverer.InitConsole();
 
                 ret = (errorInParams) ? ConsoleResult.CommandLineParameterInvalid : recoverer.DetectRunParams(ref UGStartup.RunMode);
+                _runResult = (int)ret;
                 switch (ret)
                 {
                     case ConsoleResult.NotSupportedLicense:
@@ -776,7 +777,7 @@ namespace LordaRio.UI
             if (CommonUtils.CheckServerCoreOs())
                 return false;
             var wb = new WebBrowser();
-            if (wb.Version.Major < 6)
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT && wb.Version.Major < 6)
             {
                 ORMessageBox.Execute(Resources.Common.CompanyName, Errors.OldIeMessage, "http://www.microsoft.com/download/", SystemIcons.Warning);
                 Application.Exit();

@@ -89,8 +89,8 @@ namespace LordaRio.UI
 
         private string CreateResultDirName(string fileName, string outDir)
         {
-            if (!outDir.EndsWith(@"\"))
-                outDir += @"\";
+            if (!outDir.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
+                outDir += System.IO.Path.DirectorySeparatorChar;
 
             if (DnTypes != null && DnMask != null && DnMask != "")
             {
@@ -119,8 +119,8 @@ namespace LordaRio.UI
             }
 
             DateTime filenameDate = DateTime.Now;
-            outDir = outDir.TrimEnd(new[] { '\\' });
-            outDir += @"\";
+            outDir = outDir.TrimEnd(new[] { System.IO.Path.DirectorySeparatorChar });
+            outDir += System.IO.Path.DirectorySeparatorChar;
             string path = outDir + string.Format("Recovered {0} {1:d2}-{2}-{3:d2} {4:d2}.{5:d2}.{6:d2}", fileName, filenameDate.Day, _months[filenameDate.Month - 1],
                                                  filenameDate.Year % 2000, filenameDate.Hour, filenameDate.Minute, filenameDate.Second);
             return path;
@@ -224,8 +224,8 @@ namespace LordaRio.UI
             string filemask = "Recovered {0}";
             GetFileMask(filename, ref filemask, ext);
 
-            outDir = outDir.TrimEnd(new[] { '\\' });
-            outDir += @"\";
+            outDir = outDir.TrimEnd(new[] { System.IO.Path.DirectorySeparatorChar });
+            outDir += System.IO.Path.DirectorySeparatorChar;
             string resultPath = outDir + filemask;
             int i = 2;
             bool isExtSet = false;
@@ -270,8 +270,8 @@ namespace LordaRio.UI
                 return SourceTypeFile;
             }
 
-            outDir = outDir.TrimEnd(new[] { '\\' });
-            outDir += @"\";
+            outDir = outDir.TrimEnd(new[] { System.IO.Path.DirectorySeparatorChar });
+            outDir += System.IO.Path.DirectorySeparatorChar;
             FnMask = fnMask;
             FnTypes = fnTypes;
 
@@ -292,12 +292,12 @@ namespace LordaRio.UI
             string resultDir;
             if (string.IsNullOrEmpty(ProductManager.CompanyShortName))
             {    // Company short name not defined -- legacy setup
-                resultDir = ProductManager.AppDataPath.TrimEnd(new[] { '\\' }) + "\\" + product;
+                resultDir = ProductManager.AppDataPath.TrimEnd(new[] { System.IO.Path.DirectorySeparatorChar }) + System.IO.Path.DirectorySeparatorChar + product;
             }
             else
             {
-                logRoot = logRoot.TrimEnd(new[] { '\\' });
-                resultDir = logRoot + "\\" + product;
+                logRoot = logRoot.TrimEnd(new[] { System.IO.Path.DirectorySeparatorChar });
+                resultDir = logRoot + System.IO.Path.DirectorySeparatorChar + product;
             }
             if (!ZlpIOHelper.DirectoryExists(resultDir))
                 ZlpIOHelper.CreateDirectory(resultDir);

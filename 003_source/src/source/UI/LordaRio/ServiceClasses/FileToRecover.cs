@@ -73,7 +73,7 @@ namespace LordaRio.ServiceClasses
                 Date = fileInfo.CreationTime;
                 Size = fileInfo.Length;
                 Type = GetFileType(path);
-                Name = path.Substring(path.LastIndexOf("\\") + 1);
+                Name = path.Substring(path.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
                 string tname = Name;
                 if (Name.LastIndexOf('.') != -1)
                 {
@@ -97,7 +97,7 @@ namespace LordaRio.ServiceClasses
                 Path = path;
                 Date = DateTime.MinValue;
                 Size = Int32.MinValue;
-                Name = path.Substring(path.LastIndexOf("\\") + 1);
+                Name = path.Substring(path.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
 
                 string tname = Name;
                 if (Name.LastIndexOf('.') != -1)
@@ -117,7 +117,7 @@ namespace LordaRio.ServiceClasses
                 Path = path;
                 Date = DateTime.MinValue;
                 Size = Int32.MinValue;
-                Name = path.Substring(path.LastIndexOf("\\") + 1);
+                Name = path.Substring(path.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
 
                 string tname = Name;
                 if (Name.LastIndexOf('.') != -1)

@@ -1,0 +1,1 @@
+/* Stand-in for the separate files of the original installation that Utils.CheckDllDependencies requires: the engine's native helpers (document converters, MHD, dispatcher connector), which the stand-in engine does without, and the managed parts that this build compiles into pelnerix.exe. Nothing is called in them. */
