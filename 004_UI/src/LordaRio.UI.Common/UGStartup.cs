@@ -150,6 +150,7 @@ namespace LordaRio.UI.Common
                 }
             }
             args = rest.ToArray();
+            ShowErrorInConsole = args.Length > 0;
         }
 
         private static List<string> SplitList(string value)

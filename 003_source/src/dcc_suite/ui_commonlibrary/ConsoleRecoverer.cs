@@ -407,9 +407,9 @@ namespace LordaRio.UI
                     return;
                 }
 
-                string reportPath = OutputReportPath.EndsWith("\\")
+                string reportPath = OutputReportPath.EndsWith(Path.DirectorySeparatorChar.ToString())
                                         ? OutputReportPath + ZlpPathHelper.GetFileName(file) + "_report.txt"
-                                        : OutputReportPath + "\\" + ZlpPathHelper.GetFileName(file) + "_report.txt";
+                                        : OutputReportPath + Path.DirectorySeparatorChar + ZlpPathHelper.GetFileName(file) + "_report.txt";
 
                 var report = new StringBuilder();
                 foreach (ReportStruct section in _reportTxt)
@@ -509,9 +509,9 @@ namespace LordaRio.UI
             string reportPath = "";
             try
             {
-                reportPath = OutputReportPath.EndsWith("\\")
+                reportPath = OutputReportPath.EndsWith(Path.DirectorySeparatorChar.ToString())
                                  ? OutputReportPath + ZlpPathHelper.GetFileName(file) + "_report.xml"
-                                 : OutputReportPath + "\\" + ZlpPathHelper.GetFileName(file) + "_report.xml";
+                                 : OutputReportPath + Path.DirectorySeparatorChar + ZlpPathHelper.GetFileName(file) + "_report.xml";
 
                 Stream stream = new FileStream(
                     ZlpIOHelper.CreateFileHandle(reportPath, CreationDisposition.CreateAlways,
@@ -1797,13 +1797,13 @@ namespace LordaRio.UI
             {
                 return;
             }
-            if (OutputReportPath.EndsWith("\\"))
+            if (OutputReportPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
                 ZlpIOHelper.WriteAllText(outPath + htmlFileName, report.OuterHtml);
             }
             else
             {
-                ZlpIOHelper.WriteAllText(outPath + "\\" + htmlFileName, report.OuterHtml);
+                ZlpIOHelper.WriteAllText(outPath + Path.DirectorySeparatorChar + htmlFileName, report.OuterHtml);
             }
         }
 

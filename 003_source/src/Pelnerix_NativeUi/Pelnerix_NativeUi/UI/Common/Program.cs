@@ -775,9 +775,9 @@ namespace LordaRio.UI
         static bool CheckBrowserVersion()
         {
             if (CommonUtils.CheckServerCoreOs())
-                return false;
+                return true;
             var wb = new WebBrowser();
-            if (Environment.OSVersion.Platform == PlatformID.Win32NT && wb.Version.Major < 6)
+            if (wb.Version.Major < 6)
             {
                 ORMessageBox.Execute(Resources.Common.CompanyName, Errors.OldIeMessage, "http://www.microsoft.com/download/", SystemIcons.Warning);
                 Application.Exit();
