@@ -114,9 +114,11 @@ public class BackEndTests : IDisposable
         public QueryState OnGotParams(ParamList paramList) => Record(new object[] { paramList });
         public QueryState OnGotInjectionData(InjectionData injectionInfo) => Record(new object[] { injectionInfo });
         public QueryState OnGotCreationScript(ObjId id, string script) => Record(new object[] { id, script });
+        public QueryState OnGotItemXmlData(ObjId obj, string xml) => Record(new object[] { obj, xml });
         public QueryState OnProgressChanged(Progress data) => Record(new object[] { data });
         public QueryState OnProgressExChanged(ProgressEx data) => Record(new object[] { data });
         public QueryState OnRecoverFinished() => Record(new object[0]);
+        public QueryState OnShowFormGot(UserForm form, bool needShow, System.Drawing.Icon icon) => Record(new object[] { form });
         public void OnCancelFinished(bool stopParse, bool stopRecover) => Record(new object[] { stopParse, stopRecover });
 
         public QueryState OnGotDataItem(ObjId obj, DataInfo data)
@@ -151,7 +153,7 @@ public class BackEndTests : IDisposable
         Assert.Equal("mail.edb", root.Name);
         Assert.Equal(new[] { "Alice Smith", "Bob Jones" }, host.All<List<NodeInfo>>("OnGotNodes").Single().Select(n => n.Name));
         Assert.Equal(new[] { NotifyCode.PARSE_STARTED.ToString(), "OnGotTreeRoot", "OnProgressChanged", "OnGotNodes", "OnGotNode", "OnGotNode", "OnGotRootLayer",
-            NotifyCode.PARSE_ENDED.ToString(), NotifyCode.DB_OPENED.ToString(), NotifyCode.Initialized.ToString() }, host.Names());
+            NotifyCode.PARSE_ENDED.ToString(), NotifyCode.SC_NEED_ENABLE_MENUS.ToString(), NotifyCode.DB_OPENED.ToString(), NotifyCode.Initialized.ToString() }, host.Names());
 
         ObjId alice = Node(host, "Alice Smith");
         client.GetSubLayer(alice);
@@ -182,13 +184,14 @@ public class BackEndTests : IDisposable
         client.GetItems(inbox);
         Assert.Same(inbox, host.Wait("OnReadedItems")[0]);
         var items = host.All<ItemInfo>("OnGotItem");
-        Assert.Equal(new[] { "Quarterly report", "Lunch on Friday?", "Budget approved", "Holiday photos", "Weekly newsletter" }, items.Select(i => i.Data[0].Text));
+        Assert.Equal(new[] { "Quarterly report", "Lunch on Friday?", "Budget approved", "Holiday photos", "Weekly newsletter" }, items.Select(i => i.Data[2].Text));
         ItemInfo first = items[0];
-        Assert.Equal(new[] { "Subject", "From", "Date", "Size" }, first.Data.Select(f => f.Name));
+        Assert.Equal(new[] { "", "From", "Subject", "Date", "Size" }, first.Data.Select(f => f.Name));
+        Assert.True(first.Data[0].HasIcon);
         Assert.Equal("Bob Jones <bob@example.com>", first.Data[1].Text);
-        Assert.True(first.Data[2].HasTime);
-        Assert.Equal(new DateTime(2021, 3, 4, 10, 15, 0), first.Data[2].Time);
-        Assert.True(first.Data[3].Digit > 0);
+        Assert.True(first.Data[3].HasTime);
+        Assert.Equal(new DateTime(2021, 3, 4, 10, 15, 0), first.Data[3].Time);
+        Assert.True(first.Data[4].Digit > 0);
         Assert.True(first.Description.obj_id.Parent == inbox);
 
         var pages = new List<string>();

@@ -226,6 +226,7 @@ public class ConsoleTests : IDisposable
         Assert.Contains("11-0-0-2-0:E-0-0-0\tCalendar\tE-0-0-1-0:1-0-0-0", output);
 
         output = Auto("lm", "/items={3-0-0-2-0:2-0-0-0}", "/r");
+        Assert.Contains("4-0-0-10-1:3-0-0-0\tQuarterly report\n", output);
         Assert.Equal(new[] { "4", "5", "6", "7", "8", "A" }, output.Split('\n').Where(l => l.Contains("-1:")).Select(l => l.Split('-')[0]));
 
         output = Auto("fd", "/items={3-0-0-2-0:2-0-0-0, F-0-0-2-0:E-0-0-0}");

@@ -27,6 +27,8 @@ public sealed class MainWindowHost : IDisposable
         UGController.PelnerixDllName = ProductManager.GetDllName("pelnerix", TestHost.BinDir);
         UGController.OlrDllName = ProductManager.GetDllName("olr", TestHost.BinDir);
         UGController.DrSqlDllName = ProductManager.GetDllName("drsql", TestHost.BinDir);
+        Controller.ReInitClient("pelnerix");
+        Controller.Client.Open(UGController.PelnerixDllName); // the client the licensed ctor makes: the toolbar's features come from it
         Form.Show();
         WaitFor(() => Controller.InitialControlsCount > 0);
     }

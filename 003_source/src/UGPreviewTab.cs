@@ -2023,6 +2023,14 @@ namespace LordaRio.UI.UserControls
                     list.Add(d);
                 }
             }
+
+            foreach (var d in originalViews)
+            {
+                if (d.Type == ViewMode.Hex || d.Type == ViewMode.Image)
+                {
+                    list.Add(d);
+                }
+            }
             list.Reverse();
             return list;
         }
@@ -2303,7 +2311,7 @@ namespace LordaRio.UI.UserControls
                             OpenAttachFile(filePath);
                             return;
                         }
-                        string dirPath = Path.GetFileNameWithoutExtension(fileName) + string.Format(@" ({0})\", i++);
+                        string dirPath = Path.GetFileNameWithoutExtension(fileName) + string.Format(" ({0})", i++) + Path.DirectorySeparatorChar;
                         if (!Directory.Exists(this._tempPath + dirPath))
                         {
                             Directory.CreateDirectory(this._tempPath + dirPath);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Full;
 
 namespace injector.eswrapper
@@ -12,6 +13,7 @@ namespace injector.eswrapper
 
         public O365Wrapper(List<InitParam> initParams = null) : base(initParams)
         {
+            sourceType = ObjectSourcesTypes.OST_O365;
         }
 
         public override ConnectionNodes Connect(string host, string username, string password, string smtp,

@@ -16,6 +16,18 @@ namespace LordaRio.UI.Controls
         /// </summary>
         public bool SkipColumnWidthChanged { get; set; }
 
+        /// <summary>
+        /// Removes the items and columns; a virtual list has no items of its own to remove (Mono refuses it).
+        /// </summary>
+        public new void Clear()
+        {
+            if (!VirtualMode)
+            {
+                Items.Clear();
+            }
+            Columns.Clear();
+        }
+
         public void InitializeColumnAutoSize(ColumnHeader column, int minWidth)
         {
             _autoSizeColumn = column;

@@ -22,7 +22,6 @@ namespace LordaRio.UI.UserControls
         public SqlField(SqlSearchController.KeyField keyField, bool conditionsVisible)
         {
             KeyField = keyField;
-            Height = 24;
             _check = new CheckBox { Text = keyField.Name, AutoEllipsis = true, Location = new Point(3, 3), Height = 18 };
             _condition = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Visible = conditionsVisible, Width = 60, Top = 1 };
             _condition.Items.AddRange(SqlSearchController.Conditions.ConditionsList.ToArray());
@@ -55,6 +54,7 @@ namespace LordaRio.UI.UserControls
                 };
             }
             Controls.AddRange(new Control[] { _check, _condition, _value });
+            Height = 24;
         }
 
         public int Index { get; set; }

@@ -17,7 +17,6 @@ namespace LordaRio.UI.UserControls
         public SqlSimpleField(SqlSearchController.RefKeyField field)
         {
             Field = field;
-            Height = 24;
             _name = new Label { Text = field.SourceField.Name, AutoEllipsis = true, Location = new Point(3, 5), Height = 16 };
             _value = new TextBox { Top = 1 };
             _value.TextChanged += (s, e) =>
@@ -27,6 +26,7 @@ namespace LordaRio.UI.UserControls
                     ValueChanged(this, e);
             };
             Controls.AddRange(new Control[] { _name, _value });
+            Height = 24;
         }
 
         public SqlSearchController.RefKeyField Field { get; private set; }

@@ -17,7 +17,6 @@ namespace LordaRio.UI.UserControls
         public SqlTableField(SqlTableFieldsPanel.TableId table)
         {
             Table = table;
-            Height = 22;
             _check = new CheckBox { Text = table.Name, AutoEllipsis = true, Location = new Point(3, 2), Height = 18 };
             _check.CheckedChanged += (s, e) =>
             {
@@ -25,6 +24,7 @@ namespace LordaRio.UI.UserControls
                     CheckChanged(this, e);
             };
             Controls.Add(_check);
+            Height = 22;
         }
 
         public SqlTableFieldsPanel.TableId Table { get; private set; }

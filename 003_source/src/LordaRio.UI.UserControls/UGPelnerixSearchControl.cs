@@ -378,11 +378,28 @@ namespace LordaRio.UI.UserControls
                 mPublisher.Notify(UGCommand.UpdateSearchTabFoundCount, count, toTab);
         }
 
+        /// <summary>
+        /// The path of a found item's folder came: it goes into the main tree first, so that the search tabs
+        /// (AfterGetHierarchy → OnSearchItemFound) find the folder there.
+        /// </summary>
+        private QueryState OnHierarchyGot(ObjId obj, string fullPath, List<NodeInfo> nodes)
+        {
+            lock (_sync)
+            {
+                if (!_requestedHierarchies.Remove(obj))
+                    return QueryState.Completed;
+            }
+            foreach (NodeInfo node in nodes)
+                mPublisher.OnGotNodes(new List<NodeInfo> { node });
+            return QueryState.Completed;
+        }
+
         private void CheckSearchCompleted(SearchState state)
         {
             lock (_sync)
             {
                 if (!state.Enumerated || state.Received < state.Props.TotalFound ||
+                    _waitingItems.Exists(i => i.SearchId == state.Props.SearchId) ||
                     state.Props.Status != SearchProperties.SearchStatuses.InProgress)
                     return;
             }
@@ -647,7 +664,10 @@ namespace LordaRio.UI.UserControls
                 {
                     case UGCommand.SetPublisher:
                         if (mPublisher == null)
+                        {
                             mPublisher = (UGController)obj;
+                            mPublisher.AfterGetHierarchy += OnHierarchyGot;
+                        }
                         break;
                     case UGCommand.ShowAdvancedSearch:
                         if (!UGController.IsSqlDllInited)
@@ -736,6 +756,21 @@ namespace LordaRio.UI.UserControls
                     return PreventCloseOnLoseFocus;
                 case UGCommand.GetAdditionalMailboxesState:
                     return IncludeAdditionalMailboxes;
+                case UGCommand.GetAdditionalMailboxes:
+                    {
+                        // the checked mailboxes that the search takes in beside the selected folders
+                        var mailboxes = new List<UGTreeNode>();
+                        var root = mPublisher.Request(UGCommand.GetRootNode, null, ControlOwned.Main.ToString()) as UGTreeNode;
+                        if (IncludeAdditionalMailboxes && root != null)
+                        {
+                            foreach (TreeNode node in root.Nodes)
+                            {
+                                if (node.StateImageIndex == 1)
+                                    mailboxes.Add((UGTreeNode)node);
+                            }
+                        }
+                        return mailboxes;
+                    }
             }
             return null;
         }

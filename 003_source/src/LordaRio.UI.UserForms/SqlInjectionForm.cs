@@ -111,6 +111,15 @@ namespace LordaRio.UI.UserForms
             return objects;
         }
 
+        /// <summary>
+        /// The object's name as the SQL injector takes it, [schema].[name]; names without a schema are in dbo.
+        /// </summary>
+        private static string FullName(UGTreeNode node)
+        {
+            var name = node.NodeInfo.Name;
+            return name.StartsWith("[") ? name : "[dbo].[" + name.Replace("]", "]]") + "]";
+        }
+
         private void btExport_Click(object sender, EventArgs e)
         {
             var database = (DatabaseItem)cmbDatabases.SelectedItem;
@@ -130,8 +139,8 @@ namespace LordaRio.UI.UserForms
                     DestinationNode = database.Node,
                     SchemeOnly = schemeOnly,
                     IsOriginal = original && SqlInjectionController.IsTableOrSearch(node),
-                    OriginalTableName = node.NodeInfo.Name,
-                    ObjectNewName = node.NodeInfo.Name,
+                    OriginalTableName = FullName(node),
+                    ObjectNewName = FullName(node),
                     UnselectSuccessfullyExportedItems = unselect
                 });
             }

@@ -44,6 +44,8 @@ namespace LordaRio.UI
 
         public int TotalInjectItemsCount { get; set; }
 
+        public int InjectedItemsCount { get; set; }
+
         public bool RequestSubLayerCountAfterInjection { get; set; }
 
         public ControlOwned ControlOwned { get; set; }

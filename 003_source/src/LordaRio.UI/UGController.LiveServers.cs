@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
+using AsyncClient;
 using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Full;
 using LordaRio.ServiceClasses;
@@ -15,18 +16,14 @@ namespace LordaRio.UI
 {
     public partial class UGController
     {
-        private bool _esConnected;
-        private bool _o365Connected;
-
         /// <summary>
-        /// The injector that serves objects of a live server: SQL Server objects, else the Exchange mailboxes
-        /// (Microsoft 365 when only Microsoft 365 mailboxes are connected: both give their objects one source type).
+        /// The injector that serves objects of a live server: SQL Server, Microsoft 365 or Exchange objects.
         /// </summary>
         public iInjector GetInjector(ObjectSourcesTypes source)
         {
             if (source == ObjectSourcesTypes.OST_EDB3)
                 return SqlInjector;
-            return _o365Connected && !_esConnected ? O365Injector : EsInjector;
+            return source == ObjectSourcesTypes.OST_O365 ? O365Injector : EsInjector;
         }
 
         public iInjector GetInjector(InjectionTypes type)
@@ -52,7 +49,7 @@ namespace LordaRio.UI
         /// <param name="ci">What the user entered; gets the server and source nodes.</param>
         /// <param name="reconnect">Connect again a source that is connected already.</param>
         /// <returns>True when no new connection is to be registered: the source is connected already, or it is the
-        /// original mailbox of a standard export (not shown in the panel).</returns>
+        /// original mailbox of a standard export (not shown in the panel; it gives the export form its host and credentials).</returns>
         public bool ConnectToServer(ref ConnectInfo ci, bool reconnect)
         {
             if (!reconnect && !ci.FromOriginal && IsSourceConnected(ci))
@@ -60,19 +57,22 @@ namespace LordaRio.UI
 
             var injector = GetInjector(ci);
             var parameters = new ConnectionParameters(ci.Host, ci.Username, ci.Password, ci.SourceName,
-                ci.UseCurrentUserCredential, ci.KeepDomainInUsername || IsO365Host(ci.Host)) { IsOriginal = ci.FromOriginal };
+                ci.UseCurrentUserCredential, ci.KeepDomainInUsername || IsO365Host(ci.Host));
             injector.InitLog(ProductManager.GetLogFolder());
             ConnectionNodes nodes = injector.Connect(parameters);
-            if (injector == _o365Injector)
-                _o365Connected = true;
-            else if (injector == _esInjector)
-                _esConnected = true;
 
             ci.ServerNode = nodes.ServerNode.Description.obj_id;
             if (nodes.RootNodes.Count > 0)
                 ci.MainSourceNode = nodes.RootNodes[0].Description.obj_id;
             if (ci.FromOriginal)
+            {
+                // the host and credentials for the original mailboxes: the export form matches its mailboxes again with them
+                StandartInjectionHost = ci.Host;
+                UGStartup.InjectionUser = ci.UseCurrentUserCredential ? "" : ci.Username;
+                UGStartup.InjectionPassword = ci.UseCurrentUserCredential ? "" : ci.Password;
+                Notify(UGCommand.RequestMailboxes);
                 return true;
+            }
 
             Notify(UGCommand.EnableDestinationTab);
             nodes.ServerNode.Name = Utils.ParseString(nodes.ServerNode.Name, false, false);
@@ -172,6 +172,77 @@ namespace LordaRio.UI
             _refreshMailboxThread = new Thread(RefreshMailbox) { Name = "RefreshMailbox", IsBackground = true };
             _refreshMailboxThread.SetApartmentState(ApartmentState.STA);
             _refreshMailboxThread.Start(mailbox);
+        }
+
+        /// <summary>
+        /// The item XML that GetItemXmlData asked for: a mailbox's GUID for the standard export form or the mismatch check,
+        /// the mailbox GUIDs of the root, or an item for the destination folder of the injection that wants it.
+        /// </summary>
+        public QueryState OnGotItemXmlData(ObjId obj, string xml)
+        {
+            try
+            {
+                UGTreeNode mailbox;
+                lock (RequestMailboxes)
+                {
+                    mailbox = RequestMailboxes.Find(n => n.EqualsId(obj));
+                    RequestMailboxes.Remove(mailbox);
+                }
+                if (mailbox != null)
+                    Notify(UGCommand.AddMailboxInfo, new MailboxXmlStruct { Mailbox = mailbox, XmlText = xml });
+                else if (obj.Id == 1)
+                    ParseMailboxesGuids(xml);
+                else if (WaitGuidMailboxesList.Exists(n => n.EqualsId(obj)))
+                    CheckWaitGuidMailboxes(obj.Id, xml);
+                else
+                    InjectItemXml(obj, xml);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(LogType.Error, "OnGotItemXmlData error: " + ex.Message + "  " + ex.StackTrace);
+            }
+            return QueryState.Continue;
+        }
+
+        private void InjectItemXml(ObjId item, string xml)
+        {
+            UGTreeNode destination = null;
+            InjectionNodeStruct injectionNode = null;
+            var dragAndDrop = false;
+            lock (DaDItems)
+            {
+                var dad = DaDItems.Find(d => d.Items.Contains(item));
+                if (dad != null)
+                {
+                    destination = dad.DaDNode;
+                    dragAndDrop = dad.DragAndDrop;
+                    dad.Items.Remove(item);
+                    if (dad.Items.Count == 0)
+                        DaDItems.Remove(dad);
+                }
+            }
+            if (destination == null)
+            {
+                lock (InjectionNodes)
+                    injectionNode = InjectionNodes.Find(n => !n.InjectionEnd && n.SourceNode.EqualsId(item.Parent));
+                if (injectionNode == null || CancelInjectionFlag)
+                    return;
+                destination = injectionNode.CreatedNode;
+                dragAndDrop = injectionNode.DragAndDrop;
+            }
+            CreateItemIsProcessing = true;
+            if (CreateItemInFolder(destination, xml))
+            {
+                if (!dragAndDrop && UnselectSuccessfullyExportedItems)
+                    UnselectItemsList.Add(item);
+            }
+            else
+                FailedIdList.Add(item);
+            CreateItemIsProcessing = false;
+            if (injectionNode != null && ++injectionNode.InjectedItemsCount >= injectionNode.TotalInjectItemsCount)
+                injectionNode.InjectionEnd = true;
+            ConstructStatus(InjectionControlOwned);
+            CheckInjectionEnd();
         }
 
         #region Connect forms

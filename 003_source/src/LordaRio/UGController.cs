@@ -348,6 +348,7 @@ namespace LordaRio.UI
                 Notify(UGCommand.AddMessage, new NotificationMessage(NotificationMessage.MessageId.AddCantFindLogsMsgToMessageTreeAction, NotificationMessage.MessageTypes.Error, notMsg, "", true, true), "");
                 _showCantFindLogsMsg = false;
             }
+            OnInitFinished();
         }
         #endregion
 

@@ -493,6 +493,8 @@ namespace LordaRio.UI
               mExtendedSearch.Checked = boolExtendedSearchEnabled;
               _controller.ExtendedSearchEnabled = boolExtendedSearchEnabled;
           }
+          else
+              _controller.ExtendedSearchEnabled = mExtendedSearch.Checked;
       }
       else
       {

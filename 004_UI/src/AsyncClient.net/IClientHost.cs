@@ -33,9 +33,11 @@ namespace AsyncClient
         QueryState OnGotParams(ParamList paramList);
         QueryState OnGotInjectionData(InjectionData injectionInfo);
         QueryState OnGotCreationScript(ObjId id, string script);
+        QueryState OnGotItemXmlData(ObjId obj, string xml);
         QueryState OnProgressChanged(Progress data);
         QueryState OnProgressExChanged(ProgressEx data);
         QueryState OnRecoverFinished();
+        QueryState OnShowFormGot(UserForm form, bool needShow, System.Drawing.Icon icon);
         void OnCancelFinished(bool stopParse, bool stopRecover);
     }
 }

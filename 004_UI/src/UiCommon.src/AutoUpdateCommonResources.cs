@@ -59,7 +59,7 @@ namespace UiCommon.src
 
         private static string UpdateFilePath
         {
-            get { return Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), UpdateFileName); }
+            get { return Path.Combine(ProductManager.ProductPath(), UpdateFileName); }
         }
 
         /// <summary>

@@ -222,6 +222,16 @@ db *db_load(const char *path, char **error)
             mailbox = folder = db_add(d, K_MAILBOX, 0, v);
             msg = -1;
         }
+        else if (!sql && !strcmp(l, "guid") && mailbox >= 0)
+        {
+            free(d->o[mailbox].guid);
+            d->o[mailbox].guid = strdup(v);
+        }
+        else if (!sql && !strcmp(l, "version"))
+        {
+            free(d->version);
+            d->version = strdup(v);
+        }
         else if (!sql && !strcmp(l, "folder") && mailbox >= 0)
         {
             folder = add_folder(d, mailbox, v);
@@ -257,7 +267,7 @@ db *db_load(const char *path, char **error)
             a->data = (unsigned char *)read_block(&p, &a->size);
             p--;
             if (!strcmp(l, "attachment64"))
-                a->size = base64_decode((char *)a->data, a->data);
+                a->size = base64_decode((char *)a->data, a->data), a->data[a->size] = 0;
         }
         else if (sql && !strcmp(l, "database"))
         {
@@ -290,7 +300,7 @@ void db_free(db *d)
     for (int i = 0; i < d->n; i++)
     {
         obj *o = &d->o[i];
-        free(o->name), free(o->from), free(o->to), free(o->cc), free(o->date), free(o->body), free(o->html), free(o->hits);
+        free(o->name), free(o->from), free(o->to), free(o->cc), free(o->date), free(o->body), free(o->html), free(o->hits), free(o->guid);
         for (int k = 0; k < o->natt; k++)
             free(o->att[k].name), free(o->att[k].data);
         for (int k = 0; k < o->ncols; k++)
@@ -300,5 +310,5 @@ void db_free(db *d)
                 free(o->vals[k]);
         free(o->att), free(o->cols), free(o->vals);
     }
-    free(d->o), free(d->text), free(d->path), free(d);
+    free(d->o), free(d->text), free(d->path), free(d->version), free(d);
 }

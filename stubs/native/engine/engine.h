@@ -39,6 +39,8 @@ enum kind { K_ROOT, K_MAILBOX, K_FOLDER, K_MESSAGE, K_TABLE, K_SEARCH, K_ROW };
 #define T_SEARCH 0x108
 #define T_ROW 0x201
 
+enum { OPT_ATTACHMENTS = 1, OPT_EXTENDED = 2 };   /* search in attachments' content; extended search: HTML bodies too */
+
 typedef struct
 {
     char *name;
@@ -57,6 +59,7 @@ typedef struct
     int kind, parent;
     char *name;                     /* node name, message subject */
     char *from, *to, *cc, *date, *body, *html;
+    char *guid;                     /* mailbox GUID */
     attach *att;
     int natt;
     column *cols;                   /* table */
@@ -74,7 +77,9 @@ typedef struct
     obj *o;                         /* o[0] is the root; object id = index + 1 */
     int n, cap;
     int sql;                        /* 1: SQL database, 0: mail */
+    char *version;                  /* mail: the Exchange version of the database */
     int skipped;                    /* lines the parser did not understand */
+    int options;                    /* OPT_* set by "option" requests (the init parameters of the open) */
     volatile int cancel;
 } db;
 

@@ -34,7 +34,7 @@ static int is_number_type(const char *type)
     return 0;
 }
 
-/* item <id> <parent> <type> <name> then <t|d|m> <column> <value> per column (text, digit, time) */
+/* item <id> <parent> <type> <name> then <t|d|m|i> <column> <value> per column (text, digit, time, icon) */
 static void item_line(buf *b, db *d, int i, int parent)
 {
     obj *o = &d->o[i];
@@ -42,8 +42,9 @@ static void item_line(buf *b, db *d, int i, int parent)
     buf_field(b, o->name);
     if (o->kind == K_MESSAGE)
     {
-        buf_str(b, "\tt\tSubject"), buf_field(b, o->name);
+        buf_str(b, "\ti\t\t13");   /* the columns as the engine lists them: icon, from, subject, date, size */
         buf_str(b, "\tt\tFrom"), buf_field(b, o->from);
+        buf_str(b, "\tt\tSubject"), buf_field(b, o->name);
         buf_str(b, "\tm\tDate"), buf_field(b, o->date);
         buf_fmt(b, "\td\tSize\t%zu", o->rawlen);
     }
@@ -204,15 +205,15 @@ static void data_views(buf *b, db *d, int i, const char *tempdir)
 enum { P_SUBJECT, P_FROM, P_TO, P_CC, P_BODY, P_ATTACH, P_COUNT };
 static const char *const PARTS[] = { "subject", "from", "to", "cc", "body", "attach" };
 
-static int word_in_part(obj *o, int part, const char *w, int whole)
+static int word_in_part(obj *o, int part, const char *w, int whole, int opts)
 {
     const char *texts[] = { o->name, o->from, o->to, o->cc, o->body, o->html };
     if (part == P_BODY)
-        return (o->body && has_word(o->body, w, whole)) || (o->html && has_word(o->html, w, whole));
+        return (o->body && has_word(o->body, w, whole)) || (opts & OPT_EXTENDED && o->html && has_word(o->html, w, whole));
     if (part == P_ATTACH)
     {
         for (int k = 0; k < o->natt; k++)
-            if (has_word(o->att[k].name, w, whole))
+            if (has_word(o->att[k].name, w, whole) || (opts & OPT_ATTACHMENTS && has_word((char *)o->att[k].data, w, whole)))
                 return 1;
         return 0;
     }
@@ -228,7 +229,7 @@ static int parts_of(const char *field)
 }
 
 /* a word of the field's value found in the message: calls found(part, word) for each hit, returns 1 if every word is somewhere */
-static int words_found(obj *o, const char *field, const char *value, int whole, buf *hits)
+static int words_found(obj *o, const char *field, const char *value, int whole, int opts, buf *hits)
 {
     int parts = parts_of(field), all = 1;
     char *copy = strdup(value);
@@ -236,7 +237,7 @@ static int words_found(obj *o, const char *field, const char *value, int whole, 
     {
         int any = 0;
         for (int p = 0; p < P_COUNT; p++)
-            if (parts & (1 << p) && word_in_part(o, p, w, whole))
+            if (parts & (1 << p) && word_in_part(o, p, w, whole, opts))
             {
                 any = 1;
                 if (hits)
@@ -248,7 +249,7 @@ static int words_found(obj *o, const char *field, const char *value, int whole, 
     return all;
 }
 
-static int matches(obj *o, char **f, int nf, int whole)
+static int matches(obj *o, char **f, int nf, int whole, int opts)
 {
     for (int k = 0; k + 1 < nf; k += 2)
     {
@@ -265,12 +266,12 @@ static int matches(obj *o, char **f, int nf, int whole)
             int none = 1;
             for (char *w = strtok(copy, " "); w; w = strtok(NULL, " "))
                 for (int p = 0; p < P_COUNT; p++)
-                    none &= !word_in_part(o, p, w, whole);
+                    none &= !word_in_part(o, p, w, whole, opts);
             free(copy);
             if (!none)
                 return 0;
         }
-        else if (parts_of(field) && !words_found(o, field, v, whole, NULL))
+        else if (parts_of(field) && !words_found(o, field, v, whole, opts, NULL))
             return 0;
         else if (!strcmp(field, "HasAttach") && strcmp(v, "0") && strcasecmp(v, "false") && !o->natt)
             return 0;
@@ -342,6 +343,111 @@ static void xml_text(buf *b, const char *tag, const char *v)
     buf_fmt(b, "</%s>", tag);
 }
 
+/* "Name <address>" items separated by , or ; as <tag><EmailAddress><Name/><Address/></EmailAddress>...</tag> */
+static void xml_addresses(buf *b, const char *tag, const char *list)
+{
+    if (!list)
+        return;
+    char *copy = strdup(list), *save = NULL;
+    buf_fmt(b, "<%s>", tag);
+    for (char *a = strtok_r(copy, ",;", &save); a; a = strtok_r(NULL, ",;", &save))
+    {
+        while (*a == ' ')
+            a++;
+        char *lt = strchr(a, '<'), *gt = lt ? strchr(lt, '>') : NULL, *addr = a;
+        if (gt)
+            *gt = 0, *lt = 0, addr = lt + 1;
+        for (char *e = a + strlen(a); e > a && e[-1] == ' ';)
+            *--e = 0;
+        buf_str(b, "<EmailAddress>"), xml_text(b, "Name", *a ? a : addr), xml_text(b, "Address", addr), buf_str(b, "</EmailAddress>");
+    }
+    buf_fmt(b, "</%s>", tag);
+    free(copy);
+}
+
+/* the item XML the injector reads (001_eswrapper XmlItemParser): a message as an IPM.Note with its mailbox, path and attachments */
+static void item_xml(buf *b, db *d, int i)
+{
+    obj *o = &d->o[i];
+    int m = o->parent, y, mo, dd, h = 0, mi = 0, s = 0;
+    buf path = { 0 };
+    buf_add(&path, "", 0);
+    for (; d->o[m].kind != K_MAILBOX; m = d->o[m].parent)
+    {
+        char *tail = strdup(path.s);
+        path.len = 0;
+        buf_fmt(&path, "%s%s%s", d->o[m].name, *tail ? "/" : "", tail);
+        free(tail);
+    }
+    buf_str(b, "<Item>");
+    if (d->o[m].guid)
+        xml_text(b, "MailboxGUID", d->o[m].guid);
+    if (d->version)
+        xml_text(b, "DBVersion", d->version);
+    xml_text(b, "ItemPath", path.s);
+    buf_str(b, "<ItemType>Note</ItemType><ItemClassType>IPM.Note</ItemClassType><CommonProps>");
+    xml_text(b, "Subject", o->name);
+    if (o->html || o->body)
+        buf_str(b, "<Body>"), xml_text(b, o->html ? "HtmlBody" : "PlainBody", o->html ? o->html : o->body), buf_str(b, "</Body>");
+    if (o->date && sscanf(o->date, "%d-%d-%d %d:%d:%d", &y, &mo, &dd, &h, &mi, &s) >= 3)
+    {
+        char when[32];
+        snprintf(when, sizeof when, "%02d.%02d.%04d %02d:%02d:%02d", dd, mo, y, h, mi, s);
+        xml_text(b, "DateTimeSent", when), xml_text(b, "DateTimeReceived", when);
+    }
+    if (o->natt)
+        buf_str(b, "<Attachments>");
+    for (int k = 0; k < o->natt; k++)
+    {
+        buf_str(b, "<Attachment>"), xml_text(b, "Name", o->att[k].name);
+        buf_str(b, "<IsInline>0</IsInline><AttachmentType>File</AttachmentType><File><Data>");
+        buf_base64(b, o->att[k].data, o->att[k].size);
+        buf_str(b, "</Data></File></Attachment>");
+    }
+    buf_str(b, o->natt ? "</Attachments></CommonProps><Note>" : "</CommonProps><Note>");
+    xml_addresses(b, "From", o->from), xml_addresses(b, "ToRecipients", o->to), xml_addresses(b, "CcRecipients", o->cc);
+    buf_str(b, "</Note></Item>");
+    free(path.s);
+}
+
+/* xml <id> <parent> <type> <xml>: a message's item XML, each of a folder's messages, a mailbox's GUID and version,
+   or the root's list of mailbox ids and GUIDs */
+static void xml_lines(buf *b, db *d, int i)
+{
+    buf x = { 0 };
+    buf_add(&x, "", 0);
+    if (d->o[i].kind == K_MESSAGE)
+        item_xml(&x, d, i);
+    else if (d->o[i].kind == K_FOLDER)
+    {
+        for (int k = 0, r; (r = item_at(d, i, k)) >= 0; k++)
+            xml_lines(b, d, r);
+        free(x.s);
+        return;
+    }
+    else if (d->o[i].kind == K_MAILBOX)
+    {
+        buf_str(&x, "<Item>");
+        if (d->o[i].guid)
+            xml_text(&x, "MailboxGUID", d->o[i].guid);
+        if (d->version)
+            xml_text(&x, "DBVersion", d->version);
+        buf_str(&x, "</Item>");
+    }
+    else if (d->o[i].kind == K_ROOT)
+        for (int k = 1; k < d->n; k++)
+            if (d->o[k].kind == K_MAILBOX && d->o[k].guid)
+            {
+                buf_fmt(&x, "<Mailbox><MailboxID>%X</MailboxID>", k + 1);
+                xml_text(&x, "MailboxGUID", d->o[k].guid);
+                buf_str(&x, "</Mailbox>");
+            }
+    buf_fmt(b, "xml\t%d\t%d\t%d", i + 1, d->o[i].parent + 1, type_of(&d->o[i]));
+    buf_field(b, x.s);
+    buf_str(b, "\n");
+    free(x.s);
+}
+
 static int column_index(obj *t, const char *name)
 {
     for (int k = 0; k < t->ncols; k++)
@@ -360,8 +466,10 @@ static void keys_xml(buf *b, db *d, int ti)
     {
         column *c = &t->cols[k];
         snprintf(id, sizeof id, "%d", k + 1);
-        buf_str(b, "<Field>"), xml_text(b, "ID", id), xml_text(b, "Name", c->name), xml_text(b, "Type", c->type);
-        xml_text(b, "Validation", is_number_type(c->type) ? "^-?[0-9]+(\\.[0-9]+)?$" : ".*");
+        char type[64];
+        snprintf(type, sizeof type, "%.*s", (int)strcspn(c->type, "("), c->type); /* the type's name, without its size */
+        buf_str(b, "<Field>"), xml_text(b, "ID", id), xml_text(b, "Name", c->name), xml_text(b, "Type", type);
+        xml_text(b, "Validation", is_number_type(c->type) ? "^-?[0-9]+(\\.[0-9]+)?$" : "No");
         buf_fmt(b, "<IsCalculated>0</IsCalculated><IsNull>%d</IsNull></Field>", c->nullable);
     }
     buf_str(b, "</Fields><Keys><Key><ID>1</ID>");
@@ -510,13 +618,15 @@ static void answer(buf *b, db *d, char **a, int n)
             node_line(b, d, chain[k]);
         free(path.s);
     }
+    else if (!strcmp(cmd, "xml") && !d->sql)
+        xml_lines(b, d, i);
     else if (!strcmp(cmd, "data"))
         data_views(b, d, i, n > 2 && a[2] && *a[2] ? a[2] : "/tmp");
     else if (!strcmp(cmd, "highlight") && n > 2 && o->kind == K_MESSAGE)
     {
         for (int k = 3; k + 1 < n; k += 2)
             if (a[k + 1] && strcmp(a[k], "DoesntHaveWords"))
-                words_found(o, a[k], a[k + 1], atoi(a[2]), b);
+                words_found(o, a[k], a[k + 1], atoi(a[2]), d->options, b);
     }
     else if (!strcmp(cmd, "script") && d->sql)
     {
@@ -537,8 +647,14 @@ static int answer_free(buf *b, db *d, char **a, int n, progress_cb cb)
     if (!strcmp(a[0], "search") && d && n > 2)
     {
         for (int i = 0; i < d->n && !d->cancel; i++)
-            if (d->o[i].kind == K_MESSAGE && in_scope(d, i, a[2]) && matches(&d->o[i], a + 3, n - 3, atoi(a[1])))
+            if (d->o[i].kind == K_MESSAGE && in_scope(d, i, a[2]) && matches(&d->o[i], a + 3, n - 3, atoi(a[1]), d->options))
                 buf_fmt(b, "hit\t%d\t%d\n", i + 1, d->o[i].parent + 1);
+        return 1;
+    }
+    if (!strcmp(a[0], "option") && d && n > 2)
+    {
+        int bit = !strcmp(a[1], "search_in_attachments") ? OPT_ATTACHMENTS : !strcmp(a[1], "extended_search") ? OPT_EXTENDED : 0;
+        d->options = a[2] && !strcmp(a[2], "true") ? d->options | bit : d->options & ~bit;
         return 1;
     }
     if (!strcmp(a[0], "param") && d && n > 1)

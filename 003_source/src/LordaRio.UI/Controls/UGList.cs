@@ -1169,7 +1169,7 @@ namespace LordaRio.UI.Controls
                                 }
                             }
 
-                            SubItem.ForeColor = textColor;
+                            if (SubItem.ForeColor != textColor) SubItem.ForeColor = textColor;
 
                             using (StringFormat sf = new StringFormat())
                             {

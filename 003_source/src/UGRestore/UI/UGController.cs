@@ -570,8 +570,7 @@ namespace LordaRio.UI
                         }
                     return 0;
                 });
-            res = MainForm.BeginInvoke(ret);
-            MainForm.EndInvoke(res);
+            MainForm.Invoke(ret);
 
 
             if (form.Controls.Count == 2)

@@ -35,7 +35,7 @@ namespace LordaRio.UI.UserControls
         private const string SaveFileHotkeyText = " (Ctrl+S)";
         private const string SaveToEsHotkeyText = " (Ctrl+E)";
         private const string StandardSaveToEsHotkeyText = " (Ctrl+G)";
-        private const int SaveHotkeyId = 1127;
+        private const int SaveHotkeyId = UGHotKeys.UG_HOTSAVE;
         private const int HotkeyModControl = 1;
         private State _state;
         private bool _mCanRecoverOnParse;
@@ -608,6 +608,10 @@ namespace LordaRio.UI.UserControls
                                                                      cbSearch.Clear();
                                                                  }
                                                                  if (np.Code == NotifyCode.DisconnectFromServerSuccessful)
+                                                                 {
+                                                                     cbSearch.Enable();
+                                                                 }
+                                                                 if (np.Code == NotifyCode.Initialized && !UGController.IsSqlDllInited)
                                                                  {
                                                                      cbSearch.Enable();
                                                                  }
@@ -1345,12 +1349,12 @@ namespace LordaRio.UI.UserControls
                         if (string.IsNullOrEmpty(outputFolder))
                         {
                             UGHotKeys.RegisterHotKey(form.Handle, SaveHotkeyId, HotkeyModControl,
-                                                     (uint)Keys.M);
+                                                     (uint)Keys.S);
                             return true;
                         }
                         _autoSave = true;
                         UGHotKeys.RegisterHotKey(form.Handle, SaveHotkeyId, HotkeyModControl,
-                                                 (uint)Keys.M);
+                                                 (uint)Keys.S);
                     }
                     _outputFolder = outputFolder;
                     ProductManager.LastSaveDirectory = outputFolder;
@@ -1367,17 +1371,17 @@ namespace LordaRio.UI.UserControls
 
                 string[] args = UGStartup.ParseCommandLine(_tHiddenParams.Text);
                 UGStartup.ProcessCommandLine(ref args);
-                mPublisher.Notify(UGCommand.HideCtrl, "PageNavigation", ((int)ControlOwned.Main).ToString());
-                mPublisher.Notify(UGCommand.ClearSearchPanel, null, ((int)ControlOwned.Main).ToString());
+                mPublisher.Notify(UGCommand.HideCtrl, "PageNavigation", ControlOwned.Main.ToString());
+                mPublisher.Notify(UGCommand.ClearSearchPanel, null, ControlOwned.Main.ToString());
 
-                mPublisher.Notify(UGCommand.OpenFile, fileName, ((int)ControlOwned.Main).ToString());
-                mPublisher.Notify(UGCommand.ResetSearchControl, null, ((int)ControlOwned.Main).ToString());
+                mPublisher.Notify(UGCommand.OpenFile, fileName, ControlOwned.Main.ToString());
+                mPublisher.Notify(UGCommand.ResetSearchControl, null, ControlOwned.Main.ToString());
                 mPublisher.UseOpenCache = openFileParams.UseCache;
                 mPublisher.Init(fileName, false, openFileParams.ShowDeletedItemsMode, openFileParams.TimeZone, openFileParams.LogsPath);
-                mPublisher.Notify(UGCommand.EnableTreeCheckBoxes, true, ((int)ControlOwned.Main).ToString());
-                mPublisher.Notify(UGCommand.EnableReloadFile, openFileParams.UseCache, ((int)ControlOwned.Main).ToString());
+                mPublisher.Notify(UGCommand.EnableTreeCheckBoxes, true, ControlOwned.Main.ToString());
+                mPublisher.Notify(UGCommand.EnableReloadFile, openFileParams.UseCache, ControlOwned.Main.ToString());
                 CurrentState = State.ST_PARSING;
-                mPublisher.Notify(UGCommand.SetInitializingStatus, null, ((int)ControlOwned.Main).ToString());
+                mPublisher.Notify(UGCommand.SetInitializingStatus, null, ControlOwned.Main.ToString());
             }
             catch (Exception ex)
             {
@@ -1654,7 +1658,7 @@ namespace LordaRio.UI.UserControls
                         {
                             TreeNodeCollection nodes =
                                 (TreeNodeCollection)
-                                mPublisher.Request(UGCommand.GetNodes, null, ((int)ControlOwned.Main).ToString());
+                                mPublisher.Request(UGCommand.GetNodes, null, ControlOwned.Main.ToString());
                             if (nodes.Count > 0)
                             {
                                 try
@@ -1669,7 +1673,7 @@ namespace LordaRio.UI.UserControls
                             }
                             else
                             {
-                                mPublisher.Notify(UGCommand.SetNeedCancelOpening, null, ((int)ControlOwned.Main).ToString());
+                                mPublisher.Notify(UGCommand.SetNeedCancelOpening, null, ControlOwned.Main.ToString());
                                 _mParsing = false;
                             }  
                         }
@@ -1701,7 +1705,7 @@ namespace LordaRio.UI.UserControls
             rn.Items = new List<ObjId>();
 
             mPublisher.Notify(UGCommand.TreeCheckRoot);
-            mPublisher.Notify(UGCommand.GetCheckedElementsForRecover, rn, ((int)controlOwned).ToString());
+            mPublisher.Notify(UGCommand.GetCheckedElementsForRecover, rn, controlOwned.ToString());
                     
             mPublisher.Notify(UGCommand.ReInitProgress);
             mPublisher.Recover(rn);
@@ -1743,7 +1747,7 @@ namespace LordaRio.UI.UserControls
                     };
                     UGController.SetEncoding(ref rn, mPublisher);
                     var controlOwned = (ControlOwned)mPublisher.Request(UGCommand.GetActivePageControlOwned);
-                    mPublisher.Notify(UGCommand.GetCheckedElementsForRecover, rn, ((int)controlOwned).ToString());
+                    mPublisher.Notify(UGCommand.GetCheckedElementsForRecover, rn, controlOwned.ToString());
 
                     if (_mCanRecoverOnParse && _mParsing)
                     {
@@ -1813,11 +1817,11 @@ namespace LordaRio.UI.UserControls
                 {
                     Log(LogType.ToFile, "Saving cancel.");
                     UGHotKeys.RegisterHotKey(ParentForm.Handle, SaveHotkeyId, HotkeyModControl,
-                                             (uint) Keys.M);
+                                             (uint) Keys.S);
                     return outputFolder;
                 }
                 Log(LogType.ToFile, "Saving to " + outputFolder);
-                UGHotKeys.RegisterHotKey(ParentForm.Handle, SaveHotkeyId, HotkeyModControl, (uint) Keys.M);
+                UGHotKeys.RegisterHotKey(ParentForm.Handle, SaveHotkeyId, HotkeyModControl, (uint) Keys.S);
             }
             return outputFolder;
         }
@@ -2036,7 +2040,7 @@ namespace LordaRio.UI.UserControls
                 }
                 if (IsButtonActive(btSaveToES))
                 {
-                    mPublisher.Notify(UGCommand.ShowTreeDialog, null, ((int)ControlOwned.Destination).ToString());
+                    mPublisher.Notify(UGCommand.ShowTreeDialog, null, ControlOwned.Destination.ToString());
                 }
             } catch(Exception ex)
             {
@@ -2081,7 +2085,7 @@ namespace LordaRio.UI.UserControls
                 if (mPublisher != null)
                 {
                     var root = (UGTreeNode) mPublisher.Request(UGCommand.GetRootNode, null,
-                                                                    ((int) ControlOwned.Destination).ToString());
+                                                                    ControlOwned.Destination.ToString());
                     btSaveToES.Enabled = root != null && btSaveFile.Enabled;
                     vs = new UGVisibilityEventArgs();
                     vs.ItemsActions.Add(UGMenuItems.SaveToEs, btSaveToES.Enabled ? UGMenuItemsActions.Enable : UGMenuItemsActions.Disable);
@@ -2377,7 +2381,7 @@ namespace LordaRio.UI.UserControls
                 string extension = String.IsNullOrEmpty(UGController.OpenedFileExtension)
                                        ? "PST"
                                        : (UGController.OpenedFileExtension.ToUpper() == "OST" ||
-                                          UGController.OpenedFileExtension.ToLower() == "PST")
+                                          UGController.OpenedFileExtension.ToLower() == "pst")
                                              ? UGController.OpenedFileExtension.ToUpper()
                                              : "PST";
                 btSaveFile.Text =

@@ -289,7 +289,7 @@ namespace LordaRio.UI
                 ItemInfo createdItem = null;
                 try
                 {
-                    createdItem = GetInjector(node.NodeInfo.ObjectSource).CreateItemInFolder(node.NodeInfo.Description.obj_id, inXml, false, false);
+                    createdItem = GetInjector(node.NodeInfo.ObjectSource).CreateItemInFolder(node.NodeInfo.Description.obj_id, inXml, false, StandartInjectionFlag);
                 }
                 catch (EswBadDestinationException e)
                 {

@@ -19,6 +19,7 @@ namespace AsyncClient.DataTypes.Enums
         SqlContent,
         SqlSearch,
         OST_EXMAPI,
-        OST_EDB3
+        OST_EDB3,
+        OST_O365
     }
 }

@@ -8,6 +8,7 @@ namespace AsyncClient.DataTypes.Full
     {
         public Field()
         {
+            Text = string.Empty;
             ColumnImageIndex = -1;
             ColumnMask = new List<int>();
         }

@@ -13,7 +13,10 @@ namespace AsyncClient.DataTypes.Full
             InjectionItemsList = new List<ObjId>();
         }
 
-        public NodeInfo(NodeInfo other)
+        /// <summary>
+        /// A copy of a node (a search tab's node): the same object, with items of its own.
+        /// </summary>
+        public NodeInfo(NodeInfo other) : this()
         {
             Name = other.Name;
             Description = other.Description;
@@ -28,9 +31,6 @@ namespace AsyncClient.DataTypes.Full
             SearchNode = other.SearchNode;
             SqlSearchSourceNode = other.SqlSearchSourceNode;
             PreviewText = other.PreviewText;
-            Items = other.Items;
-            UnselectItems = other.UnselectItems;
-            InjectionItemsList = other.InjectionItemsList;
         }
 
         public string Name { get; set; }

@@ -8,56 +8,45 @@ namespace AsyncClient.DataTypes.Full
 
         public ObjectInfo()
         {
-            base_id = new BaseId();
             obj_id = new ObjId();
         }
 
-        /// <summary>
-        /// The object's id; setting it also gives the base id its values.
-        /// </summary>
         public ObjId obj_id
         {
             get { return _objId; }
-            set
-            {
-                _objId = value;
-                if (value != null)
-                {
-                    base_id.Id = value.Id;
-                    base_id.SubId = value.SubId;
-                    base_id.RootId = value.RootId;
-                    base_id.Type = value.Type;
-                }
-            }
+            set { _objId = value; }
         }
 
         /// <summary>
-        /// The base id: the object's own id unless the source sets it apart.
+        /// The base id: a copy of the object's id (what is written into it is not kept).
         /// </summary>
-        public BaseId base_id { get; private set; }
+        public BaseId base_id
+        {
+            get { return new BaseId { Id = obj_id.Id, SubId = obj_id.SubId, RootId = obj_id.RootId, Type = obj_id.Type }; }
+        }
 
         public ulong Id
         {
             get { return obj_id.Id; }
-            set { obj_id.Id = base_id.Id = value; }
+            set { obj_id.Id = value; }
         }
 
         public ulong SubId
         {
             get { return obj_id.SubId; }
-            set { obj_id.SubId = base_id.SubId = value; }
+            set { obj_id.SubId = value; }
         }
 
         public ulong RootId
         {
             get { return obj_id.RootId; }
-            set { obj_id.RootId = base_id.RootId = value; }
+            set { obj_id.RootId = value; }
         }
 
         public uint Type
         {
             get { return obj_id.Type; }
-            set { obj_id.Type = base_id.Type = value; }
+            set { obj_id.Type = value; }
         }
 
         public BaseId Parent

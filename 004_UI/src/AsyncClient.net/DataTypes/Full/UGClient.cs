@@ -208,7 +208,8 @@ namespace AsyncClient.DataTypes.Full
                 Type = uint.Parse(f[3]),
                 IconId = int.Parse(f[4]),
                 ListMode = f[5] == "1" ? ListMode.SqueezList : ListMode.None,
-                ObjectsCount = int.Parse(f[6]),
+                CountType = f[5] == "1" && f[3] != "264" ? SubView.Objects : SubView.None,   // the tree asks a folder or table for its counts
+                ObjectsCount = f[5] == "1" && f[3] != "264" ? -1 : int.Parse(f[6]),
                 ObjectSource = ObjectSourcesTypes.OstMain
             };
             node.Description.obj_id = Id(f[1], f[2], f[3]);
@@ -229,11 +230,18 @@ namespace AsyncClient.DataTypes.Full
                     field.Time = time;
                     field.Type |= (int)FieldType.Time;
                 }
+                if (f[k] == "i")
+                {
+                    field.Icon = int.Parse(field.Text);
+                    field.Text = string.Empty;
+                    field.Type = (int)FieldType.Icon;
+                }
                 if (f[k] == "d" && double.TryParse(field.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out digit))
                 {
                     field.Digit = (int)digit;
                     field.Type |= (int)FieldType.Digit;
                 }
+                field.ColumnMask.Add(field.HasIcon ? (int)FieldType.Icon : field.HasTime ? (int)FieldType.Time : (field.Type & (int)FieldType.Digit) != 0 ? (int)FieldType.Digit : (int)FieldType.Text);
                 item.Data.Add(field);
             }
             return item;
@@ -315,9 +323,15 @@ namespace AsyncClient.DataTypes.Full
                 string error = OpenDatabase(init);
                 if (error != null)
                 {
+                    var form = new UserForm { FormRole = GlobalConstants.ROLE_ERROR };
+                    form.Controls.Add(new Control { Type = ControlType.Label, Text = error });
+                    form.Controls.Add(new Control { Type = ControlType.Button, Text = "OK", DefaultButton = true });
+                    _host.OnShowFormGot(form, false, null);
                     Notify(NotifyCode.OpenFailed, error);
                     return;
                 }
+                foreach (InitParam param in init.InitParams)
+                    Query("option", param.Key, param.Value);
                 Notify(NotifyCode.PARSE_STARTED, init.Fname);
                 NodeInfo root = Nodes("root").First();
                 root.Name = _rootName ?? root.Name;
@@ -326,6 +340,7 @@ namespace AsyncClient.DataTypes.Full
                 SendNodes(Nodes("sublayer", root.Description.Id));
                 _host.OnGotRootLayer();
                 Notify(NotifyCode.PARSE_ENDED);
+                Notify(NotifyCode.SC_NEED_ENABLE_MENUS);
                 Notify(NotifyCode.DB_OPENED);
                 Notify(NotifyCode.Initialized);
             });
@@ -379,8 +394,7 @@ namespace AsyncClient.DataTypes.Full
             return Query("icons").Where(f => f[0] == "icon").Select(f => int.Parse(f[1])).ToList();
         }
 
-        // The stand-in engine has no partitions, keeps no filter, shows no forms and names nothing by language;
-        // the item XML that GetItemXMLData asks for has no receiver in the controller.
+        // The stand-in engine has no partitions, keeps no filter, shows no forms but its open error and names nothing by language.
         public void GetPartitions(ref TableEx table)
         {
             table = new TableEx();
@@ -398,8 +412,16 @@ namespace AsyncClient.DataTypes.Full
         {
         }
 
+        /// <summary>
+        /// The item XML of a message, of each message of a folder, a mailbox's GUID or the root's mailbox GUIDs (for export into Exchange).
+        /// </summary>
         public void GetItemXMLData(ObjId obj)
         {
+            Enqueue(() =>
+            {
+                foreach (string[] f in Query("xml", obj.Id).Where(l => l[0] == "xml"))
+                    _host.OnGotItemXmlData(Id(f[1], f[2], f[3]), f[4]);
+            });
         }
 
         public void GetSubLayer(ObjId obj)

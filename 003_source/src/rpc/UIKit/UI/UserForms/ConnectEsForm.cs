@@ -212,8 +212,9 @@ namespace LordaRio.UI.UserForms
 
 		private void ConnectEsForm_Load(object sender, EventArgs e)
 		{
-			while (splitLabel.Location.X + splitLabel.Size.Width < Size.Width)
+			for (int width = -1; splitLabel.Location.X + splitLabel.Size.Width < Size.Width && splitLabel.Size.Width != width;)
 			{
+				width = splitLabel.Size.Width;
 				splitLabel.Text += " ";
 			}
 		}

@@ -754,6 +754,7 @@ namespace LordaRio.UI.UserControls
                 mPublisher.StartSqlSearch(request);
             }
 
+            UGCommonSearchControl.PreventCloseOnLoseFocus = false;
             if (HideSearchForm != null)
                 HideSearchForm(this, EventArgs.Empty);
             else // search form process

@@ -182,6 +182,7 @@ namespace LordaRio.UI.UserControls
 
 						System.Windows.Forms.MethodInvoker updateCheckedStatusDelegate = delegate()
 						{
+							NodeTree.SetParentState(checkedNode, true);
 						};
 						if (NodeTree.IsDisposed)
 							return;
@@ -279,7 +280,7 @@ namespace LordaRio.UI.UserControls
 						bool enable = (bool)obj;
 						MethodInvoker setEnableCheckBoxDelegate = delegate()
 						{
-							NodeTree.EnableCheckBoxProcessing = enable;
+							NodeTree.EnableCheckboxes(enable);
 						};
 						this.InvokeIfRequired(setEnableCheckBoxDelegate);
 						break;

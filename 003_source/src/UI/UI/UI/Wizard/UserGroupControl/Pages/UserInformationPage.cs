@@ -352,7 +352,9 @@ namespace LordaRio.UI.UserControls
                 }
             }
 
-            if (this.tbPassword.Text != this.tbConfirmPassword.Text)
+            var mismatch = false;
+            this.Invoke(new MethodInvoker(() => mismatch = this.tbPassword.Text != this.tbConfirmPassword.Text));
+            if (mismatch)
             {
                 this.Invoke(new MethodInvoker(() =>
                 {
