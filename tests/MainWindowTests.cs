@@ -339,11 +339,29 @@ public class MainWindowTests
             Assert.True(Menu(host, "mTimeGmt").Checked && Menu(host, "mShowBoth").Checked && Menu(host, "PSTAnsi").Checked);
             Assert.False(Menu(host, "mShowProgressDialog").Checked);
             Assert.Equal(UGController.TimeZones.Gmt, host.Controller.TimeZone);
-            UGList list = OpenInbox(host).ListControl.ItemList;
+            UGWorkspace ws = OpenInbox(host);
+            UGList list = ws.ListControl.ItemList;
+            TreeNode bob = ws.TreeControl.NodeTree.Nodes[0].Nodes[1];
+            bob.Expand();
+            Assert.True(MainWindowHost.WaitFor(() => bob.Nodes.Count == 2 && bob.Nodes.Cast<UGTreeNode>().All(n => n.ItemsCountGot)));
+            Assert.Equal(1, ((UGTreeNode)bob.Nodes[0]).TotalItemsCount); // Calendar: its deleted message
             Assert.Matches(@"^\w+day, 0\d Mar 2021 \d\d:\d\d:00 GMT$", list.Items[0].SubItems[4].Text); // local: "Thursday, 04 March 2021 10:15:00 UTC+00:00"
 
             host.Form.Close(); // DbMainForm.SaveSettings
             Assert.Equal(new[] { "1", "3", "0", "0" }, new[] { "TimeZone", "ShowDeletedItems", "PSTEncodingUnicode", "ShowProgressDialog" }.Select(UserXml));
+        }
+    }
+
+    [Fact]
+    public void TheRecoverySettingsOfAnSqlDatabaseWithDeletedRecordsListThemWhenAsked()
+    {
+        using (var host = new MainWindowHost())
+        {
+            Answer<CustomSettingsForm>(d => { Field<CheckBox>(d, "cbSearchDel").Checked = true; Click(d, "OK"); });
+            Open(host, Data("deleted.mdf", "mainwindow"));
+            var ws = host.Find<UGWorkspace>("workspaceMain");
+            ws.TreeControl.NodeTree.SelectedNode = ws.TreeControl.NodeTree.Nodes[0].Nodes[0];
+            Assert.True(MainWindowHost.WaitFor(() => ws.ListControl.ItemList.VirtualListSize == 3));
         }
     }
 

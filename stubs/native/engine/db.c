@@ -36,6 +36,12 @@ int is_node(const obj *o)
     return o->kind != K_MESSAGE && o->kind != K_ROW;
 }
 
+int shown(db *d, int i)
+{
+    const obj *o = &d->o[i];
+    return is_node(o) || (o->deleted ? (d->options & OPT_DELETED) != 0 : !(d->options & OPT_DELETED_ONLY));
+}
+
 int is_under(db *d, int i, int node)
 {
     for (; i >= 0; i = d->o[i].parent)
@@ -51,7 +57,7 @@ int count_children(db *d, int id, int nodes)
         return d->o[id].nhits;
     int n = 0;
     for (int i = 1; i < d->n; i++)
-        n += d->o[i].parent == id && is_node(&d->o[i]) == nodes && d->o[i].kind != K_SEARCH;
+        n += d->o[i].parent == id && is_node(&d->o[i]) == nodes && d->o[i].kind != K_SEARCH && shown(d, i);
     return n;
 }
 
@@ -60,7 +66,7 @@ int item_at(db *d, int node, int k)
     if (d->o[node].kind == K_SEARCH)
         return k < d->o[node].nhits ? d->o[node].hits[k] : -1;
     for (int i = 1; i < d->n; i++)
-        if (d->o[i].parent == node && !is_node(&d->o[i]) && k-- == 0)
+        if (d->o[i].parent == node && !is_node(&d->o[i]) && shown(d, i) && k-- == 0)
             return i;
     return -1;
 }
@@ -242,6 +248,8 @@ db *db_load(const char *path, char **error)
             msg = db_add(d, K_MESSAGE, folder, NULL);
             d->o[msg].raw = line;
         }
+        else if (msg >= 0 && !strcmp(l, "deleted"))
+            d->o[msg].deleted = 1;
         else if (msg >= 0 && (field = !strcmp(l, "subject") ? &d->o[msg].name : !strcmp(l, "from") ? &d->o[msg].from
                                    : !strcmp(l, "to") ? &d->o[msg].to : !strcmp(l, "cc") ? &d->o[msg].cc
                                    : !strcmp(l, "date") ? &d->o[msg].date : NULL))
@@ -278,9 +286,10 @@ db *db_load(const char *path, char **error)
             table = db_add(d, K_TABLE, 0, v);
         else if (sql && !strcmp(l, "column") && table >= 0)
             add_column(&d->o[table], v);
-        else if (sql && !strcmp(l, "row") && table >= 0)
+        else if (sql && (!strcmp(l, "row") || !strcmp(l, "deleted-row")) && table >= 0)
         {
             add_row(d, table, v);
+            d->o[d->n - 1].deleted = l[0] == 'd';
             d->o[d->n - 1].raw = line;
             d->o[d->n - 1].rawlen = n;
         }

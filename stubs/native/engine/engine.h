@@ -40,6 +40,7 @@ enum kind { K_ROOT, K_MAILBOX, K_FOLDER, K_MESSAGE, K_TABLE, K_SEARCH, K_ROW };
 #define T_ROW 0x201
 
 enum { OPT_ATTACHMENTS = 1, OPT_EXTENDED = 2 };   /* search in attachments' content; extended search: HTML bodies too */
+enum { OPT_DELETED = 4, OPT_DELETED_ONLY = 8 };   /* deleted messages and rows are listed; the live ones are not */
 
 typedef struct
 {
@@ -66,6 +67,7 @@ typedef struct
     int ncols;
     char **vals;                    /* row values, NULL = SQL NULL */
     int *hits, nhits;               /* search node: row ids */
+    int deleted;                    /* a deleted message ("deleted:" line) or row ("deleted-row:") */
     const char *raw;                /* the record in the file, for the hex view */
     size_t rawlen;
 } obj;
@@ -91,6 +93,7 @@ obj *db_get(db *d, uint64_t id);
 int db_add(db *d, int kind, int parent, const char *name);
 int is_node(const obj *o);
 int is_under(db *d, int i, int node);
+int shown(db *d, int i);            /* a node, or an item that the open's options show */
 int count_children(db *d, int id, int nodes);
 int item_at(db *d, int node, int k); /* id of the k-th item of a node, 0 past the end */
 int table_of(db *d, int node);

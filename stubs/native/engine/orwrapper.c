@@ -147,7 +147,7 @@ EXPORT int FileRecover(const uint8_t *name, const WCHAR *outPath, const uint8_t 
         diag("%s", saved);
         int counts[7] = { 0 }, atts = 0;
         for (int i = 1; i < d->n; i++)
-            counts[d->o[i].kind]++, atts += d->o[i].natt;
+            counts[d->o[i].kind] += shown(d, i), atts += d->o[i].natt;
         const char *rating = d->skipped ? "2" : "3";
         if (d->sql)
         {

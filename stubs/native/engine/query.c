@@ -545,7 +545,7 @@ static void sql_search(buf *b, db *d, int table, char **c, int nc)
     int s = db_add(d, K_SEARCH, table, d->o[table].name);
     obj *so = &d->o[s];
     for (int i = 1; i < d->n; i++)
-        if (d->o[i].kind == K_ROW && d->o[i].parent == table && row_matches(&d->o[table], &d->o[i], c, nc))
+        if (d->o[i].kind == K_ROW && d->o[i].parent == table && shown(d, i) && row_matches(&d->o[table], &d->o[i], c, nc))
         {
             so->hits = realloc(so->hits, (so->nhits + 1) * sizeof(int));
             so->hits[so->nhits++] = i;
@@ -647,8 +647,23 @@ static int answer_free(buf *b, db *d, char **a, int n, progress_cb cb)
     if (!strcmp(a[0], "search") && d && n > 2)
     {
         for (int i = 0; i < d->n && !d->cancel; i++)
-            if (d->o[i].kind == K_MESSAGE && in_scope(d, i, a[2]) && matches(&d->o[i], a + 3, n - 3, atoi(a[1]), d->options))
+            if (d->o[i].kind == K_MESSAGE && shown(d, i) && in_scope(d, i, a[2]) && matches(&d->o[i], a + 3, n - 3, atoi(a[1]), d->options))
                 buf_fmt(b, "hit\t%d\t%d\n", i + 1, d->o[i].parent + 1);
+        return 1;
+    }
+    if (!strcmp(a[0], "deleted") && d)
+    {
+        int count = 0;
+        for (int i = 0; i < d->n; i++)
+            count += d->o[i].deleted;
+        buf_fmt(b, "count\t%d\t%d\n", count, d->sql);
+        return 1;
+    }
+    if (!strcmp(a[0], "option") && d && n > 2 && (!strcmp(a[1], "show_deleted") || !strcmp(a[1], "search_deleted")))
+    {
+        /* show_deleted: none, only, both (the Options menu); search_deleted: true, false (the SQL recovery settings) */
+        int on = a[2] && (!strcmp(a[2], "only") || !strcmp(a[2], "both") || !strcmp(a[2], "true"));
+        d->options = (d->options & ~(OPT_DELETED | OPT_DELETED_ONLY)) | (on ? OPT_DELETED : 0) | (a[2] && !strcmp(a[2], "only") ? OPT_DELETED_ONLY : 0);
         return 1;
     }
     if (!strcmp(a[0], "option") && d && n > 2)

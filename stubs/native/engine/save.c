@@ -135,7 +135,7 @@ int db_save(db *d, const char *out, int ansi, const char *items, const char *exc
     int *inc = parse_ids(items, &ninc), *exc = parse_ids(excludes, &nexc);
     char *want = calloc(d->n, 1);
     for (int i = 0; i < d->n; i++)
-        total += want[i] = !is_node(&d->o[i]) && under_any(d, i, inc, ninc) && !under_any(d, i, exc, nexc);
+        total += want[i] = !is_node(&d->o[i]) && shown(d, i) && under_any(d, i, inc, ninc) && !under_any(d, i, exc, nexc);
     buf b = { 0 };
     buf_fmt(&b, d->sql ? "-- saved by the stand-in engine from %s\r\n" : "#standin-mail\n# saved by the stand-in engine from %s\n", d->path);
     for (int t = 0; t < d->n && d->sql; t++)

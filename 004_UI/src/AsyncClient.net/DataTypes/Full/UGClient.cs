@@ -332,6 +332,8 @@ namespace AsyncClient.DataTypes.Full
                 }
                 foreach (InitParam param in init.InitParams)
                     Query("option", param.Key, param.Value);
+                if (Query("deleted").Any(f => f[0] == "count" && f[1] != "0" && f[2] == "1"))
+                    _host.OnShowFormGot(RecoverySettingsForm(), false, null);
                 Notify(NotifyCode.PARSE_STARTED, init.Fname);
                 NodeInfo root = Nodes("root").First();
                 root.Name = _rootName ?? root.Name;
@@ -406,6 +408,25 @@ namespace AsyncClient.DataTypes.Full
 
         public void SendFormCommand(int command, UserForm form)
         {
+            if (form.IdDialog == RecoverySettingsDialog && command == ApplySettings)
+                Query("option", "search_deleted", form.Controls[0].IsCheck ? "true" : "false");
+        }
+
+        private const uint RecoverySettingsDialog = 2;
+        private const int ApplySettings = 1;
+
+        /// <summary>
+        /// The SQL engine's recovery settings, asked at the open of a database that holds deleted records (CustomSettingsForm):
+        /// search deleted records, fix computed columns, backup file, log file, private key, password, Cancel, OK.
+        /// </summary>
+        private static UserForm RecoverySettingsForm()
+        {
+            var form = new UserForm { IdDialog = RecoverySettingsDialog };
+            for (int k = 0; k < 6; k++)
+                form.Controls.Add(new Control { Type = ControlType.Label, Text = string.Empty });
+            form.Controls.Add(new Control { Type = ControlType.Button, Text = "Cancel" });
+            form.Controls.Add(new Control { Type = ControlType.Button, Text = "OK", Cmd = ApplySettings, DefaultButton = true });
+            return form;
         }
 
         public void LanguageChanged(ObjId obj)
