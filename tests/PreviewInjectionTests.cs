@@ -328,6 +328,12 @@ public class PreviewInjectionTests
             Assert.True(MainWindowHost.WaitFor(() => destination.Nodes.Count == 0 || destination.Nodes[0].Nodes.Count == 0));
             saved.DropDownItems[0].PerformClick();
             Assert.True(MainWindowHost.WaitFor(() => destination.Nodes.Count == 1 && destination.Nodes[0].Nodes.Count == 1));
+
+            // opening another mail file asks first whether to leave the Exchange server
+            string question = null;
+            WhenShown<UGYesNoForm>(d => { question = Field<Label>(d, "_simpleLabel").Text; d.Close(); });
+            host.Find<ServiceButtons>("serviceButtons1").OpenFile(Data("mail.edb"), false);
+            Assert.Contains("disconnect from the Exchange server", question);
         }
     }
 

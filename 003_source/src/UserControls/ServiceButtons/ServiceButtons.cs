@@ -1401,8 +1401,8 @@ namespace LordaRio.UI.UserControls
                 if (mPublisher.HasConnectedServers(InjectionTypes.Exchange))
                 {
                     DialogResult exDialogResult = mPublisher.ShowYesNoDialog(
-                        ProductManager.ReadResource("App/Strings/DialogForms/DisconnectConfirmationBodySS"),
-                        ProductManager.ReadResource("App/Strings/DialogForms/DisconnectConfirmationCaptionSS"),
+                        ProductManager.ReadResource("App/Strings/DialogForms/DisconnectConfirmationBodyES"),
+                        ProductManager.ReadResource("App/Strings/DialogForms/DisconnectConfirmationCaptionES"),
                         Images.GetProductIcon(ProductManager.InternalProductHandle, new Size(16, 16)),
                         SystemIcons.Question, null);
                     if (exDialogResult == DialogResult.No)
@@ -1418,8 +1418,8 @@ namespace LordaRio.UI.UserControls
                 if (mPublisher.HasConnectedServers(InjectionTypes.OpenInjection))
                 {
                     DialogResult dialogResult = mPublisher.ShowYesNoDialog(
-                        ProductManager.ReadResource("App/Strings/DialogForms/DisconnectConfirmationBodyES"),
-                        ProductManager.ReadResource("App/Strings/DialogForms/DisconnectConfirmationCaptionES"),
+                        ProductManager.ReadResource("App/Strings/DialogForms/DisconnectConfirmationBodySS"),
+                        ProductManager.ReadResource("App/Strings/DialogForms/DisconnectConfirmationCaptionSS"),
                         Images.GetProductIcon(ProductManager.InternalProductHandle, new Size(16, 16)),
                         SystemIcons.Question, null);
                     if (dialogResult == DialogResult.No)
