@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.DirectoryServices;
 using System.Globalization;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 
 namespace injector.ExchangeWebServices
@@ -58,7 +56,6 @@ namespace injector.ExchangeWebServices
     public class ExchangeServer
     {
         static readonly Dictionary<string, ExchangeServer> servers = new Dictionary<string, ExchangeServer>(StringComparer.OrdinalIgnoreCase);
-        static readonly Dictionary<IPEndPoint, TcpListener> listeners = new Dictionary<IPEndPoint, TcpListener>();
         static readonly MethodInfo memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
 
         public string Host { get; private set; }
@@ -81,19 +78,8 @@ namespace injector.ExchangeWebServices
             lock (servers)
             {
                 servers[host] = server;
-                foreach (IPAddress address in Dns.GetHostAddresses(host))
-                {
-                    IPEndPoint endPoint = new IPEndPoint(address, 443);
-                    if (address.AddressFamily != AddressFamily.InterNetwork || listeners.ContainsKey(endPoint))
-                        continue;
-                    TcpListener listener = new TcpListener(endPoint);
-                    listener.Start();
-                    listeners[endPoint] = listener;
-                    AsyncCallback accept = null;
-                    accept = ar => { try { listener.EndAcceptSocket(ar).Close(); listener.BeginAcceptSocket(accept, null); } catch (Exception) { } };
-                    listener.BeginAcceptSocket(accept, null);
-                }
             }
+            DirectoryStore.Listen(host, 443);
             return server;
         }
 

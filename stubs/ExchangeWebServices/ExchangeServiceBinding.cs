@@ -115,8 +115,7 @@ namespace injector.ExchangeWebServices
                 TaskRecurrenceType taskRecurrence = item is TaskType ? ((TaskType)item).Recurrence : null;
                 if ((recurrence != null && (recurrence.Item == null || recurrence.Item1 == null)) || (taskRecurrence != null && (taskRecurrence.Item == null || taskRecurrence.Item1 == null)))
                     throw Error(ResponseCodeType.ErrorInvalidRecurrence, "The recurrence pattern is invalid.");
-                ItemType saved = server.Save(item, folder);
-                folder.Items.Add(saved);
+                ItemType saved = server.Deliver(folder, item);
                 ItemType created = (ItemType)Activator.CreateInstance(saved.GetType());
                 created.ItemId = ExchangeServer.Clone(saved.ItemId);
                 return new ItemInfoResponseMessageType { Items = new ArrayOfRealItemsType { Items = new[] { created } } };

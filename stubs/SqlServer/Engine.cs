@@ -711,7 +711,7 @@ namespace SqlServerStandIn
             return r;
         }
 
-        Relation TableRelation(Table t, bool withRows = true)
+        Relation TableRelation(Table t)
         {
             var r = new Relation();
             foreach (var c in t.Columns)
@@ -728,25 +728,19 @@ namespace SqlServerStandIn
                 {
                     r.Cols[c.Id - 1].Type = Describe(c.ComputedExpr, new Frame { Items = { new Binding { Alias = t.Name, Rel = r } } }).Type;
                 }
-                if (withRows)
+                r.Rows = stored.Select(row =>
                 {
-                    r.Rows = stored.Select(row =>
+                    var copy = (object[])row.Clone();
+                    var f = new Frame { Items = { new Binding { Alias = t.Name, Rel = r, Row = copy } } };
+                    foreach (var c in computed)
                     {
-                        var copy = (object[])row.Clone();
-                        var f = new Frame { Items = { new Binding { Alias = t.Name, Rel = r, Row = copy } } };
-                        foreach (var c in computed)
-                        {
-                            copy[c.Id - 1] = Eval(c.ComputedExpr, f);
-                        }
-                        return copy;
-                    }).ToList();
-                }
+                        copy[c.Id - 1] = Eval(c.ComputedExpr, f);
+                    }
+                    return copy;
+                }).ToList();
                 return r;
             }
-            if (withRows)
-            {
-                r.Rows = stored.ToList();
-            }
+            r.Rows = stored.ToList();
             return r;
         }
 
@@ -993,8 +987,7 @@ namespace SqlServerStandIn
             }
             if (e is Variable)
             {
-                var name = ((Variable)e).Name;
-                return new Col { Type = name == "@@VERSION" ? SqlType.Create("nvarchar", 300) : SqlType.Create("int") };
+                return new Col { Type = SqlType.Create("int") };
             }
             var call = e as Call;
             if (call == null)
@@ -1021,8 +1014,6 @@ namespace SqlServerStandIn
                 case "IDENT_SEED":
                 case "IDENT_INCR":
                     return new Col { Type = SqlType.Create("numeric", 38, 0) };
-                case "SERVERPROPERTY":
-                    return new Col { Type = SqlType.Create("nvarchar", 128) };
                 case "GETDATE":
                     return new Col { Type = SqlType.Create("datetime") };
                 case "NEWID":
@@ -1052,8 +1043,6 @@ namespace SqlServerStandIn
             {
                 switch (((Variable)e).Name)
                 {
-                    case "@@VERSION":
-                        return "Microsoft SQL Server 2016 (SP1) - 13.0.4001.0 (X64) (stand-in server on Mono)";
                     case "@@TRANCOUNT":
                         return _s.Undo == null ? 0 : 1;
                     default:
@@ -1255,17 +1244,6 @@ namespace SqlServerStandIn
                     return DateTime.Now;
                 case "NEWID":
                     return Guid.NewGuid();
-                case "SERVERPROPERTY":
-                    switch (Convert.ToString(arg(0)).ToLowerInvariant())
-                    {
-                        case "productversion": return "13.0.4001.0";
-                        case "productlevel": return "SP1";
-                        case "edition": return "Developer Edition (64-bit)";
-                        case "collation": return SqlType.CollationName;
-                        case "servername":
-                        case "machinename": return Environment.MachineName;
-                        default: return null;
-                    }
                 default:
                     throw new SqlError(195, 15, string.Format("'{0}' is not a recognized built-in function name.", c.Name));
             }

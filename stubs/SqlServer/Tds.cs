@@ -119,10 +119,9 @@ namespace SqlServerStandIn
         readonly byte[] _b;
         public int Pos;
 
-        public TdsReader(byte[] b, int pos = 0)
+        public TdsReader(byte[] b)
         {
             _b = b;
-            Pos = pos;
         }
 
         public bool More => Pos < _b.Length;
@@ -249,7 +248,7 @@ namespace SqlServerStandIn
             {
                 v |= (long)r.Byte() << (8 * i);
             }
-            return n < 8 && (v & (1L << (8 * n - 1))) != 0 && n > 1 ? v - (1L << (8 * n)) : v;
+            return v;
         }
 
         static long TimeUnits(TimeSpan t, int scale)
@@ -529,11 +528,7 @@ namespace SqlServerStandIn
                     case "datetime2":
                     case "datetimeoffset":
                         int tl = SqlType.TimeLength(t.Scale);
-                        long units = 0;
-                        for (int i = 0; i < tl; i++)
-                        {
-                            units |= (long)vr.Byte() << (8 * i);
-                        }
+                        long units = Le(vr, tl);
                         var value = new DateTime(Le(vr, 3) * TimeSpan.TicksPerDay + units * (long)Math.Pow(10, 7 - t.Scale));
                         return t.Name == "datetime2" ? (object)value : new DateTimeOffset(value, TimeSpan.Zero).ToOffset(TimeSpan.FromMinutes((short)vr.UShort()));
                     default:

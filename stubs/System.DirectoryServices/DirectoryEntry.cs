@@ -2,6 +2,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -10,7 +11,7 @@ namespace System.DirectoryServices
     [Flags]
     public enum AuthenticationTypes { None = 0, Secure = 1 }
 
-    public enum SearchScope { Base, OneLevel, Subtree }
+    public enum SearchScope { Subtree }
 
     public class PropertyValueCollection : CollectionBase
     {
@@ -200,8 +201,6 @@ namespace System.DirectoryServices
 
     public class DirectorySearcher : IDisposable
     {
-        public DirectorySearcher() : this((string)null) { }
-
         public DirectorySearcher(string filter)
         {
             Filter = filter;
@@ -249,16 +248,7 @@ namespace System.DirectoryServices
 
         bool InScope(string dn, string baseDn)
         {
-            bool below = dn.EndsWith("," + baseDn, StringComparison.OrdinalIgnoreCase);
-            switch (SearchScope)
-            {
-                case SearchScope.Base:
-                    return string.Equals(dn, baseDn, StringComparison.OrdinalIgnoreCase);
-                case SearchScope.OneLevel:
-                    return below && dn.Substring(0, dn.Length - baseDn.Length - 1).IndexOf(',') < 0;
-                default:
-                    return below || string.Equals(dn, baseDn, StringComparison.OrdinalIgnoreCase);
-            }
+            return dn.EndsWith("," + baseDn, StringComparison.OrdinalIgnoreCase) || string.Equals(dn, baseDn, StringComparison.OrdinalIgnoreCase);
         }
 
         static bool Matches(DirectoryStore.Entry entry, string filter)
@@ -315,16 +305,8 @@ namespace System.DirectoryServices
         {
             byte[] binary = value as byte[];
             if (binary != null)
-                return binary.Length == wanted.Length && StructuralEqual(binary, wanted);
+                return binary.SequenceEqual(wanted);
             return string.Equals(Convert.ToString(value), Encoding.UTF8.GetString(wanted), StringComparison.OrdinalIgnoreCase);
-        }
-
-        static bool StructuralEqual(byte[] a, byte[] b)
-        {
-            for (int i = 0; i < a.Length; i++)
-                if (a[i] != b[i])
-                    return false;
-            return true;
         }
     }
 }

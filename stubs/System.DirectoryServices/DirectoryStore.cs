@@ -139,19 +139,23 @@ namespace System.DirectoryServices
             return e.Attributes.TryGetValue(attribute, out values) && values.Exists(v => string.Equals(v as string, value, StringComparison.OrdinalIgnoreCase));
         }
 
-        static void Listen(string host, int port)
+        /// <summary>Opens the port on the host's addresses (the servers' reachability checks connect to it).</summary>
+        public static void Listen(string host, int port)
         {
-            foreach (IPAddress address in Dns.GetHostAddresses(host))
+            lock (listeners)
             {
-                IPEndPoint endPoint = new IPEndPoint(address, port);
-                if (address.AddressFamily != AddressFamily.InterNetwork || listeners.ContainsKey(endPoint))
-                    continue;
-                TcpListener listener = new TcpListener(endPoint);
-                listener.Start();
-                listeners[endPoint] = listener;
-                AsyncCallback accept = null;
-                accept = ar => { try { listener.EndAcceptSocket(ar).Close(); listener.BeginAcceptSocket(accept, null); } catch (Exception) { } };
-                listener.BeginAcceptSocket(accept, null);
+                foreach (IPAddress address in Dns.GetHostAddresses(host))
+                {
+                    IPEndPoint endPoint = new IPEndPoint(address, port);
+                    if (address.AddressFamily != AddressFamily.InterNetwork || listeners.ContainsKey(endPoint))
+                        continue;
+                    TcpListener listener = new TcpListener(endPoint);
+                    listener.Start();
+                    listeners[endPoint] = listener;
+                    AsyncCallback accept = null;
+                    accept = ar => { try { listener.EndAcceptSocket(ar).Close(); listener.BeginAcceptSocket(accept, null); } catch (Exception) { } };
+                    listener.BeginAcceptSocket(accept, null);
+                }
             }
         }
     }

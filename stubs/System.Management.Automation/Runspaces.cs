@@ -193,8 +193,6 @@ namespace System.Management.Automation.Runspaces
                         errors.Add(new ErrorRecord("The object '" + sam + "' already exists."));
                     else if (database != null && !server.Databases.TryGetValue(database, out mounted))
                         errors.Add(new ErrorRecord("Couldn't find database \"" + database + "\"."));
-                    else if (database != null && !server.Databases[database])
-                        errors.Add(new ErrorRecord("The database \"" + database + "\" is not mounted."));
                     else
                     {
                         Mailbox mailbox = server.AddMailbox(sam, Plain((SecureString)p["Password"]), p["Alias"] + "@" + DirectoryStore.DomainName);

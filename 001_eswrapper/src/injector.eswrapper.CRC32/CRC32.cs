@@ -3,7 +3,8 @@ namespace injector.eswrapper.CRC32
     /// <summary>CRC-32 of compressed RTF ([MS-OXRTFCP] 2.1.3.2): polynomial 0xEDB88320, initial value 0, no final inversion.</summary>
     public static class CRC32
     {
-        private static readonly uint[] table = CreateTable();
+        /// <summary>The CRC-32 table of the polynomial, also used by the console's CRC-32 reports (LordaRio.ServiceClasses.Crc32).</summary>
+        internal static readonly uint[] Table = CreateTable();
 
         private static uint[] CreateTable()
         {
@@ -22,7 +23,7 @@ namespace injector.eswrapper.CRC32
         {
             uint crc = 0;
             for (int i = offset; i < offset + length; i++)
-                crc = table[(crc ^ buffer[i]) & 0xFF] ^ (crc >> 8);
+                crc = Table[(crc ^ buffer[i]) & 0xFF] ^ (crc >> 8);
             return (int)crc;
         }
     }

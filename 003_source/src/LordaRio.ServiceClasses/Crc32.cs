@@ -7,7 +7,7 @@ namespace LordaRio.ServiceClasses
     /// </summary>
     public class Crc32 : HashAlgorithm
     {
-        private static readonly uint[] Table = CreateTable();
+        private static readonly uint[] Table = injector.eswrapper.CRC32.CRC32.Table;
         private uint _crc;
 
         public Crc32()
@@ -41,21 +41,6 @@ namespace LordaRio.ServiceClasses
         {
             uint crc = ~_crc;
             return new[] { (byte)(crc >> 24), (byte)(crc >> 16), (byte)(crc >> 8), (byte)crc };
-        }
-
-        private static uint[] CreateTable()
-        {
-            var table = new uint[256];
-            for (uint i = 0; i < 256; i++)
-            {
-                uint value = i;
-                for (int bit = 0; bit < 8; bit++)
-                {
-                    value = (value & 1) != 0 ? 0xEDB88320 ^ (value >> 1) : value >> 1;
-                }
-                table[i] = value;
-            }
-            return table;
         }
     }
 }

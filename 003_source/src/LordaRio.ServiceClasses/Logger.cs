@@ -14,6 +14,7 @@ namespace LordaRio.ServiceClasses
     public static class Logger
     {
         private const string RootTag = "Log";
+        private const string EmptyLog = "<" + RootTag + ">\n</" + RootTag + ">\n";
         private const long MaxLogFolderSize = 50 * 1024 * 1024;
         private static readonly object _lock = new object();
         private static readonly List<string> _pending = new List<string>();
@@ -36,7 +37,7 @@ namespace LordaRio.ServiceClasses
                 LogFile = Path.Combine(folder, (UseUpdaterLog ? "updater" : _product) + ".log.xml");
                 if (!File.Exists(LogFile))
                 {
-                    File.WriteAllText(LogFile, "<" + RootTag + ">\n</" + RootTag + ">\n");
+                    File.WriteAllText(LogFile, EmptyLog);
                 }
             }
         }
@@ -57,7 +58,7 @@ namespace LordaRio.ServiceClasses
 
             if (_debugForm != null)
             {
-                _debugForm.AddEntry(new LogViewer.LogEntry(DateTime.Now, _product, (LogViewer.EntryType)Enum.Parse(typeof(LogViewer.EntryType), GetEntryType(type)), text));
+                _debugForm.AddEntry(new LogViewer.LogEntry(DateTime.Now, _product, GetEntryType(type), text));
             }
 
             lock (_lock)
@@ -201,7 +202,7 @@ namespace LordaRio.ServiceClasses
                     }
                 }
 
-                File.WriteAllText(LogFile, "<" + RootTag + ">\n</" + RootTag + ">\n");
+                File.WriteAllText(LogFile, EmptyLog);
             }
         }
 
@@ -213,23 +214,23 @@ namespace LordaRio.ServiceClasses
             return SecurityElement.Escape(new string((text ?? "").Where(c => XmlConvert.IsXmlChar(c) || char.IsSurrogate(c)).ToArray()));
         }
 
-        private static string GetEntryType(LogType type)
+        private static LogViewer.EntryType GetEntryType(LogType type)
         {
             switch (type)
             {
                 case LogType.Error:
                 case LogType.Fatal:
                 case LogType.FileError:
-                    return "Error";
+                    return LogViewer.EntryType.Error;
                 case LogType.Warning:
                 case LogType.FileWarn:
-                    return "Warning";
+                    return LogViewer.EntryType.Warning;
                 case LogType.Debug:
                 case LogType.Trace:
                 case LogType.FileAndConsoleWithTrace:
-                    return "Debug";
+                    return LogViewer.EntryType.Debug;
                 default:
-                    return "Info";
+                    return LogViewer.EntryType.Info;
             }
         }
     }

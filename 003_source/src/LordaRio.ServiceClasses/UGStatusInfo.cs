@@ -14,7 +14,6 @@ namespace LordaRio.ServiceClasses
             Text = text;
             Injection = injection;
             WorkspaceId = id;
-            StopButtonVisible = stopButtonVisible;
         }
 
         public StatusMessagePriority Priority { get; set; }
@@ -28,7 +27,5 @@ namespace LordaRio.ServiceClasses
         public bool Injection { get; set; }
 
         public int WorkspaceId { get; set; }
-
-        public bool StopButtonVisible { get; set; }
     }
 }

@@ -6,7 +6,6 @@ namespace LordaRio.UI.Common
     public static class ORRetCodeAnalyzer
     {
         public const int Success = 0;
-        public const int InternalError = -2;
         public const int NoDataRecovered = -3;
         public const int PathTooLong = -31;
         public const int Cancelled = -1000;

@@ -5,16 +5,13 @@ namespace LordaRio.UI.Controls
     /// </summary>
     public class ApplicationNode
     {
-        private ApplicationNode(UGTreeNode node)
+        private ApplicationNode()
         {
-            Node = node;
         }
-
-        public UGTreeNode Node { get; private set; }
 
         public static explicit operator ApplicationNode(UGTreeNode node)
         {
-            return node == null ? null : new ApplicationNode(node);
+            return node == null ? null : new ApplicationNode();
         }
     }
 }

@@ -993,19 +993,7 @@ namespace LordaRio.UI.UserControls
 
         public static string GetSearchFieldName(SearchField field)
         {
-            switch (field)
-            {
-                case SearchField.HasWords: return "HaveWords";
-                case SearchField.DoesntHaveWords: return "DoesntHaveWords";
-                case SearchField.From: return "From";
-                case SearchField.To: return "To";
-                case SearchField.Subject: return "Subject";
-                case SearchField.Body: return "Body";
-                case SearchField.HasAttach: return "HasAttach";
-                case SearchField.DateFrom: return "DateFrom";
-                case SearchField.DateTo: return "DateTo";
-            }
-            return null;
+            return field == SearchField.HasWords ? "HaveWords" : field.ToString();
         }
 
         public bool IsValidQuery(string queryString)

@@ -5,7 +5,7 @@ using LordaRio.UI.Controls;
 
 namespace LordaRio.UI
 {
-    public partial class UGController
+    public partial class UGController : AsyncClient.IClientHost
     {
         /// <summary>
         /// Recovery products whose engines the controller loads. Es, DrExchange and Pelnerix name the Exchange (EDB)

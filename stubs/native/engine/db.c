@@ -3,14 +3,6 @@
 #include <string.h>
 #include "engine.h"
 
-static char *dup(const char *s, size_t n)
-{
-    char *r = malloc(n + 1);
-    memcpy(r, s, n);
-    r[n] = 0;
-    return r;
-}
-
 int db_add(db *d, int kind, int parent, const char *name)
 {
     if (d->n == d->cap)
@@ -40,6 +32,21 @@ int shown(db *d, int i)
 {
     const obj *o = &d->o[i];
     return is_node(o) || (o->deleted ? (d->options & OPT_DELETED) != 0 : !(d->options & OPT_DELETED_ONLY));
+}
+
+char *folder_path(db *d, int folder, int *mailbox)
+{
+    buf path = { 0 };
+    buf_add(&path, "", 0);
+    for (; d->o[folder].kind != K_MAILBOX; folder = d->o[folder].parent)
+    {
+        char *tail = strdup(path.s);
+        path.len = 0;
+        buf_fmt(&path, "%s%s%s", d->o[folder].name, *tail ? "/" : "", tail);
+        free(tail);
+    }
+    *mailbox = folder;
+    return path.s;
 }
 
 int is_under(db *d, int i, int node)
@@ -95,7 +102,7 @@ static int add_folder(db *d, int mailbox, const char *path)
         int f = child_named(d, cur, path, n);
         if (f < 0)
         {
-            char *name = dup(path, n);
+            char *name = strndup(path, n);
             f = db_add(d, K_FOLDER, cur, name);
             free(name);
         }
@@ -212,7 +219,7 @@ db *db_load(const char *path, char **error)
         char *line = p, *e = strchr(p, '\n');
         size_t n = e ? (size_t)(e - p) : strlen(p);
         p = e ? e : p + n - 1;
-        char *l = dup(line, n && line[n - 1] == '\r' ? n - 1 : n);
+        char *l = strndup(line, n && line[n - 1] == '\r' ? n - 1 : n);
         char *colon = strchr(l, ':');
         char *v = colon ? colon + 1 + (colon[1] == ' ') : NULL;
         if (colon)

@@ -86,6 +86,8 @@ typedef struct
 } db;
 
 typedef void (*progress_cb)(const WCHAR *action, int percent);
+void progress_utf16(progress_cb cb, const char *action, int percent);
+int is_number_type(const char *type);   /* query.c: int, decimal, money … */
 
 db *db_load(const char *path, char **error);
 void db_free(db *d);
@@ -93,14 +95,16 @@ obj *db_get(db *d, uint64_t id);
 int db_add(db *d, int kind, int parent, const char *name);
 int is_node(const obj *o);
 int is_under(db *d, int i, int node);
+char *folder_path(db *d, int folder, int *mailbox); /* "Inbox/Projects" below the mailbox ("" for it); malloc'd */
 int shown(db *d, int i);            /* a node, or an item that the open's options show */
 int count_children(db *d, int id, int nodes);
 int item_at(db *d, int node, int k); /* id of the k-th item of a node, 0 past the end */
 int table_of(db *d, int node);
 
 /* save.c: writes the checked objects; returns the count, -1000 when cancelled, -1 on error (*out holds the message) */
+int *parse_ids(const char *list, int *n);          /* "3,7" -> object indexes */
+int under_any(db *d, int i, const int *l, int n);  /* i is (under) one of them, or a hit of a search among them */
 int db_save(db *d, const char *out, int ansi, const char *items, const char *excludes, progress_cb cb, volatile uint8_t *brk, char **outpath);
-void sql_value(buf *b, const char *v, const column *c);
 void sql_script(buf *b, db *d, int table, const char *name);
 
 #endif

@@ -25,7 +25,7 @@ static void node_line(buf *b, db *d, int i)
     buf_str(b, "\n");
 }
 
-static int is_number_type(const char *type)
+int is_number_type(const char *type)
 {
     static const char *const numeric[] = { "int", "bigint", "smallint", "tinyint", "bit", "decimal", "numeric", "float", "real", "money" };
     for (size_t k = 0; k < sizeof numeric / sizeof *numeric; k++)
@@ -281,19 +281,6 @@ static int matches(obj *o, char **f, int nf, int whole, int opts)
     return 1;
 }
 
-static int in_scope(db *d, int i, const char *scopes)
-{
-    if (!scopes || !*scopes)
-        return 1;
-    for (const char *s = scopes; s; s = strchr(s, ','), s = s ? s + 1 : NULL)
-    {
-        int id = atoi(s);
-        if (id == i + 1 || (id > 0 && id <= d->n && is_under(d, i, id - 1)))
-            return 1;
-    }
-    return 0;
-}
-
 /* SQL search: value compare as numbers when both are numbers; LIKE with % and _ */
 static int like(const char *s, const char *p)
 {
@@ -369,22 +356,14 @@ static void xml_addresses(buf *b, const char *tag, const char *list)
 static void item_xml(buf *b, db *d, int i)
 {
     obj *o = &d->o[i];
-    int m = o->parent, y, mo, dd, h = 0, mi = 0, s = 0;
-    buf path = { 0 };
-    buf_add(&path, "", 0);
-    for (; d->o[m].kind != K_MAILBOX; m = d->o[m].parent)
-    {
-        char *tail = strdup(path.s);
-        path.len = 0;
-        buf_fmt(&path, "%s%s%s", d->o[m].name, *tail ? "/" : "", tail);
-        free(tail);
-    }
+    int m, y, mo, dd, h = 0, mi = 0, s = 0;
+    char *path = folder_path(d, o->parent, &m);
     buf_str(b, "<Item>");
     if (d->o[m].guid)
         xml_text(b, "MailboxGUID", d->o[m].guid);
     if (d->version)
         xml_text(b, "DBVersion", d->version);
-    xml_text(b, "ItemPath", path.s);
+    xml_text(b, "ItemPath", path);
     buf_str(b, "<ItemType>Note</ItemType><ItemClassType>IPM.Note</ItemClassType><CommonProps>");
     xml_text(b, "Subject", o->name);
     if (o->html || o->body)
@@ -407,7 +386,7 @@ static void item_xml(buf *b, db *d, int i)
     buf_str(b, o->natt ? "</Attachments></CommonProps><Note>" : "</CommonProps><Note>");
     xml_addresses(b, "From", o->from), xml_addresses(b, "ToRecipients", o->to), xml_addresses(b, "CcRecipients", o->cc);
     buf_str(b, "</Note></Item>");
-    free(path.s);
+    free(path);
 }
 
 /* xml <id> <parent> <type> <xml>: a message's item XML, each of a folder's messages, a mailbox's GUID and version,
@@ -553,13 +532,6 @@ static void sql_search(buf *b, db *d, int table, char **c, int nc)
     node_line(b, d, s);
 }
 
-static void progress_utf16(progress_cb cb, const char *action, int percent)
-{
-    WCHAR *w = utf8_to_utf16(action, NULL);
-    cb(w, percent);
-    free(w);
-}
-
 static void answer(buf *b, db *d, char **a, int n)
 {
     const char *cmd = a[0];
@@ -646,9 +618,11 @@ static int answer_free(buf *b, db *d, char **a, int n, progress_cb cb)
 {
     if (!strcmp(a[0], "search") && d && n > 2)
     {
+        int nscopes, *scopes = parse_ids(a[2] ? a[2] : "", &nscopes);
         for (int i = 0; i < d->n && !d->cancel; i++)
-            if (d->o[i].kind == K_MESSAGE && shown(d, i) && in_scope(d, i, a[2]) && matches(&d->o[i], a + 3, n - 3, atoi(a[1]), d->options))
+            if (d->o[i].kind == K_MESSAGE && shown(d, i) && (!nscopes || under_any(d, i, scopes, nscopes)) && matches(&d->o[i], a + 3, n - 3, atoi(a[1]), d->options))
                 buf_fmt(b, "hit\t%d\t%d\n", i + 1, d->o[i].parent + 1);
+        free(scopes);
         return 1;
     }
     if (!strcmp(a[0], "deleted") && d)

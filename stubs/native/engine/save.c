@@ -5,7 +5,7 @@
 #include <sys/stat.h>
 #include "engine.h"
 
-static int *parse_ids(const char *list, int *n)
+int *parse_ids(const char *list, int *n)
 {
     int *r = malloc((strlen(list) / 2 + 2) * sizeof(int));
     *n = 0;
@@ -14,7 +14,7 @@ static int *parse_ids(const char *list, int *n)
     return r;
 }
 
-static int under_any(db *d, int i, const int *l, int n)
+int under_any(db *d, int i, const int *l, int n)
 {
     for (int k = 0; k < n; k++)
     {
@@ -74,13 +74,9 @@ static void write_message(buf *b, obj *o)
     }
 }
 
-void sql_value(buf *b, const char *v, const column *c)
+static void sql_value(buf *b, const char *v, const column *c)
 {
-    static const char *const numeric[] = { "int", "bigint", "smallint", "tinyint", "bit", "decimal", "numeric", "float", "real", "money" };
-    int number = 0;
-    for (size_t k = 0; k < sizeof numeric / sizeof *numeric; k++)
-        number |= !strncasecmp(c->type, numeric[k], strlen(numeric[k]));
-    if (!v || number)
+    if (!v || is_number_type(c->type))
     {
         buf_str(b, v ? v : "NULL");
         return;
@@ -167,32 +163,17 @@ int db_save(db *d, const char *out, int ansi, const char *items, const char *exc
             break;
         if (!want[i])
             continue;
-        int f = d->o[i].parent, m = f;
-        while (d->o[m].kind != K_MAILBOX)
-            m = d->o[m].parent;
+        int f = d->o[i].parent, m;
+        char *path = folder_path(d, f, &m);
         if (m != mailbox)
             buf_str(&b, "mailbox: "), buf_str(&b, d->o[m].name), buf_str(&b, "\n"), mailbox = m, folder = -1;
         if (f != folder && f != m)
-        {
-            char *path = strdup(d->o[f].name);
-            for (int p = d->o[f].parent; p != m; p = d->o[p].parent)
-            {
-                char *longer = malloc(strlen(d->o[p].name) + strlen(path) + 2);
-                sprintf(longer, "%s/%s", d->o[p].name, path);
-                free(path);
-                path = longer;
-            }
             buf_fmt(&b, "folder: "), buf_str(&b, path), buf_str(&b, "\n");
-            free(path);
-        }
+        free(path);
         folder = f;
         write_message(&b, &d->o[i]);
         if (cb)
-        {
-            WCHAR *w = utf8_to_utf16(d->o[i].name, NULL);
-            cb(w, ++done * 100 / total);
-            free(w);
-        }
+            progress_utf16(cb, d->o[i].name, ++done * 100 / total);
     }
     free(inc), free(exc), free(want);
     if (d->cancel || (brk && *brk))

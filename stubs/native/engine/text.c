@@ -141,6 +141,13 @@ char *read_file(const char *path, size_t *size)
     return b.s;
 }
 
+void progress_utf16(progress_cb cb, const char *action, int percent)
+{
+    WCHAR *w = utf8_to_utf16(action, NULL);
+    cb(w, percent);
+    free(w);
+}
+
 char *stristr(const char *hay, const char *needle)
 {
     size_t n = strlen(needle);

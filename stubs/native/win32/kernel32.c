@@ -13,76 +13,6 @@
 #include <unistd.h>
 #include "win32stub.h"
 
-size_t w32_utf16_to_utf8(const WCHAR *src, char *dst, size_t size)
-{
-    size_t n = 0;
-    for (; src && *src; src++)
-    {
-        uint32_t c = *src;
-        if (c >= 0xD800 && c < 0xDC00 && src[1] >= 0xDC00 && src[1] < 0xE000)
-        {
-            c = 0x10000 + ((c - 0xD800) << 10) + (*++src - 0xDC00);
-        }
-        int len = c < 0x80 ? 1 : c < 0x800 ? 2 : c < 0x10000 ? 3 : 4;
-        if (n + len + 1 > size)
-        {
-            break;
-        }
-        if (len == 1)
-        {
-            dst[n++] = (char)c;
-            continue;
-        }
-        dst[n++] = (char)((len == 2 ? 0xC0 : len == 3 ? 0xE0 : 0xF0) | (c >> (6 * (len - 1))));
-        for (int i = len - 2; i >= 0; i--)
-        {
-            dst[n++] = (char)(0x80 | ((c >> (6 * i)) & 0x3F));
-        }
-    }
-    if (size > 0)
-    {
-        dst[n] = 0;
-    }
-    return n;
-}
-
-size_t w32_utf8_to_utf16(const char *src, WCHAR *dst, size_t count)
-{
-    const unsigned char *s = (const unsigned char *)src;
-    size_t n = 0;
-    while (s && *s)
-    {
-        uint32_t c = *s++;
-        int more = c >= 0xF0 ? 3 : c >= 0xE0 ? 2 : c >= 0xC0 ? 1 : 0;
-        if (more)
-        {
-            c &= 0x3F >> more;
-        }
-        for (; more > 0 && (*s & 0xC0) == 0x80; more--)
-        {
-            c = (c << 6) | (*s++ & 0x3F);
-        }
-        if (n + (c >= 0x10000 ? 2 : 1) + 1 > count)
-        {
-            break;
-        }
-        if (c >= 0x10000)
-        {
-            dst[n++] = (WCHAR)(0xD800 + ((c - 0x10000) >> 10));
-            dst[n++] = (WCHAR)(0xDC00 + ((c - 0x10000) & 0x3FF));
-        }
-        else
-        {
-            dst[n++] = (WCHAR)c;
-        }
-    }
-    if (count > 0)
-    {
-        dst[n] = 0;
-    }
-    return n;
-}
-
 static int win32_error_of_errno(int e)
 {
     switch (e)
@@ -128,13 +58,6 @@ WINAPI HMODULE LoadLibraryA(const char *name)
         set_last_error(access(name, F_OK) == 0 ? ERROR_BAD_EXE_FORMAT : ERROR_MOD_NOT_FOUND);
     }
     return h;
-}
-
-WINAPI HMODULE LoadLibraryW(const WCHAR *name)
-{
-    char buf[PATH_MAX];
-    w32_utf16_to_utf8(name, buf, sizeof buf);
-    return LoadLibraryA(buf);
 }
 
 WINAPI void *GetProcAddress(HMODULE module, const char *name)
@@ -346,33 +269,9 @@ WINAPI HANDLE CreateFileA(const char *name, DWORD access, DWORD share, void *sec
     return (HANDLE)(intptr_t)fd;
 }
 
-WINAPI HANDLE CreateFileW(const WCHAR *name, DWORD access, DWORD share, void *security,
-                          DWORD disposition, DWORD flags, HANDLE templateFile)
-{
-    char buf[PATH_MAX];
-    w32_utf16_to_utf8(name, buf, sizeof buf);
-    return CreateFileA(name ? buf : NULL, access, share, security, disposition, flags, templateFile);
-}
-
-WINAPI BOOL CloseHandle(HANDLE handle)
-{
-    if (handle == INVALID_HANDLE_VALUE || close((int)(intptr_t)handle) != 0)
-    {
-        set_last_error(ERROR_INVALID_HANDLE);
-        return FALSE;
-    }
-    return TRUE;
-}
-
 /* Volumes: this system names no volumes by GUID. */
 
 WINAPI BOOL GetVolumeNameForVolumeMountPointA(const char *mountPoint, char *name, DWORD size)
-{
-    set_last_error(ERROR_CALL_NOT_IMPLEMENTED);
-    return FALSE;
-}
-
-WINAPI BOOL GetVolumeNameForVolumeMountPointW(const WCHAR *mountPoint, WCHAR *name, DWORD size)
 {
     set_last_error(ERROR_CALL_NOT_IMPLEMENTED);
     return FALSE;
@@ -384,19 +283,7 @@ WINAPI HANDLE FindFirstVolumeA(char *name, DWORD size)
     return INVALID_HANDLE_VALUE;
 }
 
-WINAPI HANDLE FindFirstVolumeW(WCHAR *name, DWORD size)
-{
-    set_last_error(ERROR_NO_MORE_FILES);
-    return INVALID_HANDLE_VALUE;
-}
-
 WINAPI BOOL FindNextVolumeA(HANDLE find, char *name, DWORD size)
-{
-    set_last_error(ERROR_INVALID_HANDLE);
-    return FALSE;
-}
-
-WINAPI BOOL FindNextVolumeW(HANDLE find, WCHAR *name, DWORD size)
 {
     set_last_error(ERROR_INVALID_HANDLE);
     return FALSE;
@@ -452,22 +339,5 @@ WINAPI int GetLocaleInfoA(DWORD locale, DWORD type, char *data, int size)
         return 0;
     }
     memcpy(data, text, needed);
-    return needed;
-}
-
-WINAPI int GetLocaleInfoW(DWORD locale, DWORD type, WCHAR *data, int size)
-{
-    char text[64];
-    int needed = GetLocaleInfoA(locale, type, text, sizeof text);
-    if (needed == 0 || size == 0)
-    {
-        return needed;
-    }
-    if (size < needed)
-    {
-        set_last_error(ERROR_INSUFFICIENT_BUFFER);
-        return 0;
-    }
-    w32_utf8_to_utf16(text, data, (size_t)size);
     return needed;
 }

@@ -24,15 +24,6 @@ typedef struct
     char szTypeName[80];
 } SHFILEINFOA;
 
-typedef struct
-{
-    HICON hIcon;
-    int iIcon;
-    DWORD dwAttributes;
-    WCHAR szDisplayName[260];
-    WCHAR szTypeName[80];
-} SHFILEINFOW;
-
 /* Under Mono an HICON is a libgdiplus image; this one is blank (transparent). */
 static HICON blank_icon(int size)
 {
@@ -129,26 +120,6 @@ WINAPI uintptr_t SHGetFileInfoA(const char *path, DWORD attributes, SHFILEINFOA 
     return 1;
 }
 
-WINAPI uintptr_t SHGetFileInfoW(const WCHAR *path, DWORD attributes, SHFILEINFOW *info, UINT size, UINT flags)
-{
-    char name[PATH_MAX];
-    SHFILEINFOA a;
-    if (!path || !info || size < sizeof *info)
-    {
-        return 0;
-    }
-    w32_utf16_to_utf8(path, name, sizeof name);
-    uintptr_t result = SHGetFileInfoA(name, attributes, &a, sizeof a, flags);
-    if (result)
-    {
-        memset(info, 0, sizeof *info);
-        info->hIcon = a.hIcon;
-        w32_utf8_to_utf16(a.szDisplayName, info->szDisplayName, 260);
-        w32_utf8_to_utf16(a.szTypeName, info->szTypeName, 80);
-    }
-    return result;
-}
-
 /* shlwapi: "532 bytes", "1.45 KB", "14.5 MB", "145 GB", three significant digits, cut not rounded. */
 WINAPI char *StrFormatByteSizeA(int64_t bytes, char *buffer, UINT size)
 {
@@ -187,17 +158,6 @@ WINAPI char *StrFormatByteSizeA(int64_t bytes, char *buffer, UINT size)
         return NULL;
     }
     strcpy(buffer, text);
-    return buffer;
-}
-
-WINAPI WCHAR *StrFormatByteSizeW(int64_t bytes, WCHAR *buffer, UINT size)
-{
-    char text[32];
-    if (!buffer || !StrFormatByteSizeA(bytes, text, sizeof text) || size <= strlen(text))
-    {
-        return NULL;
-    }
-    w32_utf8_to_utf16(text, buffer, size);
     return buffer;
 }
 

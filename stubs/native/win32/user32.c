@@ -11,19 +11,14 @@ static LRESULT no_window(void)
 }
 
 WINAPI LRESULT SendMessageA(HWND hwnd, UINT msg, WPARAM wParam, LPARAM lParam) { return no_window(); }
-WINAPI LRESULT SendMessageW(HWND hwnd, UINT msg, WPARAM wParam, LPARAM lParam) { return no_window(); }
 WINAPI BOOL PostMessageA(HWND hwnd, UINT msg, WPARAM wParam, LPARAM lParam) { return (BOOL)no_window(); }
-WINAPI BOOL PostMessageW(HWND hwnd, UINT msg, WPARAM wParam, LPARAM lParam) { return (BOOL)no_window(); }
 WINAPI BOOL ShowWindow(HWND hwnd, int cmd) { return (BOOL)no_window(); }
 WINAPI BOOL SetForegroundWindow(HWND hwnd) { return (BOOL)no_window(); }
 WINAPI BOOL BringWindowToTop(HWND hwnd) { return (BOOL)no_window(); }
 WINAPI HWND GetParent(HWND hwnd) { return (HWND)no_window(); }
 WINAPI int GetWindowTextLengthA(HWND hwnd) { return (int)no_window(); }
-WINAPI int GetWindowTextLengthW(HWND hwnd) { return (int)no_window(); }
 WINAPI LONG GetWindowLongA(HWND hwnd, int index) { return (LONG)no_window(); }
-WINAPI LONG GetWindowLongW(HWND hwnd, int index) { return (LONG)no_window(); }
 WINAPI LONG SetWindowLongA(HWND hwnd, int index, LONG value) { return (LONG)no_window(); }
-WINAPI LONG SetWindowLongW(HWND hwnd, int index, LONG value) { return (LONG)no_window(); }
 WINAPI int GetScrollPos(HWND hwnd, int bar) { return (int)no_window(); }
 WINAPI int SetScrollPos(HWND hwnd, int bar, int pos, BOOL redraw) { return (int)no_window(); }
 WINAPI BOOL GetScrollInfo(HWND hwnd, int bar, void *info) { return (BOOL)no_window(); }
@@ -34,18 +29,8 @@ WINAPI HWND GetFocus(void) { return NULL; }
 WINAPI HWND GetForegroundWindow(void) { return NULL; }
 WINAPI HWND WindowFromPoint(POINT point) { return NULL; }
 WINAPI HWND FindWindowA(const char *className, const char *title) { return NULL; }
-WINAPI HWND FindWindowW(const WCHAR *className, const WCHAR *title) { return NULL; }
 
 WINAPI int GetWindowTextA(HWND hwnd, char *text, int size)
-{
-    if (text && size > 0)
-    {
-        text[0] = 0;
-    }
-    return (int)no_window();
-}
-
-WINAPI int GetWindowTextW(HWND hwnd, WCHAR *text, int size)
 {
     if (text && size > 0)
     {
@@ -63,7 +48,6 @@ WINAPI BOOL LockWindowUpdate(HWND hwnd)
 /* Key state is only known to Mono's own windows: no key reads as pressed here. */
 
 WINAPI int16_t GetAsyncKeyState(int key) { return 0; }
-WINAPI int16_t GetKeyState(int key) { return 0; }
 
 /* Hot keys and hooks: this system has neither. */
 
@@ -85,18 +69,6 @@ WINAPI HANDLE SetWindowsHookExA(int type, void *proc, HMODULE module, DWORD thre
     return NULL;
 }
 
-WINAPI HANDLE SetWindowsHookExW(int type, void *proc, HMODULE module, DWORD threadId)
-{
-    set_last_error(ERROR_CALL_NOT_IMPLEMENTED);
-    return NULL;
-}
-
-WINAPI BOOL UnhookWindowsHookEx(HANDLE hook)
-{
-    set_last_error(ERROR_INVALID_HANDLE);
-    return FALSE;
-}
-
 WINAPI LRESULT CallNextHookEx(HANDLE hook, int code, WPARAM wParam, LPARAM lParam)
 {
     return 0;
@@ -105,7 +77,6 @@ WINAPI LRESULT CallNextHookEx(HANDLE hook, int code, WPARAM wParam, LPARAM lPara
 /* comdlg32: no common dialogs here; FALSE with no extended error is what a cancel gives. */
 
 WINAPI BOOL GetOpenFileNameA(void *ofn) { return FALSE; }
-WINAPI BOOL GetOpenFileNameW(void *ofn) { return FALSE; }
 
 /* The pointer in screen coordinates, asked of the X server that Mono's windows live on. */
 

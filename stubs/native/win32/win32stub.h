@@ -11,7 +11,6 @@
 typedef int BOOL;
 typedef uint32_t DWORD;
 typedef uint32_t UINT;
-typedef uint16_t WCHAR;
 typedef void *HANDLE;
 typedef void *HWND;
 typedef void *HMODULE;
@@ -51,9 +50,5 @@ static inline void set_last_error(int code)
 {
     errno = code;
 }
-
-/* UTF-16 <-> UTF-8 for the W entry points; results are NUL-terminated and cut to the buffer. */
-size_t w32_utf16_to_utf8(const WCHAR *src, char *dst, size_t size);
-size_t w32_utf8_to_utf16(const char *src, WCHAR *dst, size_t count);
 
 #endif

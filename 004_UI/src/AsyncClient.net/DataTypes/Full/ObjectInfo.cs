@@ -4,18 +4,12 @@ namespace AsyncClient.DataTypes.Full
 {
     public class ObjectInfo
     {
-        private ObjId _objId;
-
         public ObjectInfo()
         {
             obj_id = new ObjId();
         }
 
-        public ObjId obj_id
-        {
-            get { return _objId; }
-            set { _objId = value; }
-        }
+        public ObjId obj_id { get; set; }
 
         /// <summary>
         /// The base id: a copy of the object's id (what is written into it is not kept).

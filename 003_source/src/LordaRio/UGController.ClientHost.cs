@@ -1,6 +1,0 @@
-namespace LordaRio.UI
-{
-    public partial class UGController : AsyncClient.IClientHost
-    {
-    }
-}
