@@ -34,11 +34,6 @@ public class BackEndTests : IDisposable
         Directory.Delete(_temp, true);
     }
 
-    static string Data(string name, [CallerFilePath] string here = "")
-    {
-        return Path.Combine(Path.GetDirectoryName(here), "data", "backend", name);
-    }
-
     class Host : IClientHost
     {
         public readonly List<KeyValuePair<string, object[]>> Calls = new List<KeyValuePair<string, object[]>>();
@@ -147,7 +142,7 @@ public class BackEndTests : IDisposable
     public void OpenMailDatabase_GivesTreeRootSubLayersAndCounts()
     {
         var host = new Host();
-        var client = Open(host, Data("mail.edb"));
+        var client = Open(host, TestHost.Data("mail.edb"));
         var root = (NodeInfo)host.Wait("OnGotTreeRoot")[0];
         Assert.Equal(1UL, root.Description.Id);
         Assert.Equal("mail.edb", root.Name);
@@ -175,7 +170,7 @@ public class BackEndTests : IDisposable
     public void ListFolderItems_AllAndPageByPage_EmptyFolderGivesNone()
     {
         var host = new Host { ItemsOnPage = 2 };
-        var client = Open(host, Data("mail.edb"));
+        var client = Open(host, TestHost.Data("mail.edb"));
         client.GetSubLayer(Node(host, "Alice Smith"));
         host.Wait("OnGotSubLayer");
         ObjId inbox = Node(host, "Inbox"), deleted = Node(host, "Deleted Items");
@@ -218,7 +213,7 @@ public class BackEndTests : IDisposable
     public void ItemData_GivesPropertiesBodiesAttachmentsHexAndImage()
     {
         var host = new Host();
-        var client = Open(host, Data("mail.edb"));
+        var client = Open(host, TestHost.Data("mail.edb"));
         client.GetItems(new ObjId { Id = 3 });
         host.Wait("OnReadedItems");
         var items = host.All<ItemInfo>("OnGotItem");
@@ -251,7 +246,7 @@ public class BackEndTests : IDisposable
     public void Search_ReturnsOnlyMatchingItemsWithHighlightedWords()
     {
         var host = new Host();
-        var client = Open(host, Data("mail.edb"));
+        var client = Open(host, TestHost.Data("mail.edb"));
         ObjId alice = Node(host, "Alice Smith");
         client.StartSearch();
         var searcher = (Searcher)host.Wait("OnStartedSearch")[0];
@@ -287,7 +282,7 @@ public class BackEndTests : IDisposable
     public void Save_WritesCheckedItems_AndForeignFileIsRefused()
     {
         var host = new Host();
-        var client = Open(host, Data("mail.edb"));
+        var client = Open(host, TestHost.Data("mail.edb"));
         var recover = new Recover { Fname = _temp, Items = { new ObjId { Id = 3 } }, ExcludeItems = { new ObjId { Id = 5 } }, Additional = new byte[] { 2 } };
         client.Recover(recover);
         host.Wait("OnRecoverFinished");
@@ -317,7 +312,7 @@ public class BackEndTests : IDisposable
     public void Cancel_StopsAQueuedSave()
     {
         var host = new Host();
-        var client = Open(host, Data("mail.edb"));
+        var client = Open(host, TestHost.Data("mail.edb"));
         host.Release.Reset();
         client.GetDataItem(new ObjId { Id = 4 });
         client.Recover(new Recover { Fname = _temp, Items = { new ObjId { Id = 1 } } });
@@ -334,7 +329,7 @@ public class BackEndTests : IDisposable
     public void SqlDatabase_KeysSearchScriptInjectionDataAndSave()
     {
         var host = new Host();
-        var client = Open(host, Data("sales.mdf"), "drsql_recovery.dll");
+        var client = Open(host, TestHost.Data("sales.mdf"), "drsql_recovery.dll");
         Assert.Equal(new[] { "customers", "orders" }, host.All<NodeInfo>("OnGotNode").Select(n => n.Name));
         ObjId customers = Node(host, "customers");
         Assert.Equal(0x101u, customers.Type);
@@ -390,7 +385,7 @@ public class BackEndTests : IDisposable
         Assert.True(wrapper.GetDllVersion(out version, ProductManager.GetDllName("pelnerix", Bin)));
         Assert.Equal(0, version);
 
-        Assert.Equal(-2, wrapper.RunRecover(Data("mail.edb"), _temp, _temp, false));
+        Assert.Equal(-2, wrapper.RunRecover(TestHost.Data("mail.edb"), _temp, _temp, false));
         Assert.Contains(log, l => l.Contains("Catched Exception"));
         Assert.False(File.Exists(Path.Combine(_temp, "mail.pst")));
         wrapper.DeInitWrapper();
@@ -401,10 +396,10 @@ public class BackEndTests : IDisposable
     {
         var wrapper = (ORWrapper)new WrapperFactory().GetWrapper("pelnerix");
         Assert.True(wrapper.InitWrapper("pelnerix", 1, 0, (t, i) => { }, (t, i) => { }, (p, i) => { }, i => { }));
-        var hExe = (IntPtr)typeof(ORWrapper).GetField("_hExe", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(wrapper);
+        var hExe = TestHost.Field<IntPtr>(wrapper, "_hExe");
         Type deleg = typeof(ORWrapper).GetNestedType("FileRecoverDeleg", BindingFlags.NonPublic);
         Delegate fileRecover = Marshal.GetDelegateForFunctionPointer(DllImports.GetProcAddress(hExe, "FileRecover"), deleg);
-        byte[] name = Encoding.Unicode.GetBytes(Data("mail.edb")).Concat(new byte[] { 1, 0, 0, 0 }).ToArray();
+        byte[] name = Encoding.Unicode.GetBytes(TestHost.Data("mail.edb")).Concat(new byte[] { 1, 0, 0, 0 }).ToArray();
 
         Assert.Equal(0, fileRecover.DynamicInvoke(name, _temp, null, false));
         string text = File.ReadAllText(Path.Combine(_temp, "mail.pst"));

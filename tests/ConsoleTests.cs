@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
@@ -42,11 +41,6 @@ public class ConsoleTests : IDisposable
     {
         UGStartup.RunMode = MainMode.Wizard;
         Directory.Delete(_temp, true);
-    }
-
-    private static string Data(string name, [CallerFilePath] string here = "")
-    {
-        return Path.Combine(Path.GetDirectoryName(here), "data", "backend", name);
     }
 
     private static string Capture(Action run)
@@ -97,7 +91,7 @@ public class ConsoleTests : IDisposable
     private static string Auto(params string[] args)
     {
         object code;
-        string output = Run(new[] { Data("mail.edb"), "/auto" }.Concat(args).ToArray(), r =>
+        string output = Run(new[] { TestHost.Data("mail.edb"), "/auto" }.Concat(args).ToArray(), r =>
         {
             Recoverer.GetMethod("InitPelnerixController", Any).Invoke(r, null);
             return Recoverer.GetMethod("RecoverPelnerix", Any).Invoke(r, null);
@@ -108,7 +102,7 @@ public class ConsoleTests : IDisposable
 
     private static void WaitClosed(object recoverer)
     {
-        var controller = (UGController)Recoverer.GetField("_controller", Any).GetValue(recoverer);
+        var controller = TestHost.Field<UGController>(recoverer, "_controller");
         FieldInfo db = typeof(UGClient).GetField("_db", Any);
         for (int i = 0; controller != null && i < 200 && (IntPtr)db.GetValue(controller.Client) != IntPtr.Zero; i++)
         {
@@ -158,11 +152,11 @@ public class ConsoleTests : IDisposable
     public void AWrongSwitchAMissingInputOrABareListPrintsTheErrorAndExitsWithItsCode()
     {
         int code;
-        string output = RunSeltera(out code, Data("mail.edb"), _out, "/bogus");
+        string output = RunSeltera(out code, TestHost.Data("mail.edb"), _out, "/bogus");
         Assert.Contains("the parameter \"/bogus\" is wrong.", output);
         Assert.Equal((int)ConsoleResult.Error_BadParametr, code);
 
-        output = RunSeltera(out code, Data("missing.edb"), _out);
+        output = RunSeltera(out code, TestHost.Data("missing.edb"), _out);
         Assert.Contains("The file does not exist.", output);
         Assert.Equal((int)ConsoleResult.Error_FileDoesntExist, code);
 
@@ -176,14 +170,14 @@ public class ConsoleTests : IDisposable
     public void InDemoTheConsoleRefusesPstFilesAndSavingFromTheDatabase()
     {
         string pst = Path.Combine(_temp, "mail.pst");
-        File.Copy(Data("mail.edb"), pst);
+        File.Copy(TestHost.Data("mail.edb"), pst);
         int code;
         string output = RunSeltera(out code, pst, _out);
         Assert.Contains(string.Format(LordaRio.Resources.Dialogs.DemoLimitMessageText, ProductManager.OrderUrl), output);
         Assert.Equal((int)ConsoleResult.Warnings, code);
 
         object result;
-        output = Run(new[] { Data("mail.edb"), _out }, r => Recoverer.GetMethod("StartRecover").Invoke(r, null), out result);
+        output = Run(new[] { TestHost.Data("mail.edb"), _out }, r => Recoverer.GetMethod("StartRecover").Invoke(r, null), out result);
         Assert.Contains(string.Format(LordaRio.Resources.Dialogs.DemoLimitMessageText, ProductManager.OrderUrl), output);
         Assert.Equal((int)ConsoleResult.Warnings, result);
         Assert.Empty(Directory.GetFileSystemEntries(_out));
@@ -194,27 +188,27 @@ public class ConsoleTests : IDisposable
     {
         string logs = Path.Combine(_temp, "logs");
         object recoverer = null, code;
-        string output = Run(new[] { Data("mail.edb"), _out, "/log=" + logs, "/report=plain" }, r => Recoverer.GetMethod("TryToRecover").Invoke(recoverer = r, null), out code);
-        Assert.Contains("Recovering " + Data("mail.edb"), output);
+        string output = Run(new[] { TestHost.Data("mail.edb"), _out, "/log=" + logs, "/report=plain" }, r => Recoverer.GetMethod("TryToRecover").Invoke(recoverer = r, null), out code);
+        Assert.Contains("Recovering " + TestHost.Data("mail.edb"), output);
         Assert.Contains("Destination: " + _out, output);
         Assert.Contains("The recovery failed because of an internal error.", output);
         Assert.Equal(3, code);
         Assert.Equal(new[] { _out + "mail.edb_report.txt" }, Directory.GetFileSystemEntries(_out));
         Assert.Contains("The recovery failed because of an internal error.", File.ReadAllText(_out + "mail.edb_report.txt"));
-        string log = (string)Recoverer.BaseType.GetField("_logPath", Any).GetValue(recoverer);
+        string log = TestHost.Field<string>(recoverer, "_logPath");
         Assert.Equal(Path.Combine(logs, "pelnerix_log.log"), log);
 
         // Behind ProtectionCrypt: ORWrapper.RunRecover's call of the engine, with the console's output folder and log.
         var wrapper = (ORWrapper)Recoverer.GetProperty("Wrapper").GetValue(recoverer);
         Assert.True(wrapper.InitWrapper("pelnerix", 1, 0, (t, i) => { }, (t, i) => { }, (p, i) => { }, i => { }));
         wrapper.SetLogPath(log);
-        var hExe = (IntPtr)typeof(ORWrapper).GetField("_hExe", Any).GetValue(wrapper);
+        var hExe = TestHost.Field<IntPtr>(wrapper, "_hExe");
         Delegate fileRecover = Marshal.GetDelegateForFunctionPointer(DllImports.GetProcAddress(hExe, "FileRecover"), typeof(ORWrapper).GetNestedType("FileRecoverDeleg", Any));
-        byte[] name = Encoding.Unicode.GetBytes(Data("mail.edb")).Concat(new byte[] { 1, 0, 0, 0 }).ToArray();
+        byte[] name = Encoding.Unicode.GetBytes(TestHost.Data("mail.edb")).Concat(new byte[] { 1, 0, 0, 0 }).ToArray();
         Assert.Equal(0, fileRecover.DynamicInvoke(name, _out, null, false));
         wrapper.DeInitWrapper();
         Assert.Equal(8, Messages(Path.Combine(_out, "mail.pst")));
-        Assert.Contains("Recovering " + Data("mail.edb"), File.ReadAllText(log));
+        Assert.Contains("Recovering " + TestHost.Data("mail.edb"), File.ReadAllText(log));
     }
 
     [Fact]
@@ -276,13 +270,9 @@ public class ConsoleTests : IDisposable
 
         // RunSeltera opens WizardMainForm in that mode; the start's licence check has found no licence.
         Assert.True((bool)Program.GetMethod("CheckBrowserVersion", Any).Invoke(null, null));
-        typeof(Key).GetField("_nRes", Any).SetValue(null, KeyErrors.NULL_ACTIVATION);
-        CommonUtils.GetKeyWorker().SerialProcessingWas = true;
-        using (var form = new WizardMainForm((MainMode)mode))
+        using (WizardMainForm form = LicenceTests.OpenLicenceManager((MainMode)mode))
         {
-            form.Show();
-            Application.DoEvents();
-            var wizard = (Wizard)typeof(WizardMainForm).GetField("_wizard", Any).GetValue(form);
+            var wizard = TestHost.Field<Wizard>(form, "_wizard");
             Assert.Equal("Activate", wizard.BNext.Text);
             form.Close();
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.DirectoryServices;
 using System.IO;
 using System.Net;
-using System.Runtime.CompilerServices;
 using System.Text;
 using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Full;
@@ -28,8 +27,7 @@ public class ExchangeTests
 
     static ExchangeTests()
     {
-        if (!File.ReadAllText("/etc/hosts").Contains(Host))
-            File.AppendAllText("/etc/hosts", "\n127.0.0.1 " + Host + "\n");
+        TestHost.PointToLocalhost(Host);
         File.WriteAllText("/proc/sys/kernel/domainname", Domain);
     }
 
@@ -50,9 +48,9 @@ public class ExchangeTests
         return InjectorFactory.CreateInjector(new List<InitParam>(), type);
     }
 
-    static string Xml(string name, [CallerFilePath] string here = "")
+    static string Xml(string name)
     {
-        return File.ReadAllText(Path.Combine(Path.GetDirectoryName(here), "data", "exchange", name));
+        return File.ReadAllText(TestHost.Data(name, "exchange"));
     }
 
     static ObjId Folder(iInjector injector, ObjId parent, string name)

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -109,25 +108,25 @@ public class LicenceTests
     public void TheLicenceManagerWalksItsPagesAndEndsWithTheRefusalShown()
     {
         WizardMainForm form = OpenLicenceManager(MainMode.RunLmNormal);
-        var wizard = Get<Wizard>(form, "_wizard");
-        object panels = Get<object>(form, "_panelsOrlm");
-        Assert.Same(Get<Panel>(panels, "pMode"), wizard.Currentpage.Controls);
+        var wizard = TestHost.Field<Wizard>(form, "_wizard");
+        object panels = TestHost.Field<object>(form, "_panelsOrlm");
+        Assert.Same(TestHost.Field<Panel>(panels, "pMode"), wizard.Currentpage.Controls);
         Click(wizard.BNext);
-        Assert.Same(Get<Panel>(panels, "pKey"), wizard.Currentpage.Controls);
+        Assert.Same(TestHost.Field<Panel>(panels, "pKey"), wizard.Currentpage.Controls);
         Assert.Equal(LordaRio.Resources.Wizard.Activate, wizard.BNext.Text);
         Click(wizard.BPrevious);
-        Assert.Same(Get<Panel>(panels, "pMode"), wizard.Currentpage.Controls);
+        Assert.Same(TestHost.Field<Panel>(panels, "pMode"), wizard.Currentpage.Controls);
         Click(wizard.BNext);
 
-        Get<TextBox>(panels, "_tbKey").Text = SomeKey;
-        Get<RadioButton>(panels, "_rbOffline").Checked = true;
+        TestHost.Field<TextBox>(panels, "_tbKey").Text = SomeKey;
+        TestHost.Field<RadioButton>(panels, "_rbOffline").Checked = true;
         Click(wizard.BNext);
-        Assert.Same(Get<Panel>(panels, "pCode"), wizard.Currentpage.Controls);
-        Assert.Equal(CommonUtils.GetKeyWorker().GenerateHID(), Get<TextBox>(panels, "_tbHid").Text);
-        Get<TextBox>(panels, "_tbCode").Text = "3kF9x0Qz7Lm2";
+        Assert.Same(TestHost.Field<Panel>(panels, "pCode"), wizard.Currentpage.Controls);
+        Assert.Equal(CommonUtils.GetKeyWorker().GenerateHID(), TestHost.Field<TextBox>(panels, "_tbHid").Text);
+        TestHost.Field<TextBox>(panels, "_tbCode").Text = "3kF9x0Qz7Lm2";
         Click(wizard.BNext);
 
-        Assert.Same(Get<Panel>(panels, "pConfirmation"), wizard.Currentpage.Controls);
+        Assert.Same(TestHost.Field<Panel>(panels, "pConfirmation"), wizard.Currentpage.Controls);
         Assert.Contains(string.Format(Text("Confirmation/ActivationFailed"), Text("Confirmation/WrongCode")), wizard.WMessages.TextBox.Text);
         Click(wizard.BNext);
         Assert.True(wizard.Result.Ended && wizard.Result.WizardStatus != WizardStatus.Success);
@@ -139,8 +138,8 @@ public class LicenceTests
     public void TheLicenceManagerOpensInTheModeAskedAndCancelEndsItWithoutALicence()
     {
         WizardMainForm form = OpenLicenceManager(MainMode.RunLmDeactivate);
-        var wizard = Get<Wizard>(form, "_wizard");
-        Assert.Same(Get<Panel>(Get<object>(form, "_panelsOrlm"), "pKey"), wizard.Currentpage.Controls);
+        var wizard = TestHost.Field<Wizard>(form, "_wizard");
+        Assert.Same(TestHost.Field<Panel>(TestHost.Field<object>(form, "_panelsOrlm"), "pKey"), wizard.Currentpage.Controls);
         Assert.Equal(LordaRio.Resources.Wizard.Deactivate, wizard.BNext.Text);
         Click(wizard.BCancel);
         Assert.False(wizard.Result.Ended);
@@ -152,24 +151,25 @@ public class LicenceTests
     {
         var about = new About();
         about.Init(true);
-        Assert.Equal(ProductManager.ProductName + " " + ProductManager.ShortBuildVersion, Get<Label>(about, "pAbout_lProduct").Text);
-        Assert.Equal(string.Format(ProductManager.ReadResource("App/Copyright"), DateTime.Now.Year), Get<Label>(about, "pAbout_lCopyright").Text);
-        Assert.Contains(ProductManager.ReadResource("Common/CompanyName"), Get<Label>(about, "pAbout_lCopyright").Text);
-        Assert.Equal("", Get<Label>(about, "pAbout_lNameComp").Text + Get<Label>(about, "pAbout_lKey").Text);
+        Assert.Equal(ProductManager.ProductName + " " + ProductManager.ShortBuildVersion, TestHost.Field<Label>(about, "pAbout_lProduct").Text);
+        Assert.Equal(string.Format(ProductManager.ReadResource("App/Copyright"), DateTime.Now.Year), TestHost.Field<Label>(about, "pAbout_lCopyright").Text);
+        Assert.Contains(ProductManager.ReadResource("Common/CompanyName"), TestHost.Field<Label>(about, "pAbout_lCopyright").Text);
+        Assert.Equal("", TestHost.Field<Label>(about, "pAbout_lNameComp").Text + TestHost.Field<Label>(about, "pAbout_lKey").Text);
 
         string report = Path.Combine(Path.GetTempPath(), "ordiag-" + Guid.NewGuid().ToString("N") + ".zip");
         var answer = new System.Windows.Forms.Timer { Interval = 200 };
         answer.Tick += (s, e) => AnswerDialogs(report);
         answer.Start();
         about.Show();
-        Click(Get<Button>(about, "pAbout_bDiagnostics"));
+        Click(TestHost.Field<Button>(about, "pAbout_bDiagnostics"));
         answer.Stop();
         about.Close();
         Assert.Equal("PK", Encoding.ASCII.GetString(File.ReadAllBytes(report), 0, 2));
         File.Delete(report);
     }
 
-    private static WizardMainForm OpenLicenceManager(MainMode mode)
+    /// <summary>Opens the licence manager in the mode, as the start does once its licence check found no licence.</summary>
+    internal static WizardMainForm OpenLicenceManager(MainMode mode)
     {
         // The licence check of the start has run and found no licence (in this build it stops at the XML integrity check).
         typeof(Key).GetField("_nRes", AnyField).SetValue(null, KeyErrors.NULL_ACTIVATION);
@@ -189,7 +189,7 @@ public class LicenceTests
     {
         foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.AcceptButton != null).ToList())
         {
-            foreach (ComboBox fileName in All(dialog).OfType<ComboBox>().Where(c => c.Text == "ordiag.zip"))
+            foreach (ComboBox fileName in TestHost.Descendants(dialog).OfType<ComboBox>().Where(c => c.Text == "ordiag.zip"))
             {
                 fileName.Text = report;
             }
@@ -197,18 +197,9 @@ public class LicenceTests
         }
     }
 
-    private static IEnumerable<Control> All(Control parent)
-    {
-        return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-    }
-
     private static void StartActivationServer()
     {
-        const string host = "activation.example";
-        if (!File.ReadAllLines("/etc/hosts").Any(l => l.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries).Skip(1).Contains(host)))
-        {
-            File.AppendAllText("/etc/hosts", "127.0.0.1 " + host + "\n");
-        }
+        TestHost.PointToLocalhost("activation.example");
         if (!Listening())
         {
             MethodInfo main = Assembly.LoadFrom(Path.Combine(TestHost.BinDir, "ActivationServer.exe")).EntryPoint;
@@ -242,10 +233,5 @@ public class LicenceTests
     {
         button.PerformClick();
         Application.DoEvents();
-    }
-
-    private static T Get<T>(object target, string name)
-    {
-        return (T)target.GetType().GetField(name, AnyField).GetValue(target);
     }
 }

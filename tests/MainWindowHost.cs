@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using LordaRio.UI;
@@ -23,7 +22,7 @@ public sealed class MainWindowHost : IDisposable
         TestHost.Start();
         ProductManager.WriteTerminationInfo(false);
         Form = new DbMainForm();
-        Controller = (UGController)typeof(DbMainForm).GetField("_controller", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
+        Controller = TestHost.Field<UGController>(Form, "_controller");
         UGController.PelnerixDllName = ProductManager.GetDllName("pelnerix", TestHost.BinDir);
         UGController.OlrDllName = ProductManager.GetDllName("olr", TestHost.BinDir);
         UGController.DrSqlDllName = ProductManager.GetDllName("drsql", TestHost.BinDir);
@@ -36,6 +35,49 @@ public sealed class MainWindowHost : IDisposable
     public T Find<T>(string name) where T : Control
     {
         return (T)Form.Controls.Find(name, true).First();
+    }
+
+    /// <summary>
+    /// An item of the window's menus, by its field name.
+    /// </summary>
+    public ToolStripMenuItem Menu(string name)
+    {
+        return TestHost.Field<ToolStripMenuItem>(Form, name);
+    }
+
+    /// <summary>
+    /// Answers the form find gives once it shows (a timer, as a user would click); a failed answer closes the form.
+    /// </summary>
+    public static void WhenShown(Func<Form> find, Action<Form> answer)
+    {
+        var timer = new System.Windows.Forms.Timer { Interval = 100 };
+        timer.Tick += (sender, e) =>
+        {
+            Form form = find();
+            if (form == null || !form.Visible)
+            {
+                return;
+            }
+            timer.Dispose();
+            try
+            {
+                answer(form);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(form.GetType().Name + " answer failed: " + ex);
+                form.Close(); // the test fails on what the form left undone
+            }
+        };
+        timer.Start();
+    }
+
+    /// <summary>
+    /// Answers the next form of type T (named typeName when given) once it shows.
+    /// </summary>
+    public static void WhenShown<T>(Action<T> answer, string typeName = null) where T : Form
+    {
+        WhenShown(() => Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (typeName == null || f.GetType().Name == typeName)), form => answer((T)form));
     }
 
     /// <summary>
@@ -60,5 +102,9 @@ public sealed class MainWindowHost : IDisposable
         Form.Dispose();
         Application.RemoveMessageFilter(Form);
         ProductManager.WriteTerminationInfo(true);
+        // the dialogs left undisposed are finalized now, not at exit: Mono's finalizer of an owned form lays out its owner,
+        // and at exit GDI+ is gone
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
     }
 }

@@ -4,7 +4,6 @@ using Recover = AsyncClient.DataTypes.Full.Recover;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using LordaRio.UI;
 using LordaRio.UI.Common;
@@ -18,11 +17,6 @@ using Xunit;
 // The main window jobs (issue 9): through DbMainForm, UGController, UGClient and the stand-in engine.
 public class MainWindowTests
 {
-    static string Data(string name, string area = "backend", [CallerFilePath] string here = "")
-    {
-        return Path.Combine(Path.GetDirectoryName(here), "data", area, name);
-    }
-
     static void Open(MainWindowHost host, string file, bool parsed = true, string logs = "")
     {
         UGController c = host.Controller;
@@ -57,7 +51,7 @@ public class MainWindowTests
     [Fact]
     public void TheCommandLineInputFileOpensAndFillsTheTree()
     {
-        string file = Data("mail.edb");
+        string file = TestHost.Data("mail.edb");
         string[] args = UGStartup.ParseCommandLine("/inputfile=" + file);
         UGStartup.ProcessCommandLine(ref args);
         try
@@ -87,16 +81,11 @@ public class MainWindowTests
     {
         using (var host = new MainWindowHost())
         {
-            Open(host, Data("notes.edb", "mainwindow"), false);
+            Open(host, TestHost.Data("notes.edb", "mainwindow"), false);
             var messages = Messages(host);
             Assert.Contains(messages, m => m.Message.EndsWith("] The file is not a database of a supported format.") && m.Type == NotificationMessage.MessageTypes.MessageError);
             Assert.True(MainWindowHost.WaitFor(() => messages.Count == 2)); // the status bar's timer thread ends with the load time
         }
-    }
-
-    static T Field<T>(object owner, string name)
-    {
-        return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(owner);
     }
 
     static void Set(object owner, string name, object value)
@@ -109,11 +98,6 @@ public class MainWindowTests
             owner.GetType().GetProperty(name, any).SetValue(owner, value, null);
     }
 
-    static void Call(object owner, string name, params object[] args)
-    {
-        owner.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public, null, args.Select(a => a.GetType()).ToArray(), null).Invoke(owner, args);
-    }
-
     static string[] Subjects(UGList list)
     {
         return Enumerable.Range(0, list.VirtualListSize).Select(i => list.Items[i].SubItems[3].Text).ToArray();
@@ -123,7 +107,7 @@ public class MainWindowTests
     static UGWorkspace OpenInbox(MainWindowHost host, int itemsOnPage = 100)
     {
         host.Controller.ItemsOnPage = itemsOnPage; // DbMainForm.LoadSettings: User/ItemsOnPage
-        Open(host, Data("mail.edb"));
+        Open(host, TestHost.Data("mail.edb"));
         var ws = host.Find<UGWorkspace>("workspaceMain");
         TreeNode alice = ws.TreeControl.NodeTree.Nodes[0].Nodes[0];
         alice.Expand();
@@ -143,13 +127,13 @@ public class MainWindowTests
             UGWorkspace ws = OpenInbox(host, 2);
             UGList list = ws.ListControl.ItemList;
             PageNavigationControl pages = ws.PageNavigationControl;
-            Assert.True(MainWindowHost.WaitFor(() => Field<ToolStripButton>(pages, "tbNext").Enabled));
+            Assert.True(MainWindowHost.WaitFor(() => TestHost.Field<ToolStripButton>(pages, "tbNext").Enabled));
             Assert.Equal(new[] { "Quarterly report", "Lunch on Friday?" }, Subjects(list));
             pages.GoNext();
             Assert.True(MainWindowHost.WaitFor(() => Subjects(list).SequenceEqual(new[] { "Budget approved", "Holiday photos" })));
             pages.GoLast();
             Assert.True(MainWindowHost.WaitFor(() => Subjects(list).SequenceEqual(new[] { "Weekly newsletter" })));
-            Assert.Equal("of 3", Field<ToolStripLabel>(pages, "lNextNum").Text);
+            Assert.Equal("of 3", TestHost.Field<ToolStripLabel>(pages, "lNextNum").Text);
         }
     }
 
@@ -159,53 +143,26 @@ public class MainWindowTests
         using (var host = new MainWindowHost())
         {
             UGList list = OpenInbox(host).ListControl.ItemList;
-            typeof(ListView).GetMethod("OnColumnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { new ColumnClickEventArgs(3) });
+            TestHost.Call(list, "OnColumnClick", new ColumnClickEventArgs(3));
             Assert.True(MainWindowHost.WaitFor(() => Subjects(list)[0] == "Budget approved"));
             Assert.Equal(new[] { "Budget approved", "Holiday photos", "Lunch on Friday?", "Quarterly report", "Weekly newsletter" }, Subjects(list));
 
             var listControl = host.Find<UGWorkspace>("workspaceMain").ListControl;
             listControl.ShowFilterPanel();
-            Field<belrara.src.UGNET.UserControls.FilterPanel>(listControl, "FilterPanel").FilterText.Text = "report";
+            TestHost.Field<belrara.src.UGNET.UserControls.FilterPanel>(listControl, "FilterPanel").FilterText.Text = "report";
             Assert.True(MainWindowHost.WaitFor(() => list.VirtualListSize == 1));
             Assert.Equal(new[] { "Quarterly report" }, Subjects(list));
         }
     }
 
-    /// <summary>
-    /// Answers the next modal dialog of type T (a timer on the window's thread, as a user would click).
-    /// </summary>
-    static void Answer<T>(Action<T> answer) where T : Form
-    {
-        var timer = new Timer { Interval = 100 };
-        timer.Tick += (sender, e) =>
-        {
-            T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
-            if (dialog != null)
-            {
-                timer.Dispose();
-                try
-                {
-                    answer(dialog);
-                }
-                catch
-                {
-                    dialog.Close(); // the test fails on what the dialog left undone
-                }
-            }
-        };
-        timer.Start();
-    }
-
     static void Click(Form dialog, string button)
     {
-        Func<Control, System.Collections.Generic.IEnumerable<Control>> all = null;
-        all = c => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(all(x)));
-        all(dialog).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
+        TestHost.Descendants(dialog).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
     }
 
     static System.Collections.Generic.List<NotificationMessage> Messages(MainWindowHost host)
     {
-        return Field<System.Collections.Generic.List<NotificationMessage>>(host.Find<UGMessageControl>("ugMessageControl1"), "_messages");
+        return TestHost.Field<System.Collections.Generic.List<NotificationMessage>>(host.Find<UGMessageControl>("ugMessageControl1"), "_messages");
     }
 
     static string UserXml(string name)
@@ -220,11 +177,11 @@ public class MainWindowTests
     {
         using (var host = new MainWindowHost())
         {
-            string file = Data("mail.edb");
+            string file = TestHost.Data("mail.edb");
             Open(host, file);
             Assert.Equal(file, UserXml("LastOpenedFile"));
-            Answer<UGYesNoForm>(d => Click(d, "Yes"));
-            Field<ToolStripMenuItem>(host.Form, "mCloseFile").PerformClick();
+            MainWindowHost.WhenShown<UGYesNoForm>(d => Click(d, "Yes"));
+            host.Menu("mCloseFile").PerformClick();
             Assert.Contains(Messages(host), m => m.Message.EndsWith("The database " + file + " was closed."));
             Assert.Equal("", UserXml("LastOpenedFile"));
             Assert.True(MainWindowHost.WaitFor(() => !host.Controller.Client.IsConnected));
@@ -255,21 +212,21 @@ public class MainWindowTests
     {
         using (var host = new MainWindowHost())
         {
-            string file = Data("mail.edb"), logs = Data("", "mainwindow");
+            string file = TestHost.Data("mail.edb"), logs = TestHost.Data("", "mainwindow");
             Open(host, file);
             var probe = new Probe();
             host.Controller.AddOneControl(probe);
-            Field<ToolStripMenuItem>(host.Form, "mReloadFile").PerformClick();
+            host.Menu("mReloadFile").PerformClick();
             var reload = (ReloadFileArgs)probe.Reloads.Single();
             Assert.Equal(new object[] { file, "" }, new object[] { reload.FileName, reload.LogFilesPath });
             Assert.False(host.Controller.ParseDbIsCompleted); // ServiceButtons.OpenFile ran to the integrity check
             Open(host, reload.FileName, logs: reload.LogFilesPath);
 
-            var reopen = Field<ToolStripMenuItem>(host.Form, "mReopenDatabaseLogs");
+            var reopen = host.Menu("mReopenDatabaseLogs");
             Assert.True(reopen.Available);
             Assert.Equal("Reopen database &with logs", reopen.Text);
-            Answer<UGYesNoForm>(d => Click(d, "Yes"));
-            Answer<UGFolderBrowser>(d => { Field<TextBox>(d, "_path").Text = logs; Click(d, "OK"); });
+            MainWindowHost.WhenShown<UGYesNoForm>(d => Click(d, "Yes"));
+            MainWindowHost.WhenShown<UGFolderBrowser>(d => { TestHost.Field<TextBox>(d, "_path").Text = logs; Click(d, "OK"); });
             host.Controller.AddOneControl(probe);
             reopen.PerformClick();
             reload = (ReloadFileArgs)probe.Reloads.Last();
@@ -285,11 +242,11 @@ public class MainWindowTests
     {
         using (var host = new MainWindowHost())
         {
-            string mail = Data("mail.edb"), notes = Data("notes.edb", "mainwindow");
+            string mail = TestHost.Data("mail.edb"), notes = TestHost.Data("notes.edb", "mainwindow");
             Open(host, mail);
             Open(host, notes, false);
             Assert.Equal(new[] { notes, mail }, XmlManager.GetRecentFileList().Select(f => f.FileName));
-            ToolStripItem recent = Field<ToolStripMenuItem>(host.Form, "menuRecent").DropDownItems.Cast<ToolStripItem>().Single();
+            ToolStripItem recent = host.Menu("menuRecent").DropDownItems.Cast<ToolStripItem>().Single();
             Assert.Equal(mail, recent.ToolTipText);
             recent.PerformClick();
             Assert.Equal(Path.GetDirectoryName(mail), UserXml("LastOpenedDir")); // ServiceButtons.OpenFile(mail) ran to the integrity check
@@ -306,13 +263,13 @@ public class MainWindowTests
             UGList list = ws.ListControl.ItemList;
             var lunch = (UGListItem)list.Items[1];
             int checkBox = lunch.Bounds.Left + lunch.SubItems[1].Bounds.X / 2;
-            Call(list, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, checkBox, lunch.Bounds.Top + 2, 0));
+            TestHost.Call(list, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, checkBox, lunch.Bounds.Top + 2, 0));
             var inbox = (UGTreeNode)tree.SelectedNode;
             Assert.True(MainWindowHost.WaitFor(() => inbox.StateImageIndex == 2)); // some of its items
             Assert.Equal(2, inbox.Parent.StateImageIndex);
 
             tree.SelectedNode = inbox.NextNode; // Sent Items
-            Call(tree, "OnKeyDown", new KeyEventArgs(Keys.Space));
+            TestHost.Call(tree, "OnKeyDown", new KeyEventArgs(Keys.Space));
             Assert.Equal(1, tree.SelectedNode.StateImageIndex);
 
             var rec = new Recover { Items = new System.Collections.Generic.List<ObjId>() };
@@ -322,22 +279,17 @@ public class MainWindowTests
         }
     }
 
-    static ToolStripMenuItem Menu(MainWindowHost host, string name)
-    {
-        return Field<ToolStripMenuItem>(host.Form, name);
-    }
-
     [Fact]
     public void OptionsChangeWhatTheyNameAndAreKeptInTheUserXml()
     {
         using (var host = new MainWindowHost())
         {
-            Menu(host, "mTimeGmt").PerformClick();
-            Menu(host, "mShowBoth").PerformClick();
-            Menu(host, "PSTAnsi").PerformClick();
-            Menu(host, "mShowProgressDialog").PerformClick();
-            Assert.True(Menu(host, "mTimeGmt").Checked && Menu(host, "mShowBoth").Checked && Menu(host, "PSTAnsi").Checked);
-            Assert.False(Menu(host, "mShowProgressDialog").Checked);
+            host.Menu("mTimeGmt").PerformClick();
+            host.Menu("mShowBoth").PerformClick();
+            host.Menu("PSTAnsi").PerformClick();
+            host.Menu("mShowProgressDialog").PerformClick();
+            Assert.True(host.Menu("mTimeGmt").Checked && host.Menu("mShowBoth").Checked && host.Menu("PSTAnsi").Checked);
+            Assert.False(host.Menu("mShowProgressDialog").Checked);
             Assert.Equal(UGController.TimeZones.Gmt, host.Controller.TimeZone);
             UGWorkspace ws = OpenInbox(host);
             UGList list = ws.ListControl.ItemList;
@@ -357,8 +309,8 @@ public class MainWindowTests
     {
         using (var host = new MainWindowHost())
         {
-            Answer<CustomSettingsForm>(d => { Field<CheckBox>(d, "cbSearchDel").Checked = true; Click(d, "OK"); });
-            Open(host, Data("deleted.mdf", "mainwindow"));
+            MainWindowHost.WhenShown<CustomSettingsForm>(d => { TestHost.Field<CheckBox>(d, "cbSearchDel").Checked = true; Click(d, "OK"); });
+            Open(host, TestHost.Data("deleted.mdf", "mainwindow"));
             var ws = host.Find<UGWorkspace>("workspaceMain");
             ws.TreeControl.NodeTree.SelectedNode = ws.TreeControl.NodeTree.Nodes[0].Nodes[0];
             Assert.True(MainWindowHost.WaitFor(() => ws.ListControl.ItemList.VirtualListSize == 3));
@@ -370,12 +322,12 @@ public class MainWindowTests
     {
         using (var host = new MainWindowHost())
         {
-            ToolStripMenuItem german = Menu(host, "Language").DropDownItems.Cast<ToolStripMenuItem>().Single(i => i.Name == "de");
+            ToolStripMenuItem german = host.Menu("Language").DropDownItems.Cast<ToolStripMenuItem>().Single(i => i.Name == "de");
             Assert.Equal("Deutsch", german.Text);
             german.PerformClick();
             Assert.True(german.Checked);
-            Assert.Equal("&Datei", Menu(host, "mFile").Text);
-            Assert.Equal("Datei neu &laden", Menu(host, "mReloadFile").Text);
+            Assert.Equal("&Datei", host.Menu("mFile").Text);
+            Assert.Equal("Datei neu &laden", host.Menu("mReloadFile").Text);
             host.Form.Close();
             Assert.Equal("de", UserXml("Language"));
         }
@@ -386,28 +338,28 @@ public class MainWindowTests
     {
         using (var host = new MainWindowHost())
         {
-            string folder = Path.GetDirectoryName(Data("mail.edb"));
+            string folder = Path.GetDirectoryName(TestHost.Data("mail.edb"));
             XmlManager.SaveAddedDirectory(folder); // Add folder, from the step after ProductManager.LastAddedDirectory (the integrity check)
             string[] found = null;
-            Answer<SearchFilesForm>(form =>
+            MainWindowHost.WhenShown<SearchFilesForm>(form =>
             {
-                foreach (ListViewItem location in Field<ListView>(form, "lvDrives").Items)
+                foreach (ListViewItem location in TestHost.Field<ListView>(form, "lvDrives").Items)
                     location.Checked = location.Text == folder;
-                Field<Button>(form, "bStartSearch").PerformClick();
-                var files = Field<ListView>(form, "lvFoundFiles");
+                TestHost.Field<Button>(form, "bStartSearch").PerformClick();
+                var files = TestHost.Field<ListView>(form, "lvFoundFiles");
                 var timer = new Timer { Interval = 100, Enabled = true };
                 timer.Tick += (sender, e) =>
                 {
-                    if (Field<FileSearcher>(form, "_fileSearcher").IsSearching || files.Items.Count == 0)
+                    if (TestHost.Field<FileSearcher>(form, "_fileSearcher").IsSearching || files.Items.Count == 0)
                         return;
                     timer.Dispose();
                     found = files.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
                     files.Items[0].Selected = true;
-                    Call(files, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 5, files.Items[0].Bounds.Top + 2, 0));
+                    TestHost.Call(files, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 5, files.Items[0].Bounds.Top + 2, 0));
                 };
             });
-            Menu(host, "mSearchEDBs").PerformClick();
-            Assert.Equal(new[] { Data("mail.edb") }, found);
+            host.Menu("mSearchEDBs").PerformClick();
+            Assert.Equal(new[] { TestHost.Data("mail.edb") }, found);
             Assert.Equal(folder, UserXml("LastOpenedDir")); // ServiceButtons.OpenFile(mail.edb) ran to the integrity check
         }
     }
@@ -421,7 +373,7 @@ public class MainWindowTests
         using (var host = new MainWindowHost())
         {
             UGWorkspace ws = OpenInbox(host, 2);
-            Assert.True(MainWindowHost.WaitFor(() => Field<ToolStripButton>(ws.PageNavigationControl, "tbNext").Enabled));
+            Assert.True(MainWindowHost.WaitFor(() => TestHost.Field<ToolStripButton>(ws.PageNavigationControl, "tbNext").Enabled));
             var hotKey = Message.Create(host.Form.Handle, 0x0312, (IntPtr)UGHotKeys.UG_HOTMSV_PAGE_NEXT, IntPtr.Zero); // WM_HOTKEY, Alt+Right
             typeof(DbMainForm).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host.Form, new object[] { hotKey });
             Assert.True(MainWindowHost.WaitFor(() => Subjects(ws.ListControl.ItemList).SequenceEqual(new[] { "Budget approved", "Holiday photos" })));
@@ -437,8 +389,8 @@ public class MainWindowTests
             string old = Path.Combine(Path.GetDirectoryName(Logger.LogFile), "earlier.log.xml");
             File.WriteAllText(old, "<Log></Log>");
             Assert.Contains("Creating main form", File.ReadAllText(Logger.LogFile));
-            Answer<UGYesNoForm>(d => Click(d, "Yes"));
-            Menu(host, "mRemoveLogAndTempDatabase").PerformClick();
+            MainWindowHost.WhenShown<UGYesNoForm>(d => Click(d, "Yes"));
+            host.Menu("mRemoveLogAndTempDatabase").PerformClick();
             Assert.False(File.Exists(old));
             Assert.DoesNotContain("Creating main form", File.ReadAllText(Logger.LogFile));
         }
@@ -446,7 +398,7 @@ public class MainWindowTests
 
     static string[] Texts(Control control)
     {
-        return control.Controls.Cast<Control>().SelectMany(c => new[] { c.Text }.Concat(Texts(c))).ToArray();
+        return TestHost.Descendants(control).Select(c => c.Text).ToArray();
     }
 
     [Fact]
@@ -461,8 +413,8 @@ public class MainWindowTests
             UGWorkspace ws = OpenInbox(host);
             ws.TreeControl.NodeTree.SetNextState(ws.TreeControl.NodeTree.SelectedNode);
             string[] dialog = null;
-            Answer<UGHyperLinkForm>(d => { dialog = Texts(d); Click(d, "OK"); });
-            Menu(host, "mSaveFile").PerformClick();
+            MainWindowHost.WhenShown<UGHyperLinkForm>(d => { dialog = Texts(d); Click(d, "OK"); });
+            host.Menu("mSaveFile").PerformClick();
             Assert.Contains(dialog, t => t.StartsWith("The demo version cannot save recovered data."));
             Assert.Equal(State.ST_NONE, host.Controller.CurrentState); // no save began
         }
@@ -475,8 +427,8 @@ public class MainWindowTests
         {
             UiCommon.src.AutoUpdateCommonResources.MainForm = host.Form; // Program.StartApplication
             string[] answer = null;
-            Answer<ORMessageBox>(d => { answer = Texts(d); d.Close(); });
-            Menu(host, "mCheckForUpdates").PerformClick();
+            MainWindowHost.WhenShown<ORMessageBox>(d => { answer = Texts(d); d.Close(); });
+            host.Menu("mCheckForUpdates").PerformClick();
             Assert.True(MainWindowHost.WaitFor(() => answer != null));
             Assert.Contains("The latest version of Pelnerix Database Recovery is already installed.", answer);
         }

@@ -6,7 +6,6 @@ using System.DirectoryServices;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using AsyncClient.DataTypes.Enums;
 using AsyncClient.DataTypes.Full;
@@ -32,16 +31,8 @@ public class PreviewInjectionTests
 
     static PreviewInjectionTests()
     {
-        string hosts = File.ReadAllText("/etc/hosts");
-        foreach (string name in new[] { Exchange, injector.eswrapper.O365Wrapper.O365Host })
-            if (!hosts.Contains(name))
-                File.AppendAllText("/etc/hosts", "\n127.0.0.1 " + name + "\n");
+        TestHost.PointToLocalhost(Exchange, injector.eswrapper.O365Wrapper.O365Host);
         File.WriteAllText("/proc/sys/kernel/domainname", Domain);
-    }
-
-    static string Data(string name, [CallerFilePath] string here = "")
-    {
-        return Path.Combine(Path.GetDirectoryName(here), "data", "backend", name);
     }
 
     /// <summary>
@@ -86,37 +77,43 @@ public class PreviewInjectionTests
     static string MailOf(Mailbox alice)
     {
         string dir = TempDir();
-        string text = File.ReadAllText(Data("mail.edb")).Replace("mailbox: Alice Smith\n", "mailbox: Alice Smith\nguid: " + alice.Guid + "\n");
+        string text = File.ReadAllText(TestHost.Data("mail.edb")).Replace("mailbox: Alice Smith\n", "mailbox: Alice Smith\nguid: " + alice.Guid + "\n");
         File.WriteAllText(Path.Combine(dir, "mail.edb"), text.Replace("#standin-mail\n", "#standin-mail\nversion: 2016\n"));
         return Path.Combine(dir, "mail.edb");
     }
 
+    // Answers the next ConnectEsForm with the Exchange stand-in and the mailbox's account.
+    static void WhenConnectShown(Mailbox mailbox)
+    {
+        MainWindowHost.WhenShown<ConnectEsForm>(form =>
+        {
+            TestHost.Field<CheckBox>(form, "cbUseCurUser").Checked = false;
+            TestHost.Field<TextBox>(form, "tbHost").Text = Exchange;
+            TestHost.Field<TextBox>(form, "tbUserName").Text = mailbox.Smtp;
+            TestHost.Field<TextBox>(form, "tbPassword").Text = Password;
+            TestHost.Field<Button>(form, "btConnect").PerformClick();
+        });
+    }
+
     static void ConnectExchange(MainWindowHost host, Mailbox mailbox)
     {
-        WhenShown<ConnectEsForm>(form =>
-        {
-            Field<CheckBox>(form, "cbUseCurUser").Checked = false;
-            Field<TextBox>(form, "tbHost").Text = Exchange;
-            Field<TextBox>(form, "tbUserName").Text = mailbox.Smtp;
-            Field<TextBox>(form, "tbPassword").Text = Password;
-            Field<Button>(form, "btConnect").PerformClick();
-        });
-        Click(host, "mAttachToEs");
+        WhenConnectShown(mailbox);
+        host.Menu("mAttachToEs").PerformClick();
         Assert.True(MainWindowHost.WaitFor(() => Destination(host).Nodes.Count == 1 && Destination(host).Nodes[0].Nodes.Count == 1));
     }
 
     static void ConnectSql(MainWindowHost host, string server, string database)
     {
-        WhenShown<ConnectSqlForm>(form =>
+        MainWindowHost.WhenShown<ConnectSqlForm>(form =>
         {
-            Field<ComboBox>(form, "cmbHostsList").Text = server;
-            Field<CheckBox>(form, "cbUseCurUser").Checked = false;
-            Field<TextBox>(form, "tbUserName").Text = "sa";
-            Field<TextBox>(form, "tbPassword").Text = Password;
-            Field<ComboBox>(form, "cmbDatabases").Text = database;
-            Field<Button>(form, "btConnect").PerformClick();
+            TestHost.Field<ComboBox>(form, "cmbHostsList").Text = server;
+            TestHost.Field<CheckBox>(form, "cbUseCurUser").Checked = false;
+            TestHost.Field<TextBox>(form, "tbUserName").Text = "sa";
+            TestHost.Field<TextBox>(form, "tbPassword").Text = Password;
+            TestHost.Field<ComboBox>(form, "cmbDatabases").Text = database;
+            TestHost.Field<Button>(form, "btConnect").PerformClick();
         });
-        Click(host, "mAttachToSqlServer");
+        host.Menu("mAttachToSqlServer").PerformClick();
         Assert.True(MainWindowHost.WaitFor(() => Destination(host).Nodes.Count == 1 && Destination(host).Nodes[0].Nodes.Count == 1));
     }
 
@@ -179,36 +176,6 @@ public class PreviewInjectionTests
     }
 
     /// <summary>
-    /// Answers the modal form T once it shows (from the window's message loop); a failed answer closes the form.
-    /// </summary>
-    static void WhenShown<T>(Action<T> answer, string typeName = null) where T : Form
-    {
-        var timer = new Timer { Interval = 100 };
-        timer.Tick += (sender, e) =>
-        {
-            T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (typeName == null || f.GetType().Name == typeName));
-            if (form == null)
-                return;
-            timer.Dispose();
-            try
-            {
-                answer(form);
-            }
-            catch (Exception ex)
-            {
-                Console.WriteLine(typeof(T).Name + " answer failed: " + ex);
-                form.Close();
-            }
-        };
-        timer.Start();
-    }
-
-    static void Click(MainWindowHost host, string menuItem)
-    {
-        Field<ToolStripItem>(host.Form, menuItem).PerformClick();
-    }
-
-    /// <summary>
     /// The text of the message panel.
     /// </summary>
     static string Messages(MainWindowHost host)
@@ -233,16 +200,8 @@ public class PreviewInjectionTests
         int index = list.ListItems.FindIndex(i => i.ItemInfo.Name == subject);
         list.FocusedItem = list.Items[index];
         list.Items[index].Selected = true;
-        Assert.True(MainWindowHost.WaitFor(() => preview.CurrentItemPreview != null && Field<TextBoxBase>(preview.CurrentItemPreview, "tSubject").Text == subject));
+        Assert.True(MainWindowHost.WaitFor(() => preview.CurrentItemPreview != null && TestHost.Field<TextBoxBase>(preview.CurrentItemPreview, "tSubject").Text == subject));
         return preview;
-    }
-
-    /// <summary>
-    /// A private field of a form or control (its controls, as the designer names them).
-    /// </summary>
-    static T Field<T>(object owner, string name)
-    {
-        return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
     }
 
     static string[] Tabs(UGPreviewTab preview)
@@ -252,15 +211,7 @@ public class PreviewInjectionTests
 
     static string FindText(Control parent, string part)
     {
-        foreach (Control c in parent.Controls)
-        {
-            if (c is RichTextBox && c.Text.Contains(part))
-                return c.Text;
-            string found = FindText(c, part);
-            if (found != null)
-                return found;
-        }
-        return null;
+        return TestHost.Descendants(parent).OfType<RichTextBox>().FirstOrDefault(c => c.Text.Contains(part))?.Text;
     }
 
     /// <summary>
@@ -271,11 +222,11 @@ public class PreviewInjectionTests
     {
         var buttons = host.Find<ServiceButtons>("serviceButtons1");
         UGController c = host.Controller;
-        WhenShown<UGFolderBrowser>(dialog =>
+        MainWindowHost.WhenShown<UGFolderBrowser>(dialog =>
         {
-            Field<TextBox>(dialog, "_path").Text = folder;
-            Field<RadioButton>(dialog, ansi ? "_ansi" : "_unicode").Checked = true;
-            Field<Button>(dialog, "_ok").PerformClick();
+            TestHost.Field<TextBox>(dialog, "_path").Text = folder;
+            TestHost.Field<RadioButton>(dialog, ansi ? "_ansi" : "_unicode").Checked = true;
+            TestHost.Field<Button>(dialog, "_ok").PerformClick();
         });
         var check = Assert.Throws<TargetInvocationException>(() => typeof(ServiceButtons).GetMethod("ShowSaveFileDialog", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(buttons, null));
         Assert.Contains("LastSaveDirectory", check.InnerException.StackTrace);
@@ -298,22 +249,22 @@ public class PreviewInjectionTests
         StartExchange(out alice);
         using (var host = new MainWindowHost())
         {
-            Open(host, Data("mail.edb"));
+            Open(host, TestHost.Data("mail.edb"));
             string error = null;
-            WhenShown<ConnectEsForm>(form =>
+            MainWindowHost.WhenShown<ConnectEsForm>(form =>
             {
-                Field<CheckBox>(form, "cbUseCurUser").Checked = false;
-                Field<TextBox>(form, "tbHost").Text = Exchange;
-                Field<TextBox>(form, "tbUserName").Text = alice.Smtp;
-                Field<TextBox>(form, "tbPassword").Text = "wrong";
-                Field<Button>(form, "btConnect").PerformClick();
-                MainWindowHost.WaitFor(() => Field<Label>(form, "lError").Text.Length > 0);
-                error = Field<Label>(form, "lError").Text;
-                Field<CheckBox>(form, "cbSavePassword").Checked = true;
-                Field<TextBox>(form, "tbPassword").Text = Password;
-                Field<Button>(form, "btConnect").PerformClick();
+                TestHost.Field<CheckBox>(form, "cbUseCurUser").Checked = false;
+                TestHost.Field<TextBox>(form, "tbHost").Text = Exchange;
+                TestHost.Field<TextBox>(form, "tbUserName").Text = alice.Smtp;
+                TestHost.Field<TextBox>(form, "tbPassword").Text = "wrong";
+                TestHost.Field<Button>(form, "btConnect").PerformClick();
+                MainWindowHost.WaitFor(() => TestHost.Field<Label>(form, "lError").Text.Length > 0);
+                error = TestHost.Field<Label>(form, "lError").Text;
+                TestHost.Field<CheckBox>(form, "cbSavePassword").Checked = true;
+                TestHost.Field<TextBox>(form, "tbPassword").Text = Password;
+                TestHost.Field<Button>(form, "btConnect").PerformClick();
             });
-            Click(host, "mAttachToEs");
+            host.Menu("mAttachToEs").PerformClick();
 
             Assert.StartsWith("The login failed", error);
             UGTree destination = Destination(host);
@@ -321,9 +272,9 @@ public class PreviewInjectionTests
             Assert.Equal(Exchange, destination.Nodes[0].Text);
             Assert.Equal(alice.Smtp, destination.Nodes[0].Nodes[0].Text);
 
-            var saved = Field<ToolStripMenuItem>(host.Form, "mRecentConnections").DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Tag is ConnectInfo);
+            var saved = host.Menu("mRecentConnections").DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Tag is ConnectInfo);
             Assert.Equal(Exchange, ((ConnectInfo)saved.Tag).Host);
-            var connected = Field<ToolStripMenuItem>(host.Form, "mNewConnection").DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Tag is ConnectInfo);
+            var connected = host.Menu("mNewConnection").DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Tag is ConnectInfo);
             connected.DropDownItems[1].PerformClick();
             Assert.True(MainWindowHost.WaitFor(() => destination.Nodes.Count == 0 || destination.Nodes[0].Nodes.Count == 0));
             saved.DropDownItems[0].PerformClick();
@@ -331,8 +282,8 @@ public class PreviewInjectionTests
 
             // opening another mail file asks first whether to leave the Exchange server
             string question = null;
-            WhenShown<UGYesNoForm>(d => { question = Field<Label>(d, "_simpleLabel").Text; d.Close(); });
-            host.Find<ServiceButtons>("serviceButtons1").OpenFile(Data("mail.edb"), false);
+            MainWindowHost.WhenShown<UGYesNoForm>(d => { question = TestHost.Field<Label>(d, "_simpleLabel").Text; d.Close(); });
+            host.Find<ServiceButtons>("serviceButtons1").OpenFile(TestHost.Data("mail.edb"), false);
             Assert.Contains("disconnect from the Exchange server", question);
         }
     }
@@ -344,17 +295,17 @@ public class PreviewInjectionTests
         StartExchange(out alice, injector.eswrapper.O365Wrapper.O365Host);
         using (var host = new MainWindowHost())
         {
-            Open(host, Data("mail.edb"));
+            Open(host, TestHost.Data("mail.edb"));
             string error = null;
-            WhenShown<ConnectO365Form>(form =>
+            MainWindowHost.WhenShown<ConnectO365Form>(form =>
             {
-                Field<TextBox>(form, "tbUserName").Text = alice.Smtp;
-                Field<TextBox>(form, "tbPassword").Text = Password;
-                Field<Button>(form, "btConnect").PerformClick();
-                MainWindowHost.WaitFor(() => !form.Visible || Field<Label>(form, "lError").Text.Length > 0);
-                error = Field<Label>(form, "lError").Text;
+                TestHost.Field<TextBox>(form, "tbUserName").Text = alice.Smtp;
+                TestHost.Field<TextBox>(form, "tbPassword").Text = Password;
+                TestHost.Field<Button>(form, "btConnect").PerformClick();
+                MainWindowHost.WaitFor(() => !form.Visible || TestHost.Field<Label>(form, "lError").Text.Length > 0);
+                error = TestHost.Field<Label>(form, "lError").Text;
             });
-            Click(host, "mAttachToO365");
+            host.Menu("mAttachToO365").PerformClick();
             Assert.Equal("", error);
 
             UGTree destination = Destination(host);
@@ -376,28 +327,28 @@ public class PreviewInjectionTests
         {
             try
             {
-                Open(host, Data("sales.mdf"));
+                Open(host, TestHost.Data("sales.mdf"));
                 string[] databases = null;
                 string error = null;
-                WhenShown<ConnectSqlForm>(form =>
+                MainWindowHost.WhenShown<ConnectSqlForm>(form =>
                 {
-                    Field<ComboBox>(form, "cmbHostsList").Text = server;
-                    Field<CheckBox>(form, "cbUseCurUser").Checked = false;
-                    Field<TextBox>(form, "tbUserName").Text = "sa";
-                    Field<TextBox>(form, "tbPassword").Text = Password;
-                    var list = Field<ComboBox>(form, "cmbDatabases");
-                    Field<Button>(form, "btRefreshDatabases").PerformClick();
+                    TestHost.Field<ComboBox>(form, "cmbHostsList").Text = server;
+                    TestHost.Field<CheckBox>(form, "cbUseCurUser").Checked = false;
+                    TestHost.Field<TextBox>(form, "tbUserName").Text = "sa";
+                    TestHost.Field<TextBox>(form, "tbPassword").Text = Password;
+                    var list = TestHost.Field<ComboBox>(form, "cmbDatabases");
+                    TestHost.Field<Button>(form, "btRefreshDatabases").PerformClick();
                     MainWindowHost.WaitFor(() => list.Items.Count > 0);
                     databases = list.Items.Cast<object>().Select(d => d.ToString()).OrderBy(d => d).ToArray();
                     list.Text = "Sales";
-                    Field<TextBox>(form, "tbPassword").Text = "wrong";
-                    Field<Button>(form, "btConnect").PerformClick();
-                    MainWindowHost.WaitFor(() => Field<Label>(form, "lError").Text.Length > 0);
-                    error = Field<Label>(form, "lError").Text;
-                    Field<TextBox>(form, "tbPassword").Text = Password;
-                    Field<Button>(form, "btConnect").PerformClick();
+                    TestHost.Field<TextBox>(form, "tbPassword").Text = "wrong";
+                    TestHost.Field<Button>(form, "btConnect").PerformClick();
+                    MainWindowHost.WaitFor(() => TestHost.Field<Label>(form, "lError").Text.Length > 0);
+                    error = TestHost.Field<Label>(form, "lError").Text;
+                    TestHost.Field<TextBox>(form, "tbPassword").Text = Password;
+                    TestHost.Field<Button>(form, "btConnect").PerformClick();
                 });
-                Click(host, "mAttachToSqlServer");
+                host.Menu("mAttachToSqlServer").PerformClick();
 
                 Assert.Equal(new[] { "Archive", "Sales" }, databases);
                 Assert.Contains("login", error, StringComparison.OrdinalIgnoreCase);
@@ -424,11 +375,11 @@ public class PreviewInjectionTests
             ConnectExchange(host, alice);
             UGTree source = host.Find<UGWorkspace>("workspaceMain").TreeControl.NodeTree;
             source.SetNextState(Node(source, source.Nodes[0].Text, "Alice Smith", "Inbox"));
-            WhenShown<Form>(dialog =>
+            MainWindowHost.WhenShown<Form>(dialog =>
             {
-                UGTree tree = Field<UGTreeControl>(host.Form, "_destinationDialogTree").NodeTree;
+                UGTree tree = TestHost.Field<UGTreeControl>(host.Form, "_destinationDialogTree").NodeTree;
                 tree.SelectedNode = Node(tree, Exchange, alice.Smtp, "Inbox");
-                Field<Button>(dialog, "_bOk").PerformClick();
+                TestHost.Field<Button>(dialog, "_bOk").PerformClick();
             }, "DialogTreeForm");
 
             // ServiceButtons.SaveToEs after CheckDemoLimitations
@@ -487,22 +438,15 @@ public class PreviewInjectionTests
             UGTree source = host.Find<UGWorkspace>("workspaceMain").TreeControl.NodeTree;
             source.SetNextState(Node(source, source.Nodes[0].Text, "Alice Smith", "Inbox"));
             string matching = null;
-            WhenShown<StandardInjectionForm>(form =>
+            MainWindowHost.WhenShown<StandardInjectionForm>(form =>
             {
                 // the current user cannot sign in here: Advanced gives the host and an account that may impersonate
-                Assert.True(MainWindowHost.WaitFor(() => Field<Button>(form, "btRefresh").Enabled));
-                WhenShown<ConnectEsForm>(connect =>
-                {
-                    Field<CheckBox>(connect, "cbUseCurUser").Checked = false;
-                    Field<TextBox>(connect, "tbHost").Text = Exchange;
-                    Field<TextBox>(connect, "tbUserName").Text = admin.Smtp;
-                    Field<TextBox>(connect, "tbPassword").Text = Password;
-                    Field<Button>(connect, "btConnect").PerformClick();
-                });
-                Field<Button>(form, "bAdvanced").PerformClick();
-                Assert.True(MainWindowHost.WaitFor(() => form.FoundMailboxes.Count == 1 && form.FoundMailboxes[0].Found && Field<Button>(form, "btExport").Enabled));
-                matching = Field<RichTextBox>(form, "mailboxesTable").Text;
-                Field<Button>(form, "btExport").PerformClick();
+                Assert.True(MainWindowHost.WaitFor(() => TestHost.Field<Button>(form, "btRefresh").Enabled));
+                WhenConnectShown(admin);
+                TestHost.Field<Button>(form, "bAdvanced").PerformClick();
+                Assert.True(MainWindowHost.WaitFor(() => form.FoundMailboxes.Count == 1 && form.FoundMailboxes[0].Found && TestHost.Field<Button>(form, "btExport").Enabled));
+                matching = TestHost.Field<RichTextBox>(form, "mailboxesTable").Text;
+                TestHost.Field<Button>(form, "btExport").PerformClick();
             });
 
             // ServiceButtons.StandardSaveToEs after CheckDemoLimitations
@@ -525,26 +469,26 @@ public class PreviewInjectionTests
         using (var host = new MainWindowHost())
         {
             string mismatch = null;
-            WhenShown<CreateMailboxForm>(form =>
+            MainWindowHost.WhenShown<CreateMailboxForm>(form =>
             {
-                var pages = Field<Panel>(form, "pPage").Controls.Cast<Control>().ToArray();
-                Field<TextBox>(pages[0], "tbHost").Text = Exchange;
-                Field<TextBox>(pages[0], "tbUserName").Text = "admin";
-                Field<TextBox>(pages[0], "tbPassword").Text = Password;
-                Field<Button>(form, "btNext").PerformClick();
+                var pages = TestHost.Field<Panel>(form, "pPage").Controls.Cast<Control>().ToArray();
+                TestHost.Field<TextBox>(pages[0], "tbHost").Text = Exchange;
+                TestHost.Field<TextBox>(pages[0], "tbUserName").Text = "admin";
+                TestHost.Field<TextBox>(pages[0], "tbPassword").Text = Password;
+                TestHost.Field<Button>(form, "btNext").PerformClick();
                 Assert.True(MainWindowHost.WaitFor(() => pages[1].Visible));
-                Field<TextBox>(pages[1], "tbFirstName").Text = "Carol";
-                Field<TextBox>(pages[1], "tbLastName").Text = "White";
-                Field<TextBox>(pages[1], "tbUserLogonName").Text = "carol";
-                Field<TextBox>(pages[1], "tbPassword").Text = Password;
-                Field<TextBox>(pages[1], "tbConfirmPassword").Text = "other";
-                Field<Button>(form, "btNext").PerformClick();
-                Assert.True(MainWindowHost.WaitFor(() => Field<Label>(pages[1], "lbErrorMsg").Text.Length > 0));
-                mismatch = Field<Label>(pages[1], "lbErrorMsg").Text;
-                Field<TextBox>(pages[1], "tbConfirmPassword").Text = Password;
-                Field<Button>(form, "btNext").PerformClick();
+                TestHost.Field<TextBox>(pages[1], "tbFirstName").Text = "Carol";
+                TestHost.Field<TextBox>(pages[1], "tbLastName").Text = "White";
+                TestHost.Field<TextBox>(pages[1], "tbUserLogonName").Text = "carol";
+                TestHost.Field<TextBox>(pages[1], "tbPassword").Text = Password;
+                TestHost.Field<TextBox>(pages[1], "tbConfirmPassword").Text = "other";
+                TestHost.Field<Button>(form, "btNext").PerformClick();
+                Assert.True(MainWindowHost.WaitFor(() => TestHost.Field<Label>(pages[1], "lbErrorMsg").Text.Length > 0));
+                mismatch = TestHost.Field<Label>(pages[1], "lbErrorMsg").Text;
+                TestHost.Field<TextBox>(pages[1], "tbConfirmPassword").Text = Password;
+                TestHost.Field<Button>(form, "btNext").PerformClick();
             });
-            Click(host, "mCreateMailbox");
+            host.Menu("mCreateMailbox").PerformClick();
 
             Assert.Contains("match", mismatch);
             Mailbox carol = server.Mailboxes.Single(m => m.Sam == "carol");
@@ -562,15 +506,15 @@ public class PreviewInjectionTests
         {
             try
             {
-                Open(host, Data("sales.mdf"));
+                Open(host, TestHost.Data("sales.mdf"));
                 ConnectSql(host, server, "Target");
                 UGTree source = host.Find<UGWorkspace>("workspaceMain").TreeControl.NodeTree;
                 source.SetNextState(Node(source, source.Nodes[0].Text, "customers"));
                 string databases = null;
-                WhenShown<SqlInjectionForm>(form =>
+                MainWindowHost.WhenShown<SqlInjectionForm>(form =>
                 {
-                    databases = string.Join("|", Field<ComboBox>(form, "cmbDatabases").Items.Cast<object>());
-                    Field<Button>(form, "btExport").PerformClick();
+                    databases = string.Join("|", TestHost.Field<ComboBox>(form, "cmbDatabases").Items.Cast<object>());
+                    TestHost.Field<Button>(form, "btExport").PerformClick();
                 });
 
                 // ServiceButtons.SaveToEs after CheckDemoLimitations
@@ -595,21 +539,21 @@ public class PreviewInjectionTests
     {
         using (var host = new MainWindowHost())
         {
-            Open(host, Data("mail.edb"));
+            Open(host, TestHost.Data("mail.edb"));
             UGList list = List(host, "Alice Smith", "Inbox");
 
             UGPreviewTab preview = Preview(host, list, "Quarterly report");
             Assert.Equal(new[] { "Preview", "Properties", "Hex" }, Tabs(preview));
             var header = preview.CurrentItemPreview;
-            Assert.Equal("Bob Jones <bob@example.com>", Field<TextBoxBase>(header, "tFrom").Text);
-            Assert.Equal("Alice Smith <alice@example.com>", Field<TextBoxBase>(header, "tToList").Text);
-            Assert.Equal("Carol White <carol@example.com>", Field<TextBoxBase>(header, "tCcList").Text);
-            Assert.Contains("2021", Field<TextBoxBase>(header, "tDateValue").Text);
+            Assert.Equal("Bob Jones <bob@example.com>", TestHost.Field<TextBoxBase>(header, "tFrom").Text);
+            Assert.Equal("Alice Smith <alice@example.com>", TestHost.Field<TextBoxBase>(header, "tToList").Text);
+            Assert.Equal("Carol White <carol@example.com>", TestHost.Field<TextBoxBase>(header, "tCcList").Text);
+            Assert.Contains("2021", TestHost.Field<TextBoxBase>(header, "tDateValue").Text);
             Assert.Equal("report.txt", Assert.Single(header.AttachmentsList).Name);
-            Assert.Equal("Hi Alice,\nthe quarterly report is attached.", Field<RichTextBox>(preview, "_rtfaPreviewCtrl").Text.TrimEnd('\n'));
-            var properties = Field<ListView>(preview, "_tablePreviewCtrl");
+            Assert.Equal("Hi Alice,\nthe quarterly report is attached.", TestHost.Field<RichTextBox>(preview, "_rtfaPreviewCtrl").Text.TrimEnd('\n'));
+            var properties = TestHost.Field<ListView>(preview, "_tablePreviewCtrl");
             Assert.Contains(properties.Items.Cast<ListViewItem>(), i => i.Text == "MIME Cc" && i.SubItems[1].Text == "Carol White <carol@example.com>");
-            var hex = Field<Be.Windows.Forms.HexBox>(preview, "_hexPreviewCtrl");
+            var hex = TestHost.Field<Be.Windows.Forms.HexBox>(preview, "_hexPreviewCtrl");
             Assert.Equal("message:", new string(Enumerable.Range(0, 8).Select(i => (char)hex.ByteProvider.ReadByte(i)).ToArray()));
 
             // HTML only: Mono has no browser, the code's text branch shows it
@@ -619,7 +563,7 @@ public class PreviewInjectionTests
 
             preview = Preview(host, list, "Holiday photos");
             Assert.Equal(new[] { "Preview", "Properties", "Image", "Hex" }, Tabs(preview));
-            Assert.NotNull(Field<PictureBox>(Field<Control>(preview, "mImage"), "_picture").Image);
+            Assert.NotNull(TestHost.Field<PictureBox>(TestHost.Field<Control>(preview, "mImage"), "_picture").Image);
         }
     }
 
@@ -631,7 +575,7 @@ public class PreviewInjectionTests
         File.Delete(opened);
         using (var host = new MainWindowHost())
         {
-            Open(host, Data("mail.edb"));
+            Open(host, TestHost.Data("mail.edb"));
             UGItemPreview header = Preview(host, List(host, "Alice Smith", "Inbox"), "Quarterly report").CurrentItemPreview;
             FileInfo attachment = header.AttachmentsList.Single();
 
@@ -640,10 +584,10 @@ public class PreviewInjectionTests
             Assert.Equal("Revenue: 1200", File.ReadAllText(opened));
 
             // UGPreviewTab.SaveAttaches after CheckDemoLimitations: the folder, then each attachment into it
-            WhenShown<UGFolderBrowser>(dialog =>
+            MainWindowHost.WhenShown<UGFolderBrowser>(dialog =>
             {
-                Field<TextBox>(dialog, "_path").Text = dir;
-                Field<Button>(dialog, "_ok").PerformClick();
+                TestHost.Field<TextBox>(dialog, "_path").Text = dir;
+                TestHost.Field<Button>(dialog, "_ok").PerformClick();
             });
             string folder = new UGFolderBrowser().SelectFolder(LordaRio.Resources.FolderBrowser.SelectDestinationFolder, "", host.Form.Handle,
                 ProductManager.ReadResource("App/Strings/OpenFileDialog/AttachText"), UGController.PstEncodings.None, true);
@@ -656,15 +600,15 @@ public class PreviewInjectionTests
     public void SaveWritesTheCheckedItemsToAnsiPstAndTheCheckedTableToSqlScripts()
     {
         string dir = TempDir();
-        File.WriteAllText(Path.Combine(dir, "mail.edb"), File.ReadAllText(Data("mail.edb")).Replace("subject: Lunch on Friday?", "subject: Lunch at the Café?"));
-        File.Copy(Data("sales.mdf"), Path.Combine(dir, "sales.mdf"));
+        File.WriteAllText(Path.Combine(dir, "mail.edb"), File.ReadAllText(TestHost.Data("mail.edb")).Replace("subject: Lunch on Friday?", "subject: Lunch at the Café?"));
+        File.Copy(TestHost.Data("sales.mdf"), Path.Combine(dir, "sales.mdf"));
         using (var host = new MainWindowHost())
         {
             Open(host, Path.Combine(dir, "mail.edb"));
             UGTree source = host.Find<UGWorkspace>("workspaceMain").TreeControl.NodeTree;
             source.SetNextState(Node(source, source.Nodes[0].Text, "Alice Smith", "Inbox"));
             bool progress = false;
-            var dialog = Field<Form>(host.Form, "_progressDialog");
+            var dialog = TestHost.Field<Form>(host.Form, "_progressDialog");
             dialog.VisibleChanged += (sender, e) => progress |= dialog.Visible;
 
             Save(host, dir, true);

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using LordaRio.ServiceClasses;
 using LordaRio.UI;
@@ -15,11 +12,6 @@ using Xunit;
 // The search jobs (issue 10) in the main window, from their controls, over the stand-in engine (tests/data/backend).
 public class SearchTests
 {
-    private static string Data(string name, [CallerFilePath] string here = "")
-    {
-        return Path.Combine(Path.GetDirectoryName(here), "data", "backend", name);
-    }
-
     // ServiceButtons.OpenFile(OpenFileParams) from the step after ProductManager.LastOpenDirectory (the integrity check).
     private static void Open(MainWindowHost host, string file)
     {
@@ -50,7 +42,7 @@ public class SearchTests
     // The SQL database with a table selected in the tree: the search box is enabled once the table's keys came.
     private static UGSearchComboBox OpenSqlTable(MainWindowHost host, string table)
     {
-        Open(host, Data("sales.mdf"));
+        Open(host, TestHost.Data("sales.mdf"));
         UGTree tree = MainTree(host);
         Assert.True(MainWindowHost.WaitFor(() => tree.Nodes.Count > 0 && tree.Nodes[0].Nodes.Count == 2));
         tree.SelectedNode = Child(tree.Nodes[0], table);
@@ -65,7 +57,7 @@ public class SearchTests
         box.SearchFieldFocus();
         box.ShowAdvancedSearch();
         object searchControl = box.Query(UGCommand.GetSearchControl, null);
-        var form = (Control)searchControl.GetType().GetField("_sqlSearchControl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(searchControl);
+        var form = TestHost.Field<Control>(searchControl, "_sqlSearchControl");
         ((TabControl)form.Controls.Find("tabControl", true).Single()).SelectedTab = (TabPage)form.Controls.Find(tab, true).Single();
         return form;
     }
@@ -77,14 +69,7 @@ public class SearchTests
 
     private static List<T> All<T>(Control parent) where T : Control
     {
-        var all = new List<T>();
-        foreach (Control child in parent.Controls)
-        {
-            if (child is T)
-                all.Add((T)child);
-            all.AddRange(All<T>(child));
-        }
-        return all;
+        return TestHost.Descendants(parent).OfType<T>().ToList();
     }
 
     private static Control SearchTab(MainWindowHost host, int id)
@@ -137,7 +122,7 @@ public class SearchTests
     {
         using (var host = new MainWindowHost())
         {
-            Open(host, Data("mail.edb"));
+            Open(host, TestHost.Data("mail.edb"));
             var box = host.Find<UGSearchComboBox>("cbSearch");
             Assert.True(MainWindowHost.WaitFor(() => box.Enabled));
 
@@ -180,7 +165,7 @@ public class SearchTests
 
             where.Text = "(city = 'Paris' OR city = 'Berlin') AND ci";
             where.SelectionStart = where.Text.Length;
-            typeof(Control).GetMethod("OnKeyUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(where, new object[] { new KeyEventArgs(Keys.I) });
+            TestHost.Call(where, "OnKeyUp", new KeyEventArgs(Keys.I));
             Assert.True(((UGSqlQuerySearchControl)form.Controls.Find("sqlQuerySearchControl", true).Single()).AutoCompleteVisible);
             Assert.Equal("city", Application.OpenForms.OfType<TinyPG.Controls.SqlAutoComplete>().Single(f => f.Visible).WordList.SelectedItem);
 
@@ -271,7 +256,7 @@ public class SearchTests
             Assert.True(MenuItem(host, "mExtendedSearch").Checked);
             MenuItem(host, "mSearchByAttachments").PerformClick();
             Assert.True(MenuItem(host, "mSearchByAttachments").Checked);
-            Open(host, Data("mail.edb"));
+            Open(host, TestHost.Data("mail.edb"));
             var box = host.Find<UGSearchComboBox>("cbSearch");
             Assert.True(MainWindowHost.WaitFor(() => box.Enabled));
 
@@ -324,7 +309,7 @@ public class SearchTests
     {
         using (var host = new MainWindowHost())
         {
-            Open(host, Data("mail.edb"));
+            Open(host, TestHost.Data("mail.edb"));
             UGTree tree = MainTree(host);
             Child(tree.Nodes[0], "Alice Smith").Expand();
             Assert.True(MainWindowHost.WaitFor(() => Child(tree.Nodes[0], "Alice Smith").Nodes.Count == 3));
@@ -339,7 +324,7 @@ public class SearchTests
             Func<string, Control> field = name => preview.CurrentItemPreview.Controls.Find(name, true).Single();
             Assert.True(MainWindowHost.WaitFor(() => preview.CurrentItemPreview != null && field("tSubject").Text == "Quarterly report"));
 
-            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(field("filterToggleButton"), new object[] { EventArgs.Empty });
+            TestHost.Call(field("filterToggleButton"), "OnClick", EventArgs.Empty);
             var findBar = (belrara.src.UGNET.UserControls.FilterPanel)field("FilterPanel");
             Assert.True(findBar.Visible);
             findBar.FilterText.Text = "report";

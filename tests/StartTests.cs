@@ -56,7 +56,7 @@ public class StartTests
         Assert.False(form.IsLicenseInvalid);
         splash.Close();
 
-        var controller = (UGController)typeof(DbMainForm).GetField("_controller", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        var controller = TestHost.Field<UGController>(form, "_controller");
         Func<string, Control> find = name => form.Controls.Find(name, true).Single();
         var timer = new System.Windows.Forms.Timer { Interval = 200 };
         var watch = Stopwatch.StartNew();

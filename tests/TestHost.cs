@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
 using LordaRio.ServiceClasses;
 using LordaRio.UI.Common;
 using Xunit;
@@ -16,6 +20,7 @@ public static class TestHost
     public static readonly string BinDir = Path.GetDirectoryName(typeof(ProductManager).Assembly.Location);
     public static readonly string ExePath = Path.Combine(BinDir, "pelnerix.exe");
     private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static;
+    private const BindingFlags AnyMember = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
     /// <summary>
     /// The user XML of the product (created from the product XML's Signed/User part on first use).
@@ -65,9 +70,60 @@ public static class TestHost
         Logger.Initialize(ProductManager.ProductHandle, ProductManager.CompanyShortName);
     }
 
-    public static object Call(Type type, string name, params object[] args)
+    /// <summary>
+    /// A file of tests/data/area.
+    /// </summary>
+    public static string Data(string name, string area = "backend", [CallerFilePath] string here = "")
     {
-        return type.GetMethod(name, Private).Invoke(null, args);
+        return Path.Combine(Path.GetDirectoryName(here), "data", area, name);
+    }
+
+    /// <summary>
+    /// A field of the owner, private or not, also of a base type (Mono's FileDialog keeps its controls there).
+    /// </summary>
+    public static T Field<T>(object owner, string name)
+    {
+        for (Type type = owner.GetType(); type != null; type = type.BaseType)
+        {
+            FieldInfo field = type.GetField(name, AnyMember);
+            if (field != null)
+            {
+                return (T)field.GetValue(owner);
+            }
+        }
+        throw new MissingFieldException(owner.GetType().FullName, name);
+    }
+
+    /// <summary>
+    /// Calls a method, private or not, chosen by the arguments' types (the protected On* handlers); a static one when owner is a Type.
+    /// </summary>
+    public static object Call(object owner, string name, params object[] args)
+    {
+        Type type = owner as Type ?? owner.GetType();
+        MethodInfo method = type.GetMethod(name, AnyMember, null, args.Select(a => a.GetType()).ToArray(), null);
+        return method.Invoke(owner is Type ? null : owner, args);
+    }
+
+    /// <summary>
+    /// The controls under the control, each before its own (parent before children).
+    /// </summary>
+    public static IEnumerable<Control> Descendants(Control control)
+    {
+        return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
+    }
+
+    /// <summary>
+    /// Makes the host names resolve to 127.0.0.1 (/etc/hosts).
+    /// </summary>
+    public static void PointToLocalhost(params string[] names)
+    {
+        foreach (string name in names)
+        {
+            if (!File.ReadAllLines("/etc/hosts").Any(l => l.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries).Skip(1).Contains(name)))
+            {
+                File.AppendAllText("/etc/hosts", "\n127.0.0.1 " + name + "\n");
+            }
+        }
     }
 
     private static void Set(Type type, string name, object value)

@@ -110,8 +110,7 @@ namespace Tests
 
         private static void Press(Control control, string method, Keys key)
         {
-            typeof(Control).GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .Invoke(control, new object[] { new KeyEventArgs(key) });
+            TestHost.Call(control, method, new KeyEventArgs(key));
         }
     }
 }

@@ -10,14 +10,5 @@ namespace injector.eswrapper.xmlparser
             m_parserType = id;
             m_parserTag = id.ToString();
         }
-
-        public override XmlNode GetXml(ItemType item)
-        {
-            XmlNode email = base.GetXml(item);
-            XmlNode node = m_XmlDoc.CreateElement(m_parserTag);
-            while (email.FirstChild != null)
-                node.AppendChild(email.FirstChild);
-            return node;
-        }
     }
 }

@@ -27,9 +27,6 @@ namespace LordaRio.Protection
         bool SaveActivationInfo(int[] allProducts, bool bErase, string key, string response, string user, string company, string password);
         bool SaveActivationInfo(string product, bool bErase, string key, string response, string user, string company, string password);
         void RemoveKey(string product);
-        bool RemoveRmcActivationInfo(string product, string user, string password);
-        string EncryptStringForCurrentMachine(string input);
         string DecryptStringForCurrentMachine(string input);
-        DateTime GetActivationTime();
     }
 }

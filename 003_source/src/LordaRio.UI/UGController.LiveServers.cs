@@ -57,7 +57,7 @@ namespace LordaRio.UI
 
             var injector = GetInjector(ci);
             var parameters = new ConnectionParameters(ci.Host, ci.Username, ci.Password, ci.SourceName,
-                ci.UseCurrentUserCredential, ci.KeepDomainInUsername || IsO365Host(ci.Host));
+                ci.UseCurrentUserCredential, ci.KeepDomainInUsername);
             injector.InitLog(ProductManager.GetLogFolder());
             ConnectionNodes nodes = injector.Connect(parameters);
 

@@ -27,9 +27,7 @@ namespace UiCommon.src
 
         public const string UpdateFileName = "updater.exe";
 
-        public static Process UpdateProcess { get; set; }
-
-        public static Form UpdateFormOwner { get; private set; }
+        private static Process UpdateProcess;
 
         /// <summary>
         /// The window the update process reports to.
@@ -155,7 +153,6 @@ namespace UiCommon.src
         /// </summary>
         public static void SetUpdateFormOwner(Form owner, string message)
         {
-            UpdateFormOwner = owner;
             UpdaterInputStream("[Owner]" + owner.Handle.ToInt64() + message);
         }
     }

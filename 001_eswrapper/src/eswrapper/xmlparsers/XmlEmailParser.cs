@@ -90,7 +90,7 @@ namespace injector.eswrapper.xmlparser
         {
             MessageType email = item as MessageType;
 
-            XmlNode note = m_XmlDoc.CreateElement("Note");
+            XmlNode note = m_XmlDoc.CreateElement(m_parserTag);
 
             if (email.Sender != null)
             {

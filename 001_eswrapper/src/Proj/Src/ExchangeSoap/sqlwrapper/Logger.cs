@@ -13,6 +13,13 @@ namespace injector.sqlwrapper
         private static string synch = "synch";
 
         private static string _filePath = null;
+
+        // the log is in the temp folder until InitLog names another
+        static Logger()
+        {
+            SetPath(Path.GetTempPath());
+        }
+
         public static void SetPath(string path) {
             try {
                 var filePath = Path.Combine(path, lofFileName);

@@ -27,11 +27,6 @@ namespace injector.sqlwrapper
 
         private bool IsLocalTimeZone { get; set; }
 
-        static SQLWrapper()
-        {
-            Logger.SetPath(System.IO.Path.GetTempPath());
-        }
-
         public SQLWrapper(List<InitParam> initParams = null)
         {
         }
