@@ -154,7 +154,7 @@ public class PreviewInjectionTests
         UGTreeNode folder = Node(tree, new[] { tree.Nodes[0].Text }.Concat(path).ToArray());
         tree.SelectedNode = folder;
         UGList list = host.Find<UGWorkspace>("workspaceMain").Controls.Find("ItemList", true).OfType<UGList>().First();
-        Assert.True(MainWindowHost.WaitFor(() => list.ListItems.Count == folder.TotalItemsCount && list.ListItems.Count > 0));
+        Assert.True(MainWindowHost.WaitFor(() => list.ListItems.Count == folder.TotalItemsCount && list.ListItems.Count > 0 && list.VirtualListSize == list.ListItems.Count));
         return list;
     }
 

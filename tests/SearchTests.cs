@@ -316,7 +316,7 @@ public class SearchTests
             tree.SelectedNode = Child(Child(tree.Nodes[0], "Alice Smith"), "Inbox");
             var workspace = host.Find<UGWorkspace>("workspaceMain");
             UGList list = All<UGList>(workspace).Single();
-            Assert.True(MainWindowHost.WaitFor(() => list.ListItems.Count == 5));
+            Assert.True(MainWindowHost.WaitFor(() => list.ListItems.Count == 5 && list.VirtualListSize == 5));
             int index = list.ListItems.FindIndex(i => i.ItemInfo.Name == "Quarterly report");
             list.FocusedItem = list.Items[index];
             list.Items[index].Selected = true;

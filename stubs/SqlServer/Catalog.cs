@@ -85,7 +85,7 @@ namespace SqlServerStandIn
                 return null;
             }
             var db = parts.Length == 3 && parts[0] != "" ? Server.Find(parts[0]) : this;
-            return db?.Find(parts.Length > 1 && parts[parts.Length - 2] != "" ? parts[parts.Length - 2] : "dbo", parts[parts.Length - 1]);
+            return db?.Find(Engine.SchemaOf(parts), parts[parts.Length - 1]);
         }
 
         public SqlType FindType(string schema, string name)

@@ -207,7 +207,7 @@ namespace SqlServerStandIn
             return db;
         }
 
-        static string SchemaOf(string[] name)
+        internal static string SchemaOf(string[] name)
         {
             return name.Length > 1 && name[name.Length - 2] != "" ? name[name.Length - 2] : "dbo";
         }

@@ -11,61 +11,54 @@ namespace LordaRio.UI.UserControls
     /// The notification panel's view: HTML in a browser, or, where no browser control exists (Server Core, Mono),
     /// the messages as coloured text whose links raise NavigatingRtb.
     /// </summary>
-    public class MainMessageControl : UserControl
+    public class MainMessageControl : WebBrowserRTBControl
     {
         private static readonly Regex LinkRegex = new Regex("<a\\s[^>]*href\\s*=\\s*[\"']?([^\"' >]*)[\"']?[^>]*>(.*?)</a>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex BreakRegex = new Regex("<br\\s*/?>", RegexOptions.IgnoreCase);
         private static readonly Regex TagRegex = new Regex("<[^>]+>");
 
-        private readonly UGWebBrowser _browser;
-        private readonly RichTextBox50W _textBox;
         private readonly List<KeyValuePair<CharacterRange, string>> _links = new List<KeyValuePair<CharacterRange, string>>();
 
         public MainMessageControl()
         {
             if (CommonUtils.CheckServerCoreOs())
             {
-                _textBox = new RichTextBox50W { Dock = DockStyle.Fill, ReadOnly = true, BorderStyle = BorderStyle.None, DetectUrls = false };
-                _textBox.MouseUp += TextBoxMouseUp;
-                _textBox.MouseMove += TextBoxMouseMove;
-                Controls.Add(_textBox);
+                TextBox = new RichTextBox50W { Dock = DockStyle.Fill, ReadOnly = true, BorderStyle = BorderStyle.None, DetectUrls = false };
+                TextBox.MouseUp += TextBoxMouseUp;
+                TextBox.MouseMove += TextBoxMouseMove;
+                Controls.Add(TextBox);
             }
             else
             {
-                _browser = new UGWebBrowser { Dock = DockStyle.Fill };
-                _browser.Navigating += (sender, e) => { if (NavigatingWb != null) NavigatingWb(sender, e); };
-                Controls.Add(_browser);
+                WbBrowser = new UGWebBrowser { Dock = DockStyle.Fill };
+                WbBrowser.Navigating += (sender, e) => { if (NavigatingWb != null) NavigatingWb(sender, e); };
+                Controls.Add(WbBrowser);
             }
         }
 
         public event NavigatingEventHandler NavigatingRtb;
         public event WebBrowserNavigatingEventHandler NavigatingWb;
 
-        public HtmlDocument Document
-        {
-            get { return _browser == null ? null : _browser.Document; }
-        }
-
         public string DocumentText
         {
-            get { return _browser == null ? _textBox.Text : _browser.DocumentText; }
+            get { return WbBrowser == null ? TextBox.Text : WbBrowser.DocumentText; }
             set
             {
-                if (_browser != null)
+                if (WbBrowser != null)
                 {
-                    _browser.DocumentText = value;
+                    WbBrowser.DocumentText = value;
                 }
             }
         }
 
         public bool IsWebBrowserContextMenuEnabled
         {
-            get { return _browser != null && _browser.IsWebBrowserContextMenuEnabled; }
+            get { return WbBrowser != null && WbBrowser.IsWebBrowserContextMenuEnabled; }
             set
             {
-                if (_browser != null)
+                if (WbBrowser != null)
                 {
-                    _browser.IsWebBrowserContextMenuEnabled = value;
+                    WbBrowser.IsWebBrowserContextMenuEnabled = value;
                 }
             }
         }
@@ -84,20 +77,20 @@ namespace LordaRio.UI.UserControls
         /// </summary>
         public int VerticalPosition
         {
-            get { return _textBox == null ? 0 : _textBox.GetCharIndexFromPosition(Point.Empty); }
+            get { return TextBox == null ? 0 : TextBox.GetCharIndexFromPosition(Point.Empty); }
             set
             {
-                if (_textBox != null)
+                if (TextBox != null)
                 {
-                    _textBox.SelectionStart = Math.Min(Math.Max(value, 0), _textBox.TextLength);
-                    _textBox.ScrollToCaret();
+                    TextBox.SelectionStart = Math.Min(Math.Max(value, 0), TextBox.TextLength);
+                    TextBox.ScrollToCaret();
                 }
             }
         }
 
         private Control ViewControl
         {
-            get { return (Control)_browser ?? _textBox; }
+            get { return (Control)WbBrowser ?? TextBox; }
         }
 
         public override Color BackColor
@@ -106,49 +99,44 @@ namespace LordaRio.UI.UserControls
             set
             {
                 base.BackColor = value;
-                if (_textBox != null)
+                if (TextBox != null)
                 {
-                    _textBox.BackColor = value;
+                    TextBox.BackColor = value;
                 }
             }
         }
 
         public void Navigate(string url)
         {
-            if (_browser != null)
+            if (WbBrowser != null)
             {
-                _browser.Navigate(url);
+                WbBrowser.Navigate(url);
             }
         }
 
-        public void OpenNew(string html)
+        public override void OpenNew(List<TextBoxMessage> messages)
         {
-            CommonUtils.OpenNew(_browser, html);
-        }
-
-        public void OpenNew(List<TextBoxMessage> messages)
-        {
-            if (_textBox == null)
+            if (TextBox == null)
             {
                 return;
             }
             _links.Clear();
-            _textBox.Clear();
+            TextBox.Clear();
             foreach (var message in messages)
             {
-                var start = _textBox.TextLength;
+                var start = TextBox.TextLength;
                 AppendMessage(message.Message ?? string.Empty);
-                _textBox.Select(start, _textBox.TextLength - start);
-                _textBox.SelectionColor = message.Color;
-                _textBox.AppendText(Environment.NewLine);
+                TextBox.Select(start, TextBox.TextLength - start);
+                TextBox.SelectionColor = message.Color;
+                TextBox.AppendText(Environment.NewLine);
             }
             foreach (var link in _links)
             {
-                _textBox.Select(link.Key.First, link.Key.Length);
-                _textBox.SelectionFont = new Font(_textBox.Font, FontStyle.Underline);
-                _textBox.SelectionColor = Resources.Colors.LinkColor;
+                TextBox.Select(link.Key.First, link.Key.Length);
+                TextBox.SelectionFont = new Font(TextBox.Font, FontStyle.Underline);
+                TextBox.SelectionColor = Resources.Colors.LinkColor;
             }
-            _textBox.Select(0, 0);
+            TextBox.Select(0, 0);
         }
 
         /// <summary>
@@ -160,9 +148,9 @@ namespace LordaRio.UI.UserControls
             foreach (Match match in LinkRegex.Matches(html))
             {
                 AppendPlain(html.Substring(position, match.Index - position));
-                var start = _textBox.TextLength;
+                var start = TextBox.TextLength;
                 AppendPlain(match.Groups[2].Value);
-                _links.Add(new KeyValuePair<CharacterRange, string>(new CharacterRange(start, _textBox.TextLength - start), match.Groups[1].Value));
+                _links.Add(new KeyValuePair<CharacterRange, string>(new CharacterRange(start, TextBox.TextLength - start), match.Groups[1].Value));
                 position = match.Index + match.Length;
             }
             AppendPlain(html.Substring(position));
@@ -171,12 +159,12 @@ namespace LordaRio.UI.UserControls
         private void AppendPlain(string html)
         {
             var text = TagRegex.Replace(BreakRegex.Replace(html, Environment.NewLine), string.Empty);
-            _textBox.AppendText(System.Net.WebUtility.HtmlDecode(text));
+            TextBox.AppendText(System.Net.WebUtility.HtmlDecode(text));
         }
 
         private string GetLinkAt(Point location)
         {
-            var index = _textBox.GetCharIndexFromPosition(location);
+            var index = TextBox.GetCharIndexFromPosition(location);
             foreach (var link in _links)
             {
                 if (index >= link.Key.First && index < link.Key.First + link.Key.Length)
@@ -189,12 +177,12 @@ namespace LordaRio.UI.UserControls
 
         private void TextBoxMouseMove(object sender, MouseEventArgs e)
         {
-            _textBox.Cursor = GetLinkAt(e.Location) != null ? Cursors.Hand : Cursors.IBeam;
+            TextBox.Cursor = GetLinkAt(e.Location) != null ? Cursors.Hand : Cursors.IBeam;
         }
 
         private void TextBoxMouseUp(object sender, MouseEventArgs e)
         {
-            if (e.Button != MouseButtons.Left || _textBox.SelectionLength > 0)
+            if (e.Button != MouseButtons.Left || TextBox.SelectionLength > 0)
             {
                 return;
             }
@@ -208,9 +196,9 @@ namespace LordaRio.UI.UserControls
         public void ClearAllText()
         {
             _links.Clear();
-            if (_textBox != null)
+            if (TextBox != null)
             {
-                _textBox.Clear();
+                TextBox.Clear();
             }
             else
             {
@@ -220,21 +208,21 @@ namespace LordaRio.UI.UserControls
 
         public string GetSelectedText()
         {
-            return _browser != null ? _browser.GetSelectedBrowserText() : _textBox.SelectedText;
+            return WbBrowser != null ? WbBrowser.GetSelectedBrowserText() : TextBox.SelectedText;
         }
 
         public void SelectAllText()
         {
-            if (_browser != null)
+            if (WbBrowser != null)
             {
-                if (_browser.Document != null)
+                if (WbBrowser.Document != null)
                 {
-                    _browser.Document.ExecCommand("SelectAll", false, null);
+                    WbBrowser.Document.ExecCommand("SelectAll", false, null);
                 }
             }
             else
             {
-                _textBox.SelectAll();
+                TextBox.SelectAll();
             }
         }
     }

@@ -22,7 +22,7 @@ namespace LordaRio.UI.Common
             CommonUtils.OpenNew(WbBrowser, html);
         }
 
-        public void OpenNew(List<TextBoxMessage> messages)
+        public virtual void OpenNew(List<TextBoxMessage> messages)
         {
             TextBox.Clear();
             foreach (TextBoxMessage message in messages)
