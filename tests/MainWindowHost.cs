@@ -5,6 +5,7 @@ using System.Threading;
 using System.Windows.Forms;
 using LordaRio.UI;
 using LordaRio.UI.Common;
+using LordaRio.UI.UserControls;
 
 /// <summary>
 /// The main window as Program opens it, behind the two checks the tests begin behind: the product XML integrity check
@@ -98,6 +99,13 @@ public sealed class MainWindowHost : IDisposable
 
     public void Dispose()
     {
+        // the status bar's timer thread stops once the controller is idle and hides the timer through Invoke: the window
+        // pumps that call before it closes (Mono leaves an Invoke on a window destroyed meanwhile waiting for ever, and the
+        // thread keeps the process from its end)
+        UGStatusBar statusBar = TestHost.Descendants(Form).OfType<UGStatusBar>().SingleOrDefault(); // none when the test closed the window
+        WaitFor(() => statusBar == null || !TestHost.Field<bool>(statusBar, "_timerThreadStarted"), 10);
+        WaitFor(() => false, 0.25);
+        TestHost.Field<Form>(Form, "_progressDialog").Dispose(); // the window keeps it; finalized at exit it lays out its owner
         Form.Close();
         Form.Dispose();
         Application.RemoveMessageFilter(Form);

@@ -154,7 +154,7 @@ public class PreviewInjectionTests
         UGTreeNode folder = Node(tree, new[] { tree.Nodes[0].Text }.Concat(path).ToArray());
         tree.SelectedNode = folder;
         UGList list = host.Find<UGWorkspace>("workspaceMain").Controls.Find("ItemList", true).OfType<UGList>().First();
-        Assert.True(MainWindowHost.WaitFor(() => list.ListItems.Count == folder.TotalItemsCount && list.ListItems.Count > 0 && list.VirtualListSize == list.ListItems.Count));
+        Assert.True(MainWindowHost.WaitFor(() => folder.ItemsCountGot && list.ListItems.Count == folder.TotalItemsCount && list.ListItems.Count > 0 && list.VirtualListSize == list.ListItems.Count));
         return list;
     }
 
@@ -414,7 +414,8 @@ public class PreviewInjectionTests
 
             // UGTreeControl.NodeTree_DragDrop after CheckDemoLimitations: items from the list, then a folder from the tree
             drop.Invoke(destination, new object[] { inbox, new DataObject(new DragDropItemsStruct(items, Node(source, source.Nodes[0].Text, "Alice Smith"))) });
-            Assert.True(MainWindowHost.WaitFor(() => alice.Folder(DistinguishedFolderIdNameType.inbox).Items.Count == 2 && !host.Controller.IsInjection));
+            Assert.True(MainWindowHost.WaitFor(() => alice.Folder(DistinguishedFolderIdNameType.inbox).Items.Count == 2 && !host.Controller.IsInjection),
+                "inbox: " + string.Join(", ", alice.Folder(DistinguishedFolderIdNameType.inbox).Items.Select(i => i.Subject)) + (host.Controller.IsInjection ? " (injecting)" : ""));
             drop.Invoke(destination, new object[] { inbox, new DataObject(Node(source, source.Nodes[0].Text, "Alice Smith", "Sent Items")) });
 
             Assert.True(MainWindowHost.WaitFor(() => alice.Children(alice.Folder(DistinguishedFolderIdNameType.inbox)).Count == 1 && !host.Controller.IsInjection));

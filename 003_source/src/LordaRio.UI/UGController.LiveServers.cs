@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -216,7 +217,7 @@ namespace LordaRio.UI
                 {
                     destination = dad.DaDNode;
                     dragAndDrop = dad.DragAndDrop;
-                    dad.Items.Remove(item);
+                    dad.Items = dad.Items.Where(i => !i.Equals(item)).ToList(); // a new list: StartItemsInjectionThread may still be walking the old one
                     if (dad.Items.Count == 0)
                         DaDItems.Remove(dad);
                 }

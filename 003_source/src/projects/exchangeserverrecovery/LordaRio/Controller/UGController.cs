@@ -499,7 +499,6 @@ namespace LordaRio.UI
                 while (!MainForm.Created)
                 {
                     Thread.Sleep(50);
-                    Application.DoEvents();
                 }
                 Controls = new List<Control> { MainForm };
                 AddControl(MainForm);
