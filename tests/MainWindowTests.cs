@@ -137,6 +137,32 @@ public class MainWindowTests
         }
     }
 
+    /// <summary>Issue 16: a page that was shown once lists its items again when it is asked for again.</summary>
+    [Fact]
+    public void GoingBackToAnEarlierPageListsItsItemsAgain()
+    {
+        using (var host = new MainWindowHost())
+        {
+            UGWorkspace ws = OpenInbox(host, 3);
+            PageNavigationControl pages = ws.PageNavigationControl;
+            string[] first = { "Quarterly report", "Lunch on Friday?", "Budget approved" }, second = { "Holiday photos", "Weekly newsletter" };
+            Action<string, Action, string[], string> go = (button, step, subjects, page) =>
+            {
+                Assert.True(MainWindowHost.WaitFor(() => TestHost.Field<ToolStripButton>(pages, button).Enabled));
+                step();
+                Assert.True(MainWindowHost.WaitFor(() => Subjects(ws.ListControl.ItemList).SequenceEqual(subjects)), page);
+                Assert.Equal(page, TestHost.Field<ToolStripLabel>(pages, "lPageNum").Text + " " + TestHost.Field<ToolStripLabel>(pages, "lNextNum").Text);
+            };
+            go("tbNext", pages.GoNext, second, "2 of 2");
+            go("tbFirst", pages.GoFirst, first, "1 of 2");
+            go("tbLast", pages.GoLast, second, "2 of 2");
+            go("tbPrev", pages.GoPrev, first, "1 of 2");
+            go("tbNext", pages.GoNext, second, "2 of 2");
+            var hotKey = Message.Create(host.Form.Handle, 0x0312, (IntPtr)UGHotKeys.UG_HOTMSV_PAGE_FIRST, IntPtr.Zero); // WM_HOTKEY, Alt+Up
+            go("tbFirst", () => typeof(DbMainForm).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host.Form, new object[] { hotKey }), first, "1 of 2");
+        }
+    }
+
     [Fact]
     public void SortingByAColumnAndTheFilterPanelOrderAndNarrowTheList()
     {

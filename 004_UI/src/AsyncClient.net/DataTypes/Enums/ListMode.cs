@@ -10,8 +10,8 @@ namespace AsyncClient.DataTypes.Enums
         WithSubView,
         FlatFull,
         LookIn,
-        Part,
         Portioning,
-        SqueezList
+        SqueezList,
+        Part = SqueezList   // a paged list: a page shown again lists its items again
     }
 }
