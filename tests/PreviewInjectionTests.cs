@@ -204,6 +204,21 @@ public class PreviewInjectionTests
         return preview;
     }
 
+    /// <summary>
+    /// Shown, of some size, and its window mapped on the X server, up to the tab page.
+    /// </summary>
+    static bool OnScreen(Control control, Control page)
+    {
+        Type hwnd = typeof(Control).Assembly.GetType("System.Windows.Forms.Hwnd"); // Mono's window of a control
+        for (; control != page; control = control.Parent)
+        {
+            object window = hwnd.GetMethod("ObjectFromHandle").Invoke(null, new object[] { control.Handle });
+            if (!control.Visible || control.Width <= 0 || control.Height <= 0 || !TestHost.Field<bool>(window, "mapped"))
+                return false;
+        }
+        return true;
+    }
+
     static string[] Tabs(UGPreviewTab preview)
     {
         return preview.GetTabControl().TabPages.Cast<TabPage>().Select(p => p.Text).ToArray();
@@ -540,12 +555,18 @@ public class PreviewInjectionTests
     {
         using (var host = new MainWindowHost())
         {
+            host.Form.Size = new System.Drawing.Size(1200, 900); // a preview tab page of 587 x 172
             Open(host, TestHost.Data("mail.edb"));
             UGList list = List(host, "Alice Smith", "Inbox");
 
             UGPreviewTab preview = Preview(host, list, "Quarterly report");
             Assert.Equal(new[] { "Preview", "Properties", "Hex" }, Tabs(preview));
             var header = preview.CurrentItemPreview;
+            MainWindowHost.WaitFor(() => false, 1); // the window system's answers to the layout arrive
+            Assert.True(header.Parent.ClientRectangle.Contains(header.Bounds), header.Bounds.ToString());
+            foreach (string part in new[] { "tSubject", "tFrom", "tToList", "BodyPanel", "attachmentsGrid" })
+                Assert.True(OnScreen(TestHost.Field<Control>(header, part), header.Parent), part);
+            Assert.True(OnScreen(TestHost.Field<Control>(preview, "_rtfaPreviewCtrl"), header.Parent));
             Assert.Equal("Bob Jones <bob@example.com>", TestHost.Field<TextBoxBase>(header, "tFrom").Text);
             Assert.Equal("Alice Smith <alice@example.com>", TestHost.Field<TextBoxBase>(header, "tToList").Text);
             Assert.Equal("Carol White <carol@example.com>", TestHost.Field<TextBoxBase>(header, "tCcList").Text);
@@ -565,6 +586,9 @@ public class PreviewInjectionTests
             preview = Preview(host, list, "Holiday photos");
             Assert.Equal(new[] { "Preview", "Properties", "Image", "Hex" }, Tabs(preview));
             Assert.NotNull(TestHost.Field<PictureBox>(TestHost.Field<Control>(preview, "mImage"), "_picture").Image);
+            preview.GetTabControl().SelectedIndex = 1;
+            MainWindowHost.WaitFor(() => false, 1);
+            Assert.True(OnScreen(properties, properties.Parent) && properties.Bottom >= properties.Parent.ClientSize.Height, properties.Bounds.ToString());
         }
     }
 

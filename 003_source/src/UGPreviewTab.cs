@@ -1120,7 +1120,7 @@ namespace LordaRio.UI.UserControls
                                        Name = val.Caption,
                                        BackColor = Colors.PreviewBackColor,
                                        TabStop = false,
-                                       AutoScroll = true
+                                       AutoScroll = false
                                    };
 
                         int hot_key = hotKeys.GetHotkeyFromString(page.Text);

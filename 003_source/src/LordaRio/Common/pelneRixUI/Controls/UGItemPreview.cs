@@ -352,7 +352,7 @@ namespace LordaRio.UI.UserControls
             // MainPanel
             // 
             MainPanel.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            MainPanel.AutoScroll = true;
+            MainPanel.AutoScroll = false;
             MainPanel.Controls.Add(LeftScrollPanel);
             MainPanel.Controls.Add(vScrollBar1);
             MainPanel.Controls.Add(AttachPanel);
@@ -537,7 +537,7 @@ namespace LordaRio.UI.UserControls
             // BodyPanel
             // 
             BodyPanel.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            BodyPanel.AutoScroll = true;
+            BodyPanel.AutoScroll = false;
             BodyPanel.Location = new Point(2, 97);
             BodyPanel.Name = "BodyPanel";
             BodyPanel.Size = new Size(472, 175);
