@@ -407,6 +407,8 @@ public class PreviewInjectionTests
             Assert.Contains(inbox.Items, i => i.Subject == "Holiday photos" && i.Attachments.Single().Name == "beach.png");
             Assert.Equal("Project kickoff", alice.Children(inbox).Single().Items.Single().Subject);
             Assert.True(MainWindowHost.WaitFor(() => Messages(host).Contains("Export finished: 2 folder(s) and 6 item(s) were created.")), Messages(host));
+            Assert.Empty(host.Controller.FailedIdList);
+            Assert.DoesNotContain("could not be exported", Messages(host));
         }
     }
 
@@ -438,6 +440,16 @@ public class PreviewInjectionTests
             StoredFolder sent = alice.Children(alice.Folder(DistinguishedFolderIdNameType.inbox)).Single();
             Assert.Equal("Sent Items", sent.DisplayName);
             Assert.Equal("Re: Quarterly report", sent.Items.Single().Subject);
+            Assert.Empty(host.Controller.FailedIdList);
+            Assert.DoesNotContain("could not be exported", Messages(host));
+            Assert.Equal(3, host.Controller.CreatedObjectsIdsList[Node(destination.NodeTree, Exchange, alice.Smtp).NodeInfo.Description.obj_id].Count); // AddCreatedObject, by mailbox
+
+            // a destination deleted on the server meanwhile refuses the item: it is reported
+            UGTreeNode gone = Node(destination.NodeTree, Exchange, alice.Smtp, "Inbox", "Sent Items");
+            TestHost.Field<List<StoredFolder>>(alice, "Folders").Remove(sent);
+            drop.Invoke(destination, new object[] { gone, new DataObject(new DragDropItemsStruct(items.Take(1).ToList(), Node(source, source.Nodes[0].Text, "Alice Smith"))) });
+            Assert.True(MainWindowHost.WaitFor(() => !host.Controller.IsInjection && Messages(host).Contains("Some items could not be exported.")), Messages(host));
+            Assert.Equal(items.Take(1), host.Controller.FailedIdList);
         }
     }
 

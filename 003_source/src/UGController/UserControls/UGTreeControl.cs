@@ -204,7 +204,7 @@ namespace LordaRio.UI.UserControls
                                     mailboxNode = (UGTreeNode)node.FindParentTypedNode(ObjectType.GroupGCN, false);
                                 }
                             });
-                            return mailboxNode;
+                            return mailboxNode != null ? mailboxNode.NodeInfo.Description.obj_id : null;
                         }
                     case UGCommand.GetExpandedOrCheckedMailboxes:
                         {

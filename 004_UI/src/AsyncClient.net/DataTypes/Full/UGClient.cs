@@ -222,7 +222,7 @@ namespace AsyncClient.DataTypes.Full
             item.Description.obj_id = Id(f[1], f[2], f[3]);
             for (int k = 5; k + 2 < f.Length; k += 3)
             {
-                var field = new SimpleField { Name = f[k + 1], Text = f[k + 2], Type = (int)FieldType.Text };
+                var field = new Field { Name = f[k + 1], Text = f[k + 2], Type = (int)FieldType.Text };
                 DateTime time;
                 double digit;
                 if (f[k] == "m" && DateTime.TryParse(field.Text, CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
