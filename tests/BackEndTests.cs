@@ -309,6 +309,18 @@ public class BackEndTests : IDisposable
     }
 
     [Fact]
+    public void Version_IsTheExchangeVersionTheDatabaseNames()
+    {
+        string file = Path.Combine(_temp, "2013.edb");
+        File.WriteAllText(file, "#standin-mail\nversion: 2013\nmailbox: Alice Smith\n");
+        var host = new Host();
+        var client = Open(host, file);
+        client.GetParams(new ParamList { Params = { new InitParam { Key = "Version", Value = "" } } });
+        Assert.Equal("Exchange Server 2013", ((ParamList)host.Wait("OnGotParams")[0]).Params.Single().Value); // UGController.CheckDemoLimitations' allowance
+        client.Close();
+    }
+
+    [Fact]
     public void Cancel_StopsAQueuedSave()
     {
         var host = new Host();

@@ -250,6 +250,26 @@ public class ConsoleTests : IDisposable
     }
 
     [Fact]
+    public void AFileThatIsNotADatabaseOrASaveWithoutOutputEndsWithItsErrorCode()
+    {
+        string notes = TestHost.Data("notes.edb", "mainwindow");
+        object code;
+        // the demo check (StartRecover) learns that the file is not an Exchange 2013 database
+        string output = Run(new[] { notes, _out }, r => Recoverer.GetMethod("StartRecover").Invoke(r, null), out code);
+        Assert.Contains(string.Format(LordaRio.Resources.Dialogs.DemoLimitMessageText, ProductManager.OrderUrl), output);
+        Assert.Equal((int)ConsoleResult.Warnings, code);
+
+        Func<object, object> auto = r => { Recoverer.GetMethod("InitPelnerixController", Any).Invoke(r, null); return Recoverer.GetMethod("RecoverPelnerix", Any).Invoke(r, null); };
+        output = Run(new[] { notes, "/auto", "lh", "/items={1}" }, auto, out code);
+        Assert.Contains("No data could be recovered from the database.", output);
+        Assert.Equal((int)ConsoleResult.Errors, code);
+
+        output = Run(new[] { TestHost.Data("mail.edb"), "/auto", "e", "/items={9-0-0-2-0:3-0-0-0}" }, auto, out code);
+        Assert.Contains(ProductManager.ReadResource("App/Strings/CommandLine/Testing/SetOutputPath"), output);
+        Assert.NotEqual((int)ConsoleResult.Success, code); // its InitializingError, unless the open it started ends after it with its own result
+    }
+
+    [Fact]
     public void ALicenceModeOpensTheLicenceManagerAndInDemoItAsksForAKey()
     {
         string[] commandLine = Environment.GetCommandLineArgs();

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using LordaRio.UI;
@@ -17,6 +18,14 @@ public sealed class MainWindowHost : IDisposable
 {
     public readonly DbMainForm Form;
     public readonly UGController Controller;
+
+    static MainWindowHost()
+    {
+        // Program.StartApplication's handler of the UI thread's exceptions, set before the integrity check: it logs them.
+        // Without it Mono ends the application on one (Application.Exit), such as GDI+'s on a paint, and closes the test's window.
+        Application.ThreadException += (ThreadExceptionEventHandler)Delegate.CreateDelegate(typeof(ThreadExceptionEventHandler),
+            typeof(ProductManager).Assembly.GetType("LordaRio.UI.Program").GetMethod("Application_ThreadException", BindingFlags.NonPublic | BindingFlags.Static));
+    }
 
     public MainWindowHost()
     {

@@ -338,7 +338,9 @@ public class MainWindowTests
             MainWindowHost.WhenShown<CustomSettingsForm>(d => { TestHost.Field<CheckBox>(d, "cbSearchDel").Checked = true; Click(d, "OK"); });
             Open(host, TestHost.Data("deleted.mdf", "mainwindow"));
             var ws = host.Find<UGWorkspace>("workspaceMain");
-            ws.TreeControl.NodeTree.SelectedNode = ws.TreeControl.NodeTree.Nodes[0].Nodes[0];
+            var table = (UGTreeNode)ws.TreeControl.NodeTree.Nodes[0].Nodes[0];
+            Assert.True(MainWindowHost.WaitFor(() => table.ItemsCountGot)); // selected before its count, the table would show no list
+            ws.TreeControl.NodeTree.SelectedNode = table;
             Assert.True(MainWindowHost.WaitFor(() => ws.ListControl.ItemList.VirtualListSize == 3));
         }
     }

@@ -648,8 +648,10 @@ static int answer_free(buf *b, db *d, char **a, int n, progress_cb cb)
     }
     if (!strcmp(a[0], "param") && d && n > 1)
     {
-        if (!strcmp(a[1], "Version"))
-            buf_str(b, d->sql ? "text\tstandin-sql 1\n" : "text\tstandin-mail 1\n");
+        if (!strcmp(a[1], "Version") && d->version)
+            buf_fmt(b, "text\tExchange Server %s\n", d->version);
+        else if (!strcmp(a[1], "Version"))
+            buf_str(b, d->sql ? "text\tSQL Server\n" : "text\tExchange Server\n");
         else if (!strncmp(a[1], "keys", 4) && db_get(d, strtoull(a[1] + 4, NULL, 10)) && d->o[atoi(a[1] + 4) - 1].kind == K_TABLE)
         {
             buf x = { 0 };

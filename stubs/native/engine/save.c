@@ -192,15 +192,15 @@ int db_save(db *d, const char *out, int ansi, const char *items, const char *exc
             memmove(b.s + k + 1, b.s + k + n, b.len - k - n + 1);
             b.len -= n - 1;
         }
-    *outpath = out_path(d, out);
-    FILE *f = fopen(*outpath, "wb");
+    *outpath = out ? out_path(d, out) : NULL;
+    FILE *f = *outpath ? fopen(*outpath, "wb") : NULL;
     if (!f || fwrite(b.s, 1, b.len, f) != b.len)
     {
         if (f)
             fclose(f);
         free(*outpath);
         buf e = { 0 };
-        buf_fmt(&e, "Cannot write %s", out);
+        buf_fmt(&e, "Cannot write %s", out ? out : "without an output path");
         *outpath = e.s;
         free(b.s);
         return -1;

@@ -41,6 +41,7 @@ namespace AsyncClient.DataTypes.Full
 
         private readonly IClientHost _host;
         private readonly object _sync = new object();
+        private readonly object _handle = new object(); // the database handle's lifetime: a cancel comes from other threads, outside _sync
         private readonly BlockingCollection<Action> _jobs = new BlockingCollection<Action>();
         private readonly Dictionary<ulong, int> _pages = new Dictionary<ulong, int>();
         private Thread _worker;
@@ -101,9 +102,9 @@ namespace AsyncClient.DataTypes.Full
             while (_jobs.TryTake(out dropped))
             {
             }
-            if (_db != IntPtr.Zero)
-                _cancel(_db);
+            CancelEngine();
             lock (_sync)
+            lock (_handle)
             {
                 if (_db != IntPtr.Zero)
                     _close(_db);
@@ -112,10 +113,16 @@ namespace AsyncClient.DataTypes.Full
             }
         }
 
+        private void CancelEngine()
+        {
+            lock (_handle)
+                if (_db != IntPtr.Zero)
+                    _cancel(_db);
+        }
+
         public void Cancel(bool stopParse, bool stopRecover)
         {
-            if (_db != IntPtr.Zero)
-                _cancel(_db);
+            CancelEngine();
             Action dropped;
             while (stopParse && _jobs.TryTake(out dropped))
             {
@@ -323,6 +330,9 @@ namespace AsyncClient.DataTypes.Full
                 string error = OpenDatabase(init);
                 if (error != null)
                 {
+                    Notify(NotifyCode.INDEX_RESTORE, error); // the console's branch for a database it cannot recover
+                    var version = new InitParam { Key = "Version", Value = "NotEdb" }; // the console's demo check waits for the version
+                    _host.OnGotParams(new ParamList { Params = { version } });
                     var form = new UserForm { FormRole = GlobalConstants.ROLE_ERROR };
                     form.Controls.Add(new Control { Type = ControlType.Label, Text = error });
                     form.Controls.Add(new Control { Type = ControlType.Button, Text = "OK", DefaultButton = true });
@@ -362,6 +372,7 @@ namespace AsyncClient.DataTypes.Full
             }
             IntPtr error;
             lock (_sync)
+            lock (_handle)
             {
                 if (_db != IntPtr.Zero)
                     _close(_db);
