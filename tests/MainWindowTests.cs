@@ -158,8 +158,7 @@ public class MainWindowTests
             go("tbLast", pages.GoLast, second, "2 of 2");
             go("tbPrev", pages.GoPrev, first, "1 of 2");
             go("tbNext", pages.GoNext, second, "2 of 2");
-            var hotKey = Message.Create(host.Form.Handle, 0x0312, (IntPtr)UGHotKeys.UG_HOTMSV_PAGE_FIRST, IntPtr.Zero); // WM_HOTKEY, Alt+Up
-            go("tbFirst", () => typeof(DbMainForm).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host.Form, new object[] { hotKey }), first, "1 of 2");
+            go("tbFirst", () => PressHotKey(host, UGHotKeys.UG_HOTMSV_PAGE_FIRST), first, "1 of 2"); // Alt+Up
         }
     }
 
@@ -393,6 +392,15 @@ public class MainWindowTests
     }
 
     /// <summary>
+    /// The WM_HOTKEY of the id, as Windows posts it to the window.
+    /// </summary>
+    static void PressHotKey(MainWindowHost host, int id)
+    {
+        var hotKey = Message.Create(host.Form.Handle, 0x0312, (IntPtr)id, IntPtr.Zero);
+        typeof(DbMainForm).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host.Form, new object[] { hotKey });
+    }
+
+    /// <summary>
     /// No global hot keys on Linux (RegisterHotKey answers false): the window's own WM_HOTKEY path, as Windows would post it.
     /// </summary>
     [Fact]
@@ -402,8 +410,7 @@ public class MainWindowTests
         {
             UGWorkspace ws = OpenInbox(host, 2);
             Assert.True(MainWindowHost.WaitFor(() => TestHost.Field<ToolStripButton>(ws.PageNavigationControl, "tbNext").Enabled));
-            var hotKey = Message.Create(host.Form.Handle, 0x0312, (IntPtr)UGHotKeys.UG_HOTMSV_PAGE_NEXT, IntPtr.Zero); // WM_HOTKEY, Alt+Right
-            typeof(DbMainForm).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host.Form, new object[] { hotKey });
+            PressHotKey(host, UGHotKeys.UG_HOTMSV_PAGE_NEXT); // Alt+Right
             Assert.True(MainWindowHost.WaitFor(() => Subjects(ws.ListControl.ItemList).SequenceEqual(new[] { "Budget approved", "Holiday photos" })));
         }
     }

@@ -212,7 +212,7 @@ public class PreviewInjectionTests
         Type hwnd = typeof(Control).Assembly.GetType("System.Windows.Forms.Hwnd"); // Mono's window of a control
         for (; control != page; control = control.Parent)
         {
-            object window = hwnd.GetMethod("ObjectFromHandle").Invoke(null, new object[] { control.Handle });
+            object window = TestHost.Call(hwnd, "ObjectFromHandle", control.Handle);
             if (!control.Visible || control.Width <= 0 || control.Height <= 0 || !TestHost.Field<bool>(window, "mapped"))
                 return false;
         }
