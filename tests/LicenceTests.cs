@@ -147,6 +147,29 @@ public class LicenceTests
     }
 
     [Fact]
+    public void HelpLicenseManagerOfTheFullEditionOpensTheLicenceManagerOnItsFirstPage()
+    {
+        foreach (var firstPage in new[] { Tuple.Create("0", "pMode"), Tuple.Create("1", "pAuthentication") })
+        {
+            using (var window = new MainWindowHost(fullEdition: true))
+            {
+                MainWindowHost.ProductXml().SelectSingleNode("//Options/UseRMCAuthentication").InnerText = firstPage.Item1;
+                Control page = null;
+                MainWindowHost.WhenShown<WizardMainForm>(shown =>
+                {
+                    var wizard = TestHost.Field<Wizard>(shown, "_wizard");
+                    page = wizard.Currentpage.Controls == TestHost.Field<Panel>(TestHost.Field<object>(shown, "_panelsOrlm"), firstPage.Item2) ? wizard.Currentpage.Controls : null;
+                    Click(wizard.BCancel);
+                });
+                Assert.True(window.Menu("mHelpLM").Available);
+                window.Menu("mHelpLM").PerformClick();
+                Assert.NotNull(page);
+                Assert.True(window.Form.Visible); // no licence was got, and the main window goes on
+            }
+        }
+    }
+
+    [Fact]
     public void AboutShowsTheProductAndItsDemoStateAndRunsTheDiagnostics()
     {
         var about = new About();

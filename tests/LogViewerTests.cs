@@ -49,7 +49,9 @@ namespace Tests
         public void OpensLoggerLog_ListsTypeTimeAndText()
         {
             DateTime before = DateTime.Now.AddSeconds(-1);
-            using (MainForm form = Open(WriteLoggerLog()))
+            string log = WriteLoggerLog();
+            File.WriteAllText(log, File.ReadAllText(log).Replace("</Log>", "<Entry time=\"2026-12-19T15:25:44.030\" product=\"logviewertest\" type=\"Info\">afternoon</Entry>\n</Log>"));
+            using (MainForm form = Open(log))
             {
                 string[][] rows = Rows(form);
                 string[] listed = rows.Select(r => string.Join("|", r.Skip(1))).ToArray();
@@ -59,7 +61,8 @@ namespace Tests
                 Assert.Contains("logviewertest|Info|done", listed);
                 var entry = (LogEntry)TestHost.Field<ListView>(form, "lvLog").Items[0].Tag;
                 Assert.InRange(entry.Time, before, DateTime.Now);
-                Assert.Equal(entry.Time.ToString("hh:mm:ss.fff"), rows[0][0]);
+                Assert.Equal(entry.Time.ToString("HH:mm:ss.fff"), rows[0][0]);
+                Assert.Equal("15:25:44.030", rows.Single(r => r[3] == "afternoon")[0]);
                 Assert.Equal("Warnings: " + rows.Count(r => r[2] == "Warning"), TestHost.Field<ToolStripStatusLabel>(form, "statusLabelWarning").Text);
             }
         }

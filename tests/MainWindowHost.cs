@@ -27,9 +27,14 @@ public sealed class MainWindowHost : IDisposable
             typeof(ProductManager).Assembly.GetType("LordaRio.UI.Program").GetMethod("Application_ThreadException", BindingFlags.NonPublic | BindingFlags.Static));
     }
 
-    public MainWindowHost()
+    /// <param name="fullEdition">The product XML of the full edition (Options/IsDemo 0), set in memory.</param>
+    public MainWindowHost(bool fullEdition = false)
     {
         TestHost.Start();
+        if (fullEdition)
+        {
+            ProductXml().SelectSingleNode("//Options/IsDemo").InnerText = "0";
+        }
         ProductManager.WriteTerminationInfo(false);
         Form = new DbMainForm();
         Controller = TestHost.Field<UGController>(Form, "_controller");
@@ -40,6 +45,12 @@ public sealed class MainWindowHost : IDisposable
         Controller.Client.Open(UGController.PelnerixDllName); // the client the licensed ctor makes: the toolbar's features come from it
         Form.Show();
         WaitFor(() => Controller.InitialControlsCount > 0);
+    }
+
+    /// <summary>The product XML as XmlManager holds it in memory.</summary>
+    public static System.Xml.XmlDocument ProductXml()
+    {
+        return (System.Xml.XmlDocument)typeof(XmlManager).GetField("_xmlDocApp", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
     }
 
     public T Find<T>(string name) where T : Control

@@ -436,7 +436,7 @@ namespace LordaRio.LogViewer
             if ( logEntry == null )
                 return result;
 
-            result.Text = logEntry.Time.ToString("hh:mm:ss.fff");
+            result.Text = logEntry.Time.ToString("HH:mm:ss.fff");
             result.SubItems.Add( logEntry.Product );
             result.SubItems.Add(logEntry.Type.ToString());
             result.SubItems.Add( logEntry.Message );
