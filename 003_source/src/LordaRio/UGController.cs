@@ -406,7 +406,6 @@ namespace LordaRio.UI
                     while (CurrentState != State.ST_NONE && !(bool) mainFormDisposedFlag && !FormClosing) 
                     {
                         Thread.Sleep(50);
-                        Application.DoEvents();
                     }
                 }
 
@@ -418,7 +417,6 @@ namespace LordaRio.UI
                 {
 
                     Thread.Sleep(300);
-                    Application.DoEvents();
 
                     Client.Close();
                 }
