@@ -153,17 +153,19 @@ public class LicenceTests
         {
             using (var window = new MainWindowHost(fullEdition: true))
             {
-                MainWindowHost.ProductXml().SelectSingleNode("//Options/UseRMCAuthentication").InnerText = firstPage.Item1;
-                Control page = null;
+                TestHost.ProductXml.SelectSingleNode("//Options/UseRMCAuthentication").InnerText = firstPage.Item1;
+                Control page = null, expected = null;
                 MainWindowHost.WhenShown<WizardMainForm>(shown =>
                 {
+                    expected = TestHost.Field<Panel>(TestHost.Field<object>(shown, "_panelsOrlm"), firstPage.Item2);
                     var wizard = TestHost.Field<Wizard>(shown, "_wizard");
-                    page = wizard.Currentpage.Controls == TestHost.Field<Panel>(TestHost.Field<object>(shown, "_panelsOrlm"), firstPage.Item2) ? wizard.Currentpage.Controls : null;
+                    page = wizard.Currentpage.Controls;
                     Click(wizard.BCancel);
                 });
                 Assert.True(window.Menu("mHelpLM").Available);
                 window.Menu("mHelpLM").PerformClick();
                 Assert.NotNull(page);
+                Assert.Same(expected, page);
                 Assert.True(window.Form.Visible); // no licence was got, and the main window goes on
             }
         }

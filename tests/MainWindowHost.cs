@@ -33,7 +33,7 @@ public sealed class MainWindowHost : IDisposable
         TestHost.Start();
         if (fullEdition)
         {
-            ProductXml().SelectSingleNode("//Options/IsDemo").InnerText = "0";
+            TestHost.ProductXml.SelectSingleNode("//Options/IsDemo").InnerText = "0";
         }
         ProductManager.WriteTerminationInfo(false);
         Form = new DbMainForm();
@@ -45,12 +45,6 @@ public sealed class MainWindowHost : IDisposable
         Controller.Client.Open(UGController.PelnerixDllName); // the client the licensed ctor makes: the toolbar's features come from it
         Form.Show();
         WaitFor(() => Controller.InitialControlsCount > 0);
-    }
-
-    /// <summary>The product XML as XmlManager holds it in memory.</summary>
-    public static System.Xml.XmlDocument ProductXml()
-    {
-        return (System.Xml.XmlDocument)typeof(XmlManager).GetField("_xmlDocApp", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
     }
 
     public T Find<T>(string name) where T : Control

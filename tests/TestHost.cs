@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
+using System.Xml;
 using LordaRio.ServiceClasses;
 using LordaRio.UI.Common;
 using Xunit;
@@ -28,6 +29,14 @@ public static class TestHost
     public static string UserXmlPath
     {
         get { return (string)Call(typeof(XmlManager), "GetUserResourceFilePath", "pelnerix", ""); }
+    }
+
+    /// <summary>
+    /// The product XML as XmlManager holds it in memory (Start loads it again from bin/pelnerix.xml).
+    /// </summary>
+    public static XmlDocument ProductXml
+    {
+        get { return (XmlDocument)typeof(XmlManager).GetField("_xmlDocApp", Private).GetValue(null); }
     }
 
     /// <summary>
