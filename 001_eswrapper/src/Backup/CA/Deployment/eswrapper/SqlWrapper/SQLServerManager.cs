@@ -86,8 +86,17 @@ namespace injector.sqlwrapper
 
                 if (first.Length == second.Length) //comparind server name and server instance name
                 {
-                    IPAddress[] firstArr = Dns.GetHostAddresses(first[0]);
-                    IPAddress[] secondArr = Dns.GetHostAddresses(second[0]);
+                    IPAddress[] firstArr;
+                    IPAddress[] secondArr;
+                    try
+                    {
+                        firstArr = Dns.GetHostAddresses(first[0]);
+                        secondArr = Dns.GetHostAddresses(second[0]);
+                    }
+                    catch (Exception)
+                    {
+                        return false;
+                    }
 
                     bool isIpEqual = false;
 
@@ -158,6 +167,31 @@ namespace injector.sqlwrapper
         private static string QuoteLiteral(string value)
         {
             return value == null ? null : value.Replace("'", "''");
+        }
+        #endregion
+
+        #region TypeSuffix
+        private static string TypeSuffix(string typeName, int prec, int scale)
+        {
+            switch (typeName)
+            {
+                case "decimal":
+                case "numeric":
+                    return string.Format("({0},{1})", prec, scale);
+                case "char":
+                case "varchar":
+                case "nchar":
+                case "nvarchar":
+                case "binary":
+                case "varbinary":
+                    return prec > 1 ? string.Format("({0})", prec) : "";
+                case "datetime2":
+                case "time":
+                case "datetimeoffset":
+                    return string.Format("({0})", scale);
+                default:
+                    return "";
+            }
         }
         #endregion
 
@@ -489,7 +523,7 @@ namespace injector.sqlwrapper
 
                 foreach (string item in files)
                 {
-                    string fileName = item.Remove(0, 2);
+                    string fileName = item.Length >= 2 ? item.Remove(0, 2) : "";
                     if (Path.GetExtension(fileName) == ".sql" && !string.IsNullOrEmpty(fileName))
                     {
                         ExecuteSQLScript(Path.Combine(folderPath, fileName), dbName, "", FolderTypes.Programmability, "");
@@ -744,11 +778,11 @@ namespace injector.sqlwrapper
                 switch (type)
                 {
                     case ObjectTypes.TYPE_USERTYPE:
-                        SqlDataReader reader = ActiveConnection.ExecuteReader(string.Format(@"USE [{0}] SELECT name, SCHEMA_NAME() as schemaname, (SELECT name FROM sys.systypes s2 where s2.xtype = s2.xusertype and s2.xtype = s1.xtype) AS typename, prec, allownulls FROM sys.systypes s1 WHERE s1.xusertype = '{1}'", QuoteName(dbName), itemID), CommandBehavior.Default);
+                        SqlDataReader reader = ActiveConnection.ExecuteReader(string.Format(@"USE [{0}] SELECT name, SCHEMA_NAME(s1.uid) as schemaname, (SELECT name FROM sys.systypes s2 where s2.xtype = s2.xusertype and s2.xtype = s1.xtype) AS typename, prec, scale, allownulls FROM sys.systypes s1 WHERE s1.xusertype = '{1}'", QuoteName(dbName), itemID), CommandBehavior.Default);
                         if (reader.Read())
                         {
                             script = string.Format(@"CREATE TYPE [{0}].[{1}] 
-	 FROM {2}{3} {4}", reader["schemaname"], reader["name"], reader["typename"], Convert.ToInt32(reader["prec"]) > 1 ? string.Format("({0})", reader["prec"]) : "", (bool)reader["allownulls"] ? "NULL" : "NOT NULL");
+	 FROM {2}{3} {4}", reader["schemaname"], reader["name"], reader["typename"], TypeSuffix(reader["typename"].ToString(), Convert.ToInt32(reader["prec"]), reader["scale"] == System.DBNull.Value ? 0 : Convert.ToInt32(reader["scale"])), (bool)reader["allownulls"] ? "NULL" : "NOT NULL");
                         }
                         reader.Close();
                         break;
@@ -775,6 +809,9 @@ namespace injector.sqlwrapper
                         string forColumns = "";
                         string forItem = "";
                         string forItemSchema="";
+                        string deleteAction = "NO ACTION";
+                        string updateAction = "NO ACTION";
+                        bool isDisabled = false;
                         while (reader.Read())
                         {
                             tschema = reader["schemaname"].ToString();
@@ -786,6 +823,9 @@ namespace injector.sqlwrapper
 		[{0}],", reader["referenced_column_name"]);
                             forItem = reader["referenced_object"].ToString();
                             forItemSchema = reader["referenced_object_schema"].ToString();
+                            deleteAction = reader["delete_referential_action_desc"].ToString().Replace('_', ' ');
+                            updateAction = reader["update_referential_action_desc"].ToString().Replace('_', ' ');
+                            isDisabled = (bool)reader["is_disabled"];
                         }
                         tableColumns = tableColumns.TrimEnd(',');
                         forColumns = forColumns.TrimEnd(',');
@@ -797,7 +837,9 @@ namespace injector.sqlwrapper
 	({3}
 	) REFERENCES [{4}].[{5}]
 	({6}
-	)", tschema, titem, fkName, tableColumns, forItemSchema, forItem, forColumns);
+	)
+	ON DELETE {7}
+	ON UPDATE {8}{9}", tschema, titem, fkName, tableColumns, forItemSchema, forItem, forColumns, deleteAction, updateAction, isDisabled ? string.Format("\r\nALTER TABLE [{0}].[{1}] NOCHECK CONSTRAINT [{2}]", tschema, titem, fkName) : "");
                         break;
                     default:
                         script = ActiveConnection.ExecuteScalar(string.Format(@"USE [{0}] SELECT OBJECT_DEFINITION('{1}')", QuoteName(dbName), itemID)).ToString();
