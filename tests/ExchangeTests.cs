@@ -238,7 +238,7 @@ public class ExchangeTests
         Assert.Equal("@@ESDiagnostics/MailboxFoundInES@@@@ESDiagnostics/YesMsg@@", report[report.Count - 1]);
         Assert.Null(injector.GetDiagnosticsForExpert(new ConnectionParameters(Host, Alice, Password, null)));
         Assert.Equal("@@ESDiagnostics/LoginError@@", injector.GetDiagnosticsForExpert(new ConnectionParameters(Host, Alice, "wrong", null)));
-        Assert.Contains("impersonate", injector.GetDiagnosticsForExpert(new ConnectionParameters(Host, Alice, Password, Admin)));
+        Assert.Equal("@@ESDiagnostics/ImpersonationError@@", injector.GetDiagnosticsForExpert(new ConnectionParameters(Host, Alice, Password, Admin)));
     }
 
     [Fact]

@@ -630,9 +630,11 @@ namespace injector.eswrapper
                 }
                 throw (new EswException("@@ESDiagnostics/LoginError@@"));
             }
-            catch (EswException)
+            catch (EswException ex)
             {
-                if (rethrowEx != null)
+                if (rethrowEx != null
+                    && ex.Message != "@@ESDiagnostics/ImpersonationError@@"
+                    && ex.Message != "@@ESDiagnostics/LoginError@@")
                 {
                     throw rethrowEx;
                 }
