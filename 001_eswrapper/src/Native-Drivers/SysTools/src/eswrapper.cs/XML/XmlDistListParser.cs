@@ -87,6 +87,43 @@ namespace injector.eswrapper.xmlparser
     public override XmlNode GetXml( ItemType item )
     {
       var contact = item as ContactItemType;
+      var dl = item as DistributionListType;
+      if ( contact == null && dl != null )
+      {
+        XmlNode dlNode = m_XmlDoc.CreateElement( m_parserTag );
+        if ( dl.DisplayName != null )
+        {
+          dlNode.AppendChild( m_XmlDoc.CreateElement( "FileAs" ) ).InnerText = dl.DisplayName;
+        }
+        if ( dl.Members != null && dl.Members.Length > 0 )
+        {
+          XmlNode dlMembers = dlNode.AppendChild( m_XmlDoc.CreateElement( "Members" ) );
+          foreach ( var m in dl.Members )
+          {
+            XmlNode dlMember = dlMembers.AppendChild( m_XmlDoc.CreateElement( "Member" ) );
+            if ( m.Key != null )
+            {
+              dlMember.AppendChild( m_XmlDoc.CreateElement( "Key" ) ).InnerText = m.Key;
+            }
+            if ( m.StatusSpecified )
+            {
+              dlMember.AppendChild( m_XmlDoc.CreateElement( "Status" ) ).InnerText = m.Status.ToString();
+            }
+            if ( m.Mailbox != null )
+            {
+              XmlNode dlMailbox = dlMember.AppendChild( m_XmlDoc.CreateElement( "Mailbox" ) );
+              dlMailbox.AppendChild( m_XmlDoc.CreateElement( "Address" ) ).InnerText = m.Mailbox.EmailAddress;
+              if ( m.Mailbox.MailboxTypeSpecified )
+              {
+                dlMailbox.AppendChild( m_XmlDoc.CreateElement( "MailboxType" ) ).InnerText = m.Mailbox.MailboxType.ToString();
+              }
+              dlMailbox.AppendChild( m_XmlDoc.CreateElement( "Name" ) ).InnerText = m.Mailbox.Name;
+              dlMailbox.AppendChild( m_XmlDoc.CreateElement( "RoutingType" ) ).InnerText = m.Mailbox.RoutingType;
+            }
+          }
+        }
+        return dlNode;
+      }
 
 
       var node = m_XmlDoc.CreateElement( "Contact" );
