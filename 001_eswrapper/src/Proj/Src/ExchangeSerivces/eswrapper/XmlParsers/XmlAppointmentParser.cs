@@ -78,6 +78,7 @@ namespace injector.eswrapper.xmlparser
                     itemAppointment.MeetingTimeZone = new TimeZoneType();
                     itemAppointment.MeetingTimeZone.BaseOffset = TryToGetNodeValue("BaseOffset", node);
                     var mtz = TryToGetNodeValue("TimeZoneName", node);
+                    itemAppointment.MeetingTimeZone.TimeZoneName = mtz;
                     SetDaylightSavingTime(item, mtz);
 
                 }
@@ -211,10 +212,13 @@ namespace injector.eswrapper.xmlparser
                 default:
                     break;
             }
-            standardDesctription = CreateTimeDescription(DayOfWeekType.Sunday, DayOfWeekIndexType.First, MonthNamesType.October);
-            daylightDesctription = CreateTimeDescription(DayOfWeekType.Sunday, DayOfWeekIndexType.First, MonthNamesType.April);
-            itemAppointment.MeetingTimeZone.Standard.Time = new DateTime(DateTime.Now.Year, 5, 2, 2, 0, 0);
-            itemAppointment.MeetingTimeZone.Daylight.Time = new DateTime(DateTime.Now.Year, 4, 1, 2, 0, 0);
+            if (standardDesctription == null)
+            {
+                standardDesctription = CreateTimeDescription(DayOfWeekType.Sunday, DayOfWeekIndexType.First, MonthNamesType.October);
+                daylightDesctription = CreateTimeDescription(DayOfWeekType.Sunday, DayOfWeekIndexType.First, MonthNamesType.April);
+                itemAppointment.MeetingTimeZone.Standard.Time = new DateTime(DateTime.Now.Year, 5, 2, 2, 0, 0);
+                itemAppointment.MeetingTimeZone.Daylight.Time = new DateTime(DateTime.Now.Year, 4, 1, 2, 0, 0);
+            }
 
             itemAppointment.MeetingTimeZone.Standard.Item = standardDesctription;
             itemAppointment.MeetingTimeZone.Standard.Offset = "PT0M";
@@ -230,6 +234,16 @@ namespace injector.eswrapper.xmlparser
                 DayOfWeekIndex = dayOfWeekIndex,
                 Month = month
             };
+        }
+
+        private void AppendAttendeesXml(XmlNode parent, AttendeeType[] attendees, AttendeeTypeEnum type)
+        {
+            if (attendees == null) { return; }
+            foreach (var attendee in attendees)
+            {
+                var xmlAtt = parent.AppendChild(this.GetEmailAdressXml(attendee.Mailbox));
+                xmlAtt.AppendChild(m_XmlDoc.CreateElement("AttendeeType")).InnerText = type.ToString();
+            }
         }
 
         public override XmlNode GetXml(ItemType item)
@@ -252,13 +266,13 @@ namespace injector.eswrapper.xmlparser
             if (itemApp.StartSpecified)
             {
                 var xmlTmp = cur_node.AppendChild(m_XmlDoc.CreateElement("Start"));
-                xmlTmp.InnerText = itemApp.Start.ToString();
+                xmlTmp.InnerText = itemApp.Start.ToString(new CultureInfo("de-DE", false));
             }
 
             if (itemApp.EndSpecified)
             {
                 var xmlTmp = cur_node.AppendChild(m_XmlDoc.CreateElement("End"));
-                xmlTmp.InnerText = itemApp.End.ToString();
+                xmlTmp.InnerText = itemApp.End.ToString(new CultureInfo("de-DE", false));
             }
 
             if (itemApp.IsAllDayEventSpecified)
@@ -306,12 +320,24 @@ namespace injector.eswrapper.xmlparser
                 xmlTmp.InnerText = itemApp.NetShowUrl;
             }
 
-            if (itemApp.RequiredAttendees != null && itemApp.RequiredAttendees.Length > 0)
+            if ((itemApp.RequiredAttendees != null && itemApp.RequiredAttendees.Length > 0)
+                || (itemApp.OptionalAttendees != null && itemApp.OptionalAttendees.Length > 0)
+                || (itemApp.Resources != null && itemApp.Resources.Length > 0)
+                || (itemApp.Organizer != null && itemApp.Organizer.Item != null))
             {
                 var xmlTz = cur_node.AppendChild(m_XmlDoc.CreateElement("Attendees"));
-                foreach (var attendee in itemApp.RequiredAttendees)
+                if (itemApp.RequiredAttendees != null)
                 {
-                    xmlTz.AppendChild(this.GetEmailAdressXml(attendee.Mailbox));
+                    foreach (var attendee in itemApp.RequiredAttendees)
+                    {
+                        xmlTz.AppendChild(this.GetEmailAdressXml(attendee.Mailbox));
+                    }
+                }
+                AppendAttendeesXml(xmlTz, itemApp.OptionalAttendees, AttendeeTypeEnum.Optional);
+                AppendAttendeesXml(xmlTz, itemApp.Resources, AttendeeTypeEnum.Resources);
+                if (itemApp.Organizer != null && itemApp.Organizer.Item != null)
+                {
+                    AppendAttendeesXml(xmlTz, new AttendeeType[] { new AttendeeType { Mailbox = itemApp.Organizer.Item } }, AttendeeTypeEnum.Organizer);
                 }
             }
 
