@@ -54,7 +54,7 @@ namespace injector.eswrapper.xmlparser
 
         public void ClearXmlParser() {
             if (m_XmlDoc != null) {
-                m_XmlDoc.LoadXml("<?xml Version=\"1.0\" encoding=\"utf-8\"?>\n<Root/>");
+                m_XmlDoc.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<Root/>");
             }
         }
 
