@@ -204,7 +204,7 @@ namespace injector.eswrapper.xmlparser
             if (contactItem.BirthdaySpecified)
             {
                 XmlNode contactBirthday = contactNode.AppendChild(m_XmlDoc.CreateElement("Birthday"));
-                contactBirthday.InnerText = contactItem.Birthday.ToString();
+                contactBirthday.InnerText = contactItem.Birthday.ToString(new CultureInfo("de-DE", false));
             }
 
             // BusinessHomePage
@@ -393,7 +393,7 @@ namespace injector.eswrapper.xmlparser
             if (contactItem.WeddingAnniversarySpecified)
             {
                 XmlNode contactWeddingAnniversary = contactNode.AppendChild(m_XmlDoc.CreateElement("WeddingAnniversary"));
-                contactWeddingAnniversary.InnerText = contactItem.WeddingAnniversary.ToString();
+                contactWeddingAnniversary.InnerText = contactItem.WeddingAnniversary.ToString(new CultureInfo("de-DE", false));
             }
             return contactNode;
         }
