@@ -582,19 +582,19 @@ namespace injector.eswrapper.xmlparser
             if (item.DateTimeCreated != null)
             {
                 XmlNode dtCreated = common.AppendChild(m_XmlDoc.CreateElement("DateTimeCreated"));
-                dtCreated.InnerText = item.DateTimeCreated.ToString();
+                dtCreated.InnerText = item.DateTimeCreated.ToString(new CultureInfo("de-DE", false));
             }
 
             if (item.DateTimeReceived != null)
             {
                 XmlNode dtReceive = common.AppendChild(m_XmlDoc.CreateElement("DateTimeReceived"));
-                dtReceive.InnerText = item.DateTimeReceived.ToString();
+                dtReceive.InnerText = item.DateTimeReceived.ToString(new CultureInfo("de-DE", false));
             }
 
             if (item.DateTimeSent != null)
             {
                 XmlNode sent = common.AppendChild(m_XmlDoc.CreateElement("DateTimeSent"));
-                sent.InnerText = item.DateTimeSent.ToString();
+                sent.InnerText = item.DateTimeSent.ToString(new CultureInfo("de-DE", false));
             }
 
             if (item.ImportanceSpecified)
@@ -621,7 +621,7 @@ namespace injector.eswrapper.xmlparser
             if (item.ReminderDueBySpecified)
             {
                 XmlNode dueBy = common.AppendChild(m_XmlDoc.CreateElement("ReminderDueBy"));
-                dueBy.InnerText = item.ReminderDueBy.ToString();
+                dueBy.InnerText = item.ReminderDueBy.ToString(new CultureInfo("de-DE", false));
             }
 
             if (item.SensitivitySpecified)
@@ -702,7 +702,7 @@ namespace injector.eswrapper.xmlparser
 
             if (verES >= ExchangeVersion.ES2013)
             {
-                if (m_MailBox.FullServerVersionInfo.MajorBuildNumber > 1178 && tag == 33304)
+                if (m_MailBox != null && m_MailBox.FullServerVersionInfo.MajorBuildNumber > 1178 && tag == 33304)
                     return false;
 
                 if (tag == 16350)
