@@ -170,6 +170,47 @@ public class SqlServerTests : IDisposable
     }
 
     [Fact]
+    public void ScriptsKeepTypeSizesAndRowValues()
+    {
+        Run("CREATE TABLE [dbo].[Orders]([Id] int NOT NULL, [ProductId] int NULL, [Note] nvarchar(20) NOT NULL, [Price] decimal(12,6) NULL)", "Sales");
+        Run("INSERT INTO [dbo].[Orders] VALUES (1, NULL, N'', 1.234567)", "Sales");
+        Run("CREATE TYPE [dbo].[Amount] FROM decimal(9,2) NOT NULL", "Sales");
+        iInjector injector = Injector();
+        ObjId sales = injector.Connect(host, "sa", Password, false).RootNodes.Find(n => n.Name == "Sales").Description.obj_id;
+        ObjId orders = Node(injector, Node(injector, sales, "Tables").Description.obj_id, "dbo.Orders").Description.obj_id;
+        ObjId programmability = Node(injector, sales, "Programmability").Description.obj_id;
+        var page = new ItemPage();
+
+        Assert.Equal("INSERT [dbo].[Orders] ([Id], [ProductId], [Note], [Price])\r\n\tVALUES (1, NULL, N'', 1.234567)",
+                     injector.GetDataItem(injector.GetItemsFirstPage(orders, ref page)[0].Description.obj_id).Views[0].StringValue);
+        Assert.Contains("FROM decimal(9,2) NOT NULL", injector.GetDataNode(Node(injector, Node(injector, programmability, "UserTypes").Description.obj_id, "dbo.Amount").Description.obj_id).Views[0].StringValue);
+    }
+
+    [Fact]
+    public void TwoServersKeepTheirOwnDatabases()
+    {
+        Run("CREATE TABLE [dbo].[Codes]([Id] int NOT NULL)", "Sales");
+        Process first = server;
+        string firstHost = host;
+        Start(0);
+        try
+        {
+            Run("CREATE DATABASE [Sales]");
+            iInjector injector = Injector();
+            ObjId firstSales = injector.Connect(firstHost, "sa", Password, false).RootNodes.Find(n => n.Name == "Sales").Description.obj_id;
+            ObjId secondSales = injector.Connect(host, "sa", Password, false).RootNodes.Find(n => n.Name == "Sales").Description.obj_id;
+
+            Assert.Equal(1, injector.GetSubCnt(Node(injector, firstSales, "Tables").Description.obj_id));
+            Assert.Equal(0, injector.GetSubCnt(Node(injector, secondSales, "Tables").Description.obj_id));
+        }
+        finally
+        {
+            first.Kill();
+            first.WaitForExit();
+        }
+    }
+
+    [Fact]
     public void InjectCreatesTheObjectAndItsRows()
     {
         SQLWrapper injector = Injector();

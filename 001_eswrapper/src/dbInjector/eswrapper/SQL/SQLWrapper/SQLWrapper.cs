@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Sql;
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 using injector.sqlwrapper;
@@ -205,7 +206,8 @@ namespace injector.sqlwrapper
             foreach (ulong key in _objectIdTable.Keys)
             {
                 if (_objectIdTable[key].Id == objId && _objectIdTable[key].Type == type &&
-                    _objectIdTable[key].ParentUIObj.RootId == parentUIObj.RootId)
+                    _objectIdTable[key].ParentUIObj.RootId == parentUIObj.RootId &&
+                    (type != ObjectTypes.TYPE_DB || _objectIdTable[key].ParentUIObj.Id == parentUIObj.Id))
                 {
                     return key;
                 }
@@ -360,8 +362,11 @@ namespace injector.sqlwrapper
                 if ((bool)row["IsReadOnly"] && !(bool)row["IsAutoIncrement"] && computedColumns.Count > 0)
                 {
                     ConstraintInfo cmp = computedColumns.Find(delegate(ConstraintInfo cc) { return cc.ColumnName == (string)row["ColumnName"]; });
-                    keys += String.Format("\t\t[{0}] AS {1},\r\n", row["ColumnName"], cmp.Definition);
-                    continue;
+                    if (cmp != null)
+                    {
+                        keys += String.Format("\t\t[{0}] AS {1},\r\n", row["ColumnName"], cmp.Definition);
+                        continue;
+                    }
                 }
                 if ((string)row["DataTypeName"] == "uniqueidentifier")
                 {
@@ -372,7 +377,7 @@ namespace injector.sqlwrapper
                 string length = "";
                 if (type == row["DataTypeName"].ToString())
                 {
-                    if (((string)row["DataTypeName"])[0] == 'n' || ((string)row["DataTypeName"]).EndsWith("char") || ((string)row["DataTypeName"]).EndsWith("binary"))// any unicode type(n[var,text,char]) and varbinary too. 
+                    if (((string)row["DataTypeName"]).EndsWith("char") || ((string)row["DataTypeName"]).EndsWith("binary"))// any char type ([n][var]char) and [var]binary too. 
                     {
                         length = String.Format("({0})", (int)row["ColumnSize"] == Int32.MaxValue ? "max" : row["ColumnSize"]);
                     }
@@ -381,7 +386,7 @@ namespace injector.sqlwrapper
                     {
                         length = String.Format("({0})", row["NumericScale"]);
                     }
-                    if ((string)row["DataTypeName"] == "decimal")
+                    if ((string)row["DataTypeName"] == "decimal" || (string)row["DataTypeName"] == "numeric")
                     {
                         length = String.Format("({0},{1})", row["NumericPrecision"], row["NumericScale"]);
                     }
@@ -502,7 +507,7 @@ namespace injector.sqlwrapper
                         }
                         else
                         {
-                            if (String.IsNullOrEmpty(row.Fields[i].Value.ToString()))
+                            if (row.Fields[i].Value is DBNull)
                             {
                                 fieldValues += "NULL, ";
                             }
@@ -528,7 +533,7 @@ namespace injector.sqlwrapper
                                         {
                                             if (row.Fields[i].Value is Decimal)
                                             {
-                                                fieldValues += String.Format("{0}, ", ((Decimal)(row.Fields[i].Value)).ToString("0.####"));
+                                                fieldValues += String.Format("{0}, ", ((Decimal)(row.Fields[i].Value)).ToString(CultureInfo.InvariantCulture));
                                             }
                                             else
                                             {
@@ -538,7 +543,26 @@ namespace injector.sqlwrapper
                                                 }
                                                 else
                                                 {
-                                                    fieldValues += String.Format("{0}, ", row.Fields[i].Value);
+                                                    if (row.Fields[i].Value is Boolean)
+                                                    {
+                                                        fieldValues += (Boolean)row.Fields[i].Value ? "1, " : "0, ";
+                                                    }
+                                                    else if (row.Fields[i].Value is DateTimeOffset)
+                                                    {
+                                                        fieldValues += String.Format("'{0}', ", ((DateTimeOffset)row.Fields[i].Value).ToString("yyyy-MM-dd HH:mm:ss.fffffff zzz", CultureInfo.InvariantCulture));
+                                                    }
+                                                    else if (row.Fields[i].Value is TimeSpan)
+                                                    {
+                                                        fieldValues += String.Format("'{0}', ", ((TimeSpan)row.Fields[i].Value).ToString("c", CultureInfo.InvariantCulture));
+                                                    }
+                                                    else if (row.Fields[i].Value is Double || row.Fields[i].Value is Single)
+                                                    {
+                                                        fieldValues += String.Format("{0}, ", ((IFormattable)row.Fields[i].Value).ToString("R", CultureInfo.InvariantCulture));
+                                                    }
+                                                    else
+                                                    {
+                                                        fieldValues += String.Format(CultureInfo.InvariantCulture, "{0}, ", row.Fields[i].Value);
+                                                    }
                                                 }
                                             }
                                         }
@@ -1210,7 +1234,7 @@ namespace injector.sqlwrapper
                 {
 
                     TableInfo tableInfo = new TableInfo(new ObjectName(match.Groups[1].Value, match.Groups[2].Value));
-                    foreach (String st in part.Split(new string[] { ",\n" }, StringSplitOptions.None))
+                    foreach (String st in part.Split(new string[] { ",\r\n", ",\n" }, StringSplitOptions.None))
                     {
                         regex = new Regex(@"\[(.+?)\]\s+\[(.+?)\]");
                         var m1 = regex.Match(st);
@@ -1373,7 +1397,7 @@ namespace injector.sqlwrapper
 
                     folderId = new ObjId
                     {
-                        Id = folderInfo.Id,
+                        Id = tableInfo.ParentUIObj.Id,
                         RootId = databaseId.Id,
                         SubId = databaseId.SubId,
                         Type = (uint)folderInfo.Type,
