@@ -94,7 +94,7 @@ namespace injector.sqlwrapper
 
         public string FullNameSQL
         {
-            get { return "[" + Schema + "].[" + Name + "]"; }
+            get { return "[" + Schema.Replace("]", "]]") + "].[" + Name.Replace("]", "]]") + "]"; }
         }
 
         public override string ToString()
