@@ -259,6 +259,7 @@ public class ExchangeTests
         string error;
         Assert.True(creator.CreateMailboxByIp("admin", Password, Host, out error));
         Assert.False(creator.CreateMailboxByName("admin", Password, Host, out error));
+        Assert.Equal("The object 'carol' already exists." + Environment.NewLine, error);
         Assert.Equal("carol@" + Domain, Injector().Connect(Host, "carol@" + Domain, Password, null).RootNodes[0].Name);
         Assert.False(creator.CreateMailboxByName("admin", "wrong", Host, out error));
     }

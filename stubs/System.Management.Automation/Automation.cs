@@ -72,6 +72,7 @@ namespace System.Management.Automation
                 properties.Add(new PSNoteProperty((string)namesAndValues[i], namesAndValues[i + 1]));
         }
 
+        public object BaseObject { get { return this; } }
         public PSMemberInfoCollection<PSMemberInfo> Members { get { return new PSMemberInfoCollection<PSMemberInfo>(properties); } }
         public PSMemberInfoCollection<PSPropertyInfo> Properties { get { return new PSMemberInfoCollection<PSPropertyInfo>(properties); } }
     }

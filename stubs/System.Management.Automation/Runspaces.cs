@@ -93,6 +93,7 @@ namespace System.Management.Automation.Runspaces
     {
         public abstract int Count { get; }
         public abstract T Read();
+        public abstract Collection<T> ReadToEnd();
     }
 
     class ErrorReader : PipelineReader<object>
@@ -106,6 +107,13 @@ namespace System.Management.Automation.Runspaces
             ErrorRecord next = Errors[0];
             Errors.RemoveAt(0);
             return next;
+        }
+
+        public override Collection<object> ReadToEnd()
+        {
+            Collection<object> all = new Collection<object>(Errors.ConvertAll(e => (object)e));
+            Errors.Clear();
+            return all;
         }
     }
 

@@ -91,7 +91,7 @@ namespace injector.eswrapper
 
                 if (pipeline.Error.Count > 0)
                 {
-                    System.Collections.ObjectModel.Collection<System.Management.Automation.ErrorRecord> objs = pipeline.Error.Read() as System.Collections.ObjectModel.Collection<System.Management.Automation.ErrorRecord>;
+                    System.Collections.ObjectModel.Collection<System.Management.Automation.ErrorRecord> objs = ReadErrorRecords(pipeline);
                 if (objs != null)
                     {
                         foreach (System.Management.Automation.ErrorRecord o in objs)
@@ -160,7 +160,7 @@ namespace injector.eswrapper
 
                 if (pipeline.Error.Count > 0)
                 {
-                    System.Collections.ObjectModel.Collection<System.Management.Automation.ErrorRecord> objs = pipeline.Error.Read() as System.Collections.ObjectModel.Collection<System.Management.Automation.ErrorRecord>;
+                    System.Collections.ObjectModel.Collection<System.Management.Automation.ErrorRecord> objs = ReadErrorRecords(pipeline);
                     if (objs != null)
                     {
                         foreach (System.Management.Automation.ErrorRecord o in objs)
@@ -506,6 +506,21 @@ namespace injector.eswrapper
             {
                 return null;
             }
+        }
+
+        private static System.Collections.ObjectModel.Collection<ErrorRecord> ReadErrorRecords(Pipeline pipeline)
+        {
+            var records = new System.Collections.ObjectModel.Collection<ErrorRecord>();
+            foreach (object item in pipeline.Error.ReadToEnd())
+            {
+                PSObject wrapped = item as PSObject;
+                ErrorRecord record = (wrapped != null ? wrapped.BaseObject : item) as ErrorRecord;
+                if (record != null)
+                {
+                    records.Add(record);
+                }
+            }
+            return records;
         }
 
         private bool isHtmlError(string ex)
