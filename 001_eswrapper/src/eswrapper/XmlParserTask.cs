@@ -30,14 +30,20 @@ namespace injector.eswrapper.xmlparser
             s = GetNodeValueIfExist("ActualWork", this.m_node,null);
 
             if (!string.IsNullOrEmpty(s))
+            {
                task.ActualWork = Convert.ToInt32(s);
+               task.ActualWorkSpecified = true;
+            }
 
             task.BillingInformation = GetNodeValueIfExist("BillingInformation", this.m_node,null);
 
             s = GetNodeValueIfExist("ChangeCount", this.m_node,null);
 
             if (!string.IsNullOrEmpty(s))
+            {
                task.ChangeCount = Convert.ToInt32(s);
+               task.ChangeCountSpecified = true;
+            }
 
             XmlNodeList comps = this.m_node.SelectNodes("Companies/Company");
             if (comps != null)
@@ -46,8 +52,6 @@ namespace injector.eswrapper.xmlparser
 
                 for (int i = 0; i < comps.Count; i++)
                     task.Companies[i] = comps[i].InnerText;
-
-                task.ReminderDueBySpecified = true;
             }
 
             XmlNode completedate = this.m_node.SelectSingleNode("CompleteDate");
@@ -128,12 +132,12 @@ namespace injector.eswrapper.xmlparser
             if (task.CompleteDateSpecified)
             {
                 XmlNode cd = ret.AppendChild(m_XmlDoc.CreateElement("CompleteDate"));
-                cd.InnerText = task.CompleteDate.ToString();
+                cd.InnerText = task.CompleteDate.ToString(new System.Globalization.CultureInfo("de-DE", false));
             }
             if (task.DueDateSpecified)
             {
                 XmlNode dd = ret.AppendChild(m_XmlDoc.CreateElement("DueDate"));
-                dd.InnerText = task.DueDate.ToString();
+                dd.InnerText = task.DueDate.ToString(new System.Globalization.CultureInfo("de-DE", false));
             }
             if (task.IsTeamTaskSpecified)
             {
