@@ -118,6 +118,7 @@ namespace injector.sqlwrapper {
             }
             lock (reConnectionLockObject) {
                 this._isReconnectRunning = true;
+                try {
                 int totalNumber = 11;
                 if (firstConnect) {
                     totalNumber = 1;
@@ -165,6 +166,10 @@ namespace injector.sqlwrapper {
                             this.ReconnectionAttempt?.Invoke(currentNumber + 1, totalNumber - 1, currentNumber == totalNumber - 1);
                         }
                     }
+                }
+                }
+                finally {
+                    this._isReconnectRunning = false;
                 }
             }
             this._isReconnectRunning = false;
