@@ -587,7 +587,7 @@ namespace injector.eswrapper
 					nodeMailbox.Name = mailboxName;
 				}
 				
-				Regex regex = new Regex(@"@(.*?)");
+				Regex regex = new Regex(@"@([\w.-]+)");
 				if (regex.IsMatch(nodeMailbox.Name))
 				{
 					//Проставляем domain для мейлбокса, из адреса мейлбокса
