@@ -247,7 +247,7 @@ namespace injector.eswrapper.xmlparser
             XmlNode childNode = null;
 
             childNode = parentNode.AppendChild(m_XmlDoc.CreateElement("StartDate"));
-            childNode.InnerText = range.StartDate.ToString();
+            childNode.InnerText = range.StartDate.ToString(new CultureInfo("de-DE", false));
 
             if (range is NumberedRecurrenceRangeType)
             {
@@ -259,7 +259,7 @@ namespace injector.eswrapper.xmlparser
             {
                 EndDateRecurrenceRangeType type = range as EndDateRecurrenceRangeType;
                 childNode = parentNode.AppendChild(m_XmlDoc.CreateElement("EndDate"));
-                childNode.InnerText = type.EndDate.ToString();
+                childNode.InnerText = type.EndDate.ToString(new CultureInfo("de-DE", false));
             }
 
             return parentNode;
@@ -281,7 +281,7 @@ namespace injector.eswrapper.xmlparser
 
         private RecurrenceRangeBaseType CreateRecurrenceRange(XmlNode node)
         {
-            EndType endType = GetEndType(GetNodeValueIfExist("EndType", node, EndType.NoEnd.ToString()));
+            EndType endType = GetEndType(GetNodeValueIfExist("EndType", node, node.SelectSingleNode("NumberOfOccurrences") != null ? EndType.Occurrences.ToString() : (node.SelectSingleNode("EndDate") != null ? EndType.EndBy.ToString() : EndType.NoEnd.ToString())));
             RecurrenceRangeBaseType range = new NoEndRecurrenceRangeType();
             DateTime startDate = DateTime.Now;
             XmlNode nodeDate = node.SelectSingleNode("StartDate");
@@ -535,7 +535,7 @@ namespace injector.eswrapper.xmlparser
                         return new RelativeYearlyRecurrencePatternType
                         {
                             Month = month,
-                            DaysOfWeek = type2,
+                            DaysOfWeek = String.IsNullOrEmpty(days) ? type2 : days,
                             DayOfWeekIndex = dayOfWeekIndex
                         };
                     }
