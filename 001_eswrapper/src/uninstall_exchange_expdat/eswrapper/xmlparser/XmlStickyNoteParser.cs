@@ -83,7 +83,7 @@ namespace injector.eswrapper.xmlparser
 
         public override XmlNode GetXml(ItemType item)
         {
-            XmlNode stickyNode = m_XmlDoc.CreateElement("Activity");
+            XmlNode stickyNode = m_XmlDoc.CreateElement(m_parserTag);
 
             ExtendedPropertyType type = null;
             type = ESWUtils.GetExtendedPropertyByID(item.ExtendedProperty, 0x8B00);
