@@ -60,10 +60,11 @@ namespace LordaRio.UI
                 else
                     deleteNodes.Invoke();
                 List<NodeInfo> children = GetInjector(node.NodeInfo.ObjectSource).GetSubLayer(node.NodeInfo.Description.obj_id);                
-                foreach (NodeInfo i in children)
-                {
-                    i.Name = ServiceClasses.Utils.ParseString(i.Name, false, false);
-                }
+                if (children != null)
+                    foreach (NodeInfo i in children)
+                    {
+                        i.Name = ServiceClasses.Utils.ParseString(i.Name, false, false);
+                    }
                 if (children != null && children.Count > 0 && NodesGot != null)
                     NodesGot.Invoke(children, ControlOwned.Destination.ToString());
                 _refreshMailboxThreadIsAborted = true;
