@@ -401,9 +401,9 @@ namespace LordaRio.UI.UserControls
         public void AddInjectionErrorMessage(NotificationMessage msg)
         {
             var injectionError = msg.InjectionError;
-            if(msg.InjectionError.Refresh)
+            NotificationMessage oldMessage = msg.InjectionError.Refresh ? GetInjectionErrorMessage(injectionError.Id) : null;
+            if(oldMessage != null)
             {
-                NotificationMessage oldMessage = GetInjectionErrorMessage(injectionError.Id);
                 oldMessage.Message = msg.AddPrefix(string.Format(_injectionErrorMask, injectionError.Count, oldMessage.InjectionError.Message));
                 oldMessage.Message = AddTimeToMessage(oldMessage.Message);
                 DrawMessages();
