@@ -796,6 +796,8 @@ namespace LordaRio.UI.Controls
                     Dictionary<BaseId, int> checkedItems = new Dictionary<BaseId, int>();
                     foreach (UGListItem item in ListItems)
                     {
+                        if (state && item.ItemInfo.Checked && CheckItemFilter(item))
+                            CheckedFilterItemsCount++;
                         if (item.ItemInfo.Checked != state && CheckItemFilter(item))
                         {
                             if (state)
@@ -2876,7 +2878,10 @@ namespace LordaRio.UI.Controls
 
             MethodInvoker updateAction = () => SetVirtualListSize(itemCount);
             Invoke(updateAction);
-            ListItemsNonFilter.AddRange(_listItemsCache);
+            lock (ListItems)
+            {
+                ListItemsNonFilter.AddRange(_listItemsCache);
+            }
             FilteredItemsCheckedCountChanged();
             _listItemsCache.Clear();
         }
