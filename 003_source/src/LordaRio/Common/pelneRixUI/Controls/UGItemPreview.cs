@@ -786,6 +786,8 @@ namespace LordaRio.UI.UserControls
             }
             else
             {
+                lDate.Visible = true;
+                tDateValue.Visible = true;
                 tDateValue.Location = new Point(cc, lDate.Location.Y);
                 tDateValue.Size = new Size(leftScrollPanelWidth - tDateValue.Location.X, tDateValue.Size.Height);
                 UpdateTextBoxHeight(tDateValue);
@@ -1351,7 +1353,7 @@ namespace LordaRio.UI.UserControls
                 return;
             }
 
-            TextBox textbox = parentContextMenuStrip.SourceControl as TextBox;
+            TextBoxBase textbox = parentContextMenuStrip.SourceControl as TextBoxBase;
             if (textbox == null)
             {
                 return;
