@@ -1196,8 +1196,16 @@ namespace LordaRio.UI
             keywordComplete.NextTokenType = SqlParser.NextTokenType;
             if (nextTerms == null || nextTerms.Count == 0)
             {
-                keywordComplete.Visible = false;
-                keywordComplete.WordList.Items.Clear();
+                MethodInvoker hide = () =>
+                {
+                    keywordComplete.Visible = false;
+                    keywordComplete.WordList.Items.Clear();
+                };
+
+                if (keywordComplete.InvokeRequired)
+                    keywordComplete.Invoke(hide);
+                else
+                    hide();
                 return;
             }
 
