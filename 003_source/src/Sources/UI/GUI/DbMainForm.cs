@@ -372,12 +372,16 @@ namespace LordaRio.UI
                         {
                             if (!_controller.ShowMailboxMismatchForm())
                             {
+                                _destinationDialogTree.Visible = false;
+                                tabPageDestination.Controls.Add(_destinationDialogTree);
                                 return;
                             }
                         }
                         else if (checkedNodesCount == 1 &&
                                  !_controller.CheckOriginalMailbox(singleNode, created.NodeInfo.Description.obj_id))
                         {
+                            _destinationDialogTree.Visible = false;
+                            tabPageDestination.Controls.Add(_destinationDialogTree);
                             return;
                         }
 
