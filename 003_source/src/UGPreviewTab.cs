@@ -970,7 +970,7 @@ namespace LordaRio.UI.UserControls
             int pos = html.IndexOf("</head>");
             if (pos != -1)
             {
-                html = html.Insert(pos - 1, LordaRio.Resources.Common.HtmlPreviewStyle);
+                html = html.Insert(pos, LordaRio.Resources.Common.HtmlPreviewStyle);
             }
         }
 
@@ -1471,7 +1471,10 @@ namespace LordaRio.UI.UserControls
 
                 UGTabCtrl.TabPages.AddRange(pages.ToArray());
 
-                UGTabCtrl.TabPages[0].Controls[0].Size = UGTabCtrl.TabPages[0].Size;
+                if (UGTabCtrl.TabPages.Count > 0 && UGTabCtrl.TabPages[0].Controls.Count > 0)
+                {
+                    UGTabCtrl.TabPages[0].Controls[0].Size = UGTabCtrl.TabPages[0].Size;
+                }
 
                 if (showRtf)
                 {
