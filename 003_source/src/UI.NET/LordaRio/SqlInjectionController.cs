@@ -415,11 +415,12 @@ namespace LordaRio.UI
 
         public void EndInjection(object objCancel)
         {
-            foreach (var injectNode in InjectionNodes)
-            {
-                injectNode.InjectionBuffer.DataBuffer = null;
-                injectNode.InjectionBuffer.Dispose();
-            }
+            if (!(_createObjectsIsProcessing || _exportRowsIsProcessing))
+                foreach (var injectNode in InjectionNodes)
+                {
+                    injectNode.InjectionBuffer.DataBuffer = null;
+                    injectNode.InjectionBuffer.Dispose();
+                }
             GC.Collect();
 
             var canceled = (bool) objCancel;
