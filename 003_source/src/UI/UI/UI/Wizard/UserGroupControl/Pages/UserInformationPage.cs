@@ -422,12 +422,16 @@ namespace LordaRio.UI.UserControls
 
         protected override void OnVisibleChanged(EventArgs e)
         {
-            if (this.IsHandleCreated && Mailbox.UpnSuffixesList != null)
+            if (this.IsHandleCreated && this.Visible && Mailbox.UpnSuffixesList != null)
             {
+                var previousSuffix = cbUpnSuffix.Text;
                 cbUpnSuffix.Items.Clear();
                 cbUpnSuffix.Items.AddRange(Mailbox.UpnSuffixesList.ToArray());
                 if (cbUpnSuffix.Items.Count > 0)
-                    cbUpnSuffix.SelectedIndex = 0;
+                {
+                    var previousIndex = cbUpnSuffix.FindStringExact(previousSuffix);
+                    cbUpnSuffix.SelectedIndex = previousIndex >= 0 ? previousIndex : 0;
+                }
             }
             base.OnVisibleChanged(e);
         }
