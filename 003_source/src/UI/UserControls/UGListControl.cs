@@ -1519,11 +1519,11 @@ namespace LordaRio.UI.UserControls
                     }
                     mPublisher.Notify(UGCommand.HideCtrl, "UGPreviewTab", ControlOwned.ToString());
 
-                    ItemList.ListItems.Remove(item);
-                    ItemList.ListItemsNonFilter.Remove(item);
-                    ItemList.RemoveItemFromHashTable(item);
                     MethodInvoker mi = () =>
                     {
+                        ItemList.ListItems.Remove(item);
+                        ItemList.ListItemsNonFilter.Remove(item);
+                        ItemList.RemoveItemFromHashTable(item);
                         ItemList.SetVirtualListSize(ItemList.ListItems.Count);
                         ItemList.Invalidate();
                     };
@@ -1539,6 +1539,10 @@ namespace LordaRio.UI.UserControls
                     var idSubId = new IdSubId(objId.Id, objId.SubId);
                     var structure = new UGTreeControl.RemoveItemStruct(ItemList.CurrentNode.NodeInfo.Description.obj_id, idSubId);
                     mPublisher.Notify(UGCommand.RemoveItem, structure, ControlOwned.Destination.ToString());
+                }
+                else
+                {
+                    return false;
                 }
             }
             catch (Exception ex)
