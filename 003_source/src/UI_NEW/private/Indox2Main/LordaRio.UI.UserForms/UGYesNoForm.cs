@@ -91,10 +91,15 @@ namespace LordaRio.UI.UserForms
             }
             Refresh();
 
-            if (width < 18)
+            if (x - width < 18)
             {
-                x += 18 - width;
+                int shift = 18 - (x - width);
+                x += shift;
                 SetClientSizeCore(x, y);
+                foreach (System.Windows.Forms.Control c in Controls)
+                {
+                    if (c is Button && c != _okButton) c.Left += shift;
+                }
             }
 
             grfx.Dispose();
