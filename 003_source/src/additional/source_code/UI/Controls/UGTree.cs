@@ -1977,7 +1977,7 @@ namespace LordaRio.UI.Controls
                 {
                     var bUntickAll = true;
                     var bTickAny = false;
-                    foreach (UGTreeNode item in hItem.Nodes)
+                    foreach (UGTreeNode item in hItem.Parent.Nodes)
                     {
                         if (bFromList)
                         {
