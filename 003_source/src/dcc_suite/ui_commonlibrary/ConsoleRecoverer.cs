@@ -591,7 +591,7 @@ namespace LordaRio.UI
                 {
                     textWritter.WriteStartElement("file");
                     textWritter.WriteStartElement("source");
-                    textWritter.WriteRaw(section.ReportText[0]);
+                    textWritter.WriteString(section.ReportText[0]);
                     textWritter.WriteEndElement();
                     textWritter.WriteStartElement("sourcemodified");
                     textWritter.WriteRaw(section.ReportText[1]);
@@ -1820,10 +1820,7 @@ namespace LordaRio.UI
                 using (FileStream file = ZlpIOHelper.OpenRead(path))
                 {
                     var md = new MD5CryptoServiceProvider();
-                    var buf = new byte[file.Length];
-                    file.Read(buf, 0, (int) file.Length);
-
-                    byte[] retVal = md.ComputeHash(buf);
+                    byte[] retVal = md.ComputeHash(file);
 
                     string sMd5 = BitConverter.ToString(retVal).Replace("-", string.Empty);
 
@@ -1887,10 +1884,7 @@ namespace LordaRio.UI
                 using (FileStream file = ZlpIOHelper.OpenRead(path))
                 {
                     var sha1 = new SHA1CryptoServiceProvider();
-                    var buf = new byte[file.Length];
-                    file.Read(buf, 0, (int) file.Length);
-
-                    byte[] retVal = sha1.ComputeHash(buf);
+                    byte[] retVal = sha1.ComputeHash(file);
 
                     string sSha1 = BitConverter.ToString(retVal).Replace("-", string.Empty);
 
