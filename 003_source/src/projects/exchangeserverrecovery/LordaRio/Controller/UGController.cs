@@ -75,7 +75,7 @@ namespace LordaRio.UI
             {
                 string mod = ProductManager.ReadResourceDefault("Options/RestorePrefixMode", "").ToLower();
                 string prefix = RestorePrefixOptions.RestorePrefix;
-                if ((mod == RestorePrefixNone || mod == RestorePrefixInjection || mod == RestorePrefixBoth) && !string.IsNullOrEmpty(prefix))
+                if ((mod == RestorePrefixPst || mod == RestorePrefixInjection || mod == RestorePrefixBoth) && !string.IsNullOrEmpty(prefix))
                     return true;
                 return false;
             }
