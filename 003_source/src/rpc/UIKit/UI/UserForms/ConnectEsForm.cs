@@ -79,7 +79,7 @@ namespace LordaRio.UI.UserForms
 			: this(controller, icon, originalMailbox)
 		{
             cbUseCurUser.Checked = _useCurUserChecked;
-			cbUseImpersonation.Checked = _useImpersonationChecked;
+			cbUseImpersonation.Checked = _useImpersonationChecked || (!_fromOriginal && _controller.UseImpersonationAlways);
 			tbHost.Text = host;
 			SetBtConnectState();
 
