@@ -150,7 +150,7 @@ namespace LordaRio.ServiceClasses
             AddHotkey(UG_SAVEES, MOD_CONTROL, 0x45);
             AddHotkey(UG_STANDARDSAVEES, MOD_CONTROL, 0x47);
             AddHotkey(UG_SHOWITEMLISTANDPREVIEW, MOD_CONTROL, 0x52); //Ctrl + R
-            AddHotkey(UG_RENAME, 0, 0x72); //F2
+            AddHotkey(UG_RENAME, 0, 0x71); //F2
             AddHotkey(UG_SAVEALLATTACHMENTS, MOD_CONTROL_SHIFT, 0x41);
             AddHotkey(UG_SAVEATTACHMENTS, MOD_CONTROL_SHIFT, 0x53);
             AddHotkey(UG_SWITCHSEARCHMOD, MOD_CONTROL, 0x4D);
