@@ -31,7 +31,11 @@ namespace LordaRio.Resources
       catch (Exception) { }
       try
       {
-        result = Color.FromName(resourceValue);
+        Color named = Color.FromName(resourceValue);
+        if (named.IsKnownColor)
+        {
+          result = named;
+        }
       }
       catch (Exception) { }
 
