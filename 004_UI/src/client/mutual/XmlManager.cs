@@ -341,12 +341,20 @@ namespace LordaRio.UI.Common
                 var root = xmlDoc.SelectSingleNode(xPath);
                 if (root == null)
                 {
+                    if (product != Product)
+                    {
+                        LoadXmlDocuments(Product);
+                    }
                     return "0";
                 }
                 value = "";
                 var nodeList = root.SelectNodes(resource.TrimEnd('\0'));
                 if (count)
                 {
+                    if (product != Product)
+                    {
+                        LoadXmlDocuments(Product);
+                    }
                     return nodeList.Count.ToString(CultureInfo.InvariantCulture);
                 }
                 switch (nodeList.Count)
