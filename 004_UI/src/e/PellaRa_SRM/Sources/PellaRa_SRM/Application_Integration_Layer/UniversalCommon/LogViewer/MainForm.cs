@@ -279,7 +279,7 @@ namespace LordaRio.LogViewer
                             else
                             {
                                 if ( _filteredItemList.Contains( item ) )
-                                    lvLog.Items.Add( item );
+                                    lvLog.Items.Insert( _filteredItemList.IndexOf( item ), item );
                             }
                         }
                     }
@@ -381,14 +381,17 @@ namespace LordaRio.LogViewer
 
         private void OnLogFileLoaded( object sender, EventArgs e )
         {
-            // Clearing some containers
-            _fullItemList.Clear();
-
-            // Filling containers
-            foreach ( var entry in _logFile.Entries )
+            lock (_filterSyncObj)
             {
-                ListViewItem newItem = CreateListViewItem( entry );
-                _fullItemList.Add( newItem );
+                // Clearing some containers
+                _fullItemList.Clear();
+
+                // Filling containers
+                foreach ( var entry in _logFile.Entries )
+                {
+                    ListViewItem newItem = CreateListViewItem( entry );
+                    _fullItemList.Add( newItem );
+                }
             }
 
             UpdateFilter();
