@@ -6,10 +6,10 @@ namespace LordaRio.ServiceClasses
 {
     public class StringEscaper
     {
-        private const string _escapeRegex = @"[\a\b\f\n\r\t\v]";
+        private const string _escapeRegex = @"[\a\b\f\n\r\t\v\\""\x00]";
 
         private const string _unescapeRegex = 
-            @"\\[abfnrtv']";
+            @"\\[abfnrtv'\\""0]";
 
         private static readonly IDictionary<string, string> _escapeDict;
         private static readonly IDictionary<string, string> _unescapeDict;
@@ -91,7 +91,7 @@ namespace LordaRio.ServiceClasses
             _replaceDict.Add("\f", ""); _replaceDict.Add("\n", "");
             _replaceDict.Add("\r", ""); _replaceDict.Add("\t", "");
             _replaceDict.Add("\v", ""); _replaceDict.Add("\\", "");
-            _replaceDict.Add("\0", "");
+            _replaceDict.Add("\0", ""); _replaceDict.Add("\"", "\"");
         }
     }
 }
