@@ -1,4 +1,4 @@
-/* Stand-in for the recovery engine: the exports that ORWrapper (004_UI/src/uicommon/OrdllWrapper/ORWrapper.cs) calls for command-line recovery. */
+/* Stand-in for the recovery engine: the exports that ORWrapper (004_UI/src/ORDllWrapper/ORWrapper.cs) calls for command-line recovery. */
 #include <stdarg.h>
 #include <stdio.h>
 #include <stdlib.h>
