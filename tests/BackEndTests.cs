@@ -352,11 +352,11 @@ public class BackEndTests : IDisposable
         Assert.Equal(new[] { "id", "name", "city" }, xml.SelectNodes("/Search/Fields/Field/Name").Cast<XmlNode>().Select(n => n.InnerText));
         Assert.Equal("1", xml.SelectSingleNode("/Search/FKeys/FKey/Fields/Field/SrcID").InnerText);
 
-        var cityIsNull = new mSqlSearchСriterion { fieldId = "3", condition = "=", value = null };
-        var idOver2 = new mSqlSearchСriterion { fieldId = "1", condition = ">", value = "2" };
+        var cityIsNull = new mSqlSearchCriterion { fieldId = "3", condition = "=", value = null };
+        var idOver2 = new mSqlSearchCriterion { fieldId = "1", condition = ">", value = "2" };
         host.Clear();
-        client.StartSqlSearch(new SqlSearchRequest(customers, new List<SqlSearchCriterion> { new SqlSearchCriterion(new List<mSqlSearchСriterion> { cityIsNull }),
-            new SqlSearchCriterion(new List<mSqlSearchСriterion> { idOver2 }) }, "city = NULL OR id > 2") { SqlRequestId = 7 });
+        client.StartSqlSearch(new SqlSearchRequest(customers, new List<SqlSearchCriterion> { new SqlSearchCriterion(new List<mSqlSearchCriterion> { cityIsNull }),
+            new SqlSearchCriterion(new List<mSqlSearchCriterion> { idOver2 }) }, "city = NULL OR id > 2") { SqlRequestId = 7 });
         NodeInfo search = ((List<NodeInfo>)host.Wait("OnGotNodes")[0]).Single();
         Assert.Equal(customers.Id, search.Description.Parent.Id);
         Assert.Equal(7, search.SearchId);

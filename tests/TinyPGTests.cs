@@ -39,9 +39,9 @@ namespace Tests
             Assert.All(tree.Nodes[0].Nodes[0].Nodes, n => Assert.Equal(TokenType.AndExpr, n.Token.Type));
 
             bool hasErrors = false;
-            var criteria = controller.CreateSqlSearchСriterionsList(tree, ref hasErrors);
+            var criteria = controller.CreateSqlSearchCriterionsList(tree, ref hasErrors);
             Assert.False(hasErrors);
-            var groups = criteria.Select(c => string.Join(";", c.Сriterions.Select(cr => cr.fieldId + cr.condition + (cr.value ?? "<null>")))).ToList();
+            var groups = criteria.Select(c => string.Join(";", c.Criterions.Select(cr => cr.fieldId + cr.condition + (cr.value ?? "<null>")))).ToList();
             Assert.Equal(new List<string> { "2>=10;4LIKE%o'b%", "4=x;2=<null>" }, groups);
         }
 

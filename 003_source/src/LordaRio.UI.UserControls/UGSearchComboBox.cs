@@ -180,7 +180,7 @@ namespace LordaRio.UI.UserControls
                 ShowAdvancedSearch();
             }
 
-            AddСolonToScope();
+            AddColonToScope();
         }
 
         void SetColors()
@@ -815,10 +815,10 @@ namespace LordaRio.UI.UserControls
                                                           isContext, obj));
 
             mPublisher.Notify(UGCommand.SetSearchPreventCloseOnLoseFocus, true);
-            AddСolonToScope();
+            AddColonToScope();
         }
 
-        private void AddСolonToScope()
+        private void AddColonToScope()
         {
             //add colon in end if not exist
             if (UGController.IsSqlDllInited == false)

@@ -574,7 +574,7 @@ namespace LordaRio.UI.UserControls
                 if (parseTree.Errors.Count == 0)
                 {
                     var request = new AsyncClient.DataTypes.Full.SqlSearchRequest(mPublisher.SqlController.SearchNode.Description,
-                                                                                  mPublisher.SqlController.CreateSqlSearchСriterionsList(parseTree),
+                                                                                  mPublisher.SqlController.CreateSqlSearchCriterionsList(parseTree),
                                                                                   sqlQuery);
 
                     if (!request.IsNull())
@@ -716,7 +716,7 @@ namespace LordaRio.UI.UserControls
                     {
                         var parseTree = mPublisher.SqlController.CreateTreeForBackEnd(request);
                         hasErrors = false;
-                        var createdList = mPublisher.SqlController.CreateSqlSearchСriterionsList(parseTree, ref hasErrors);
+                        var createdList = mPublisher.SqlController.CreateSqlSearchCriterionsList(parseTree, ref hasErrors);
                         if (!hasErrors && parseTree.Errors.Count == 0)
                         {
                             var searchQueryRequest = new AsyncClient.DataTypes.Full.SqlSearchRequest(mPublisher.SqlController.SearchNode.Description,

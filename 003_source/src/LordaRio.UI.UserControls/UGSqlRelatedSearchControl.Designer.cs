@@ -563,7 +563,7 @@ namespace LordaRio.UI.UserControls
             SqlSearchRequest request = new SqlSearchRequest
             {
                 Id = nodeObjId,
-                SqlSearchСriterions = sqlSearchCriterions
+                SqlSearchCriterions = sqlSearchCriterions
             };
 
             string sqlText = "";
@@ -572,7 +572,7 @@ namespace LordaRio.UI.UserControls
                 SqlSearchController.ForeignKey fKey = fKeys[i];
                 SqlSearchCriterion sqlSearchColection = new SqlSearchCriterion
                 {
-                    Сriterions = new List<mSqlSearchСriterion>()
+                    Criterions = new List<mSqlSearchCriterion>()
                 };
 
                 string sql = "";
@@ -581,13 +581,13 @@ namespace LordaRio.UI.UserControls
                     string value = ((SqlSimpleFieldsPanel)gbFields.ControlsPanel).GetFieldValue(fKey.Fields[j]);
                     value = StringEscaper.UnescapeString(value);
 
-                    mSqlSearchСriterion sqlSearchСriterion = new mSqlSearchСriterion
+                    mSqlSearchCriterion sqlSearchCriterion = new mSqlSearchCriterion
                     {
                         condition = SqlSearchController.Conditions.Equals.Value,
                         fieldId = searchInSourceNode ? fKey.Fields[j].SourceField.Id : fKey.Fields[j].RefId.ToString(),
                         value = value
                     };
-                    sqlSearchColection.Сriterions.Add(sqlSearchСriterion);
+                    sqlSearchColection.Criterions.Add(sqlSearchCriterion);
 
                     if (j > 0)
                     {

@@ -149,7 +149,7 @@ namespace LordaRio.UI.UserControls
             {
                 RestoreControlsSettings(this, currentWorkspace.SearchFormControlsSettings.ControlsSettings);
             }
-            CheckRequestСomplexity();
+            CheckRequestComplexity();
             PreviousLoadedNode = mPublisher.SqlController.SearchNode;
         }
 
@@ -191,7 +191,7 @@ namespace LordaRio.UI.UserControls
             }
             _skipSqlFieldValueChanged = false;
             mPublisher.Notify(UGCommand.ClearSearchFields, null);
-            CheckRequestСomplexity();
+            CheckRequestComplexity();
         }
 
         public void FocusControl()
@@ -359,7 +359,7 @@ namespace LordaRio.UI.UserControls
                     }
                 }
                 _skipSqlFieldValueChanged = false;
-                CheckRequestСomplexity();
+                CheckRequestComplexity();
             }
             catch (Exception exc)
             {
@@ -380,7 +380,7 @@ namespace LordaRio.UI.UserControls
                 {
                     return;
                 }
-                CheckRequestСomplexity();
+                CheckRequestComplexity();
 	        }
 	        catch (Exception exc)
 	        {
@@ -393,7 +393,7 @@ namespace LordaRio.UI.UserControls
             try
             {
                 ValidateFields();
-                CheckRequestСomplexity();
+                CheckRequestComplexity();
             }
             catch (Exception exc)
             {
@@ -405,7 +405,7 @@ namespace LordaRio.UI.UserControls
         {
             try
             {
-                CheckRequestСomplexity();
+                CheckRequestComplexity();
             }
             catch (Exception exc)
             {
@@ -413,7 +413,7 @@ namespace LordaRio.UI.UserControls
             }
         }
 
-        public void CheckRequestСomplexity()
+        public void CheckRequestComplexity()
 		{
             string query = gbFields.FieldsPanel.CreateRequest(rbAnd.Checked);
             mPublisher.SqlController.UpdateDebugForm(query);
@@ -482,7 +482,7 @@ namespace LordaRio.UI.UserControls
         {
             try
             {
-                CheckRequestСomplexity();
+                CheckRequestComplexity();
             }
             catch (Exception exc)
             {
@@ -510,7 +510,7 @@ namespace LordaRio.UI.UserControls
                 if (!string.IsNullOrEmpty(query))
                 {
                     ParseTree searchTree = mPublisher.SqlController.CreateTreeForBackEnd(query);
-                    SqlSearchRequest sqlRequest = new SqlSearchRequest((ObjId)mPublisher.SqlController.SearchNode.Description, mPublisher.SqlController.CreateSqlSearchСriterionsList(searchTree), query);
+                    SqlSearchRequest sqlRequest = new SqlSearchRequest((ObjId)mPublisher.SqlController.SearchNode.Description, mPublisher.SqlController.CreateSqlSearchCriterionsList(searchTree), query);
                     
                     UGWorkspace currentWorkspace = (UGWorkspace)mPublisher.Request(UGCommand.GetActivePageWorkspace, null);
                     if (currentWorkspace.ControlOwned <= ControlOwned.SimpleSearch)

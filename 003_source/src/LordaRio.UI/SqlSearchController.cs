@@ -307,11 +307,11 @@ namespace LordaRio.UI
                 return false;
 
             bool hasErrors = false;
-            List<SqlSearchCriterion> searchСriterionsList = CreateSqlSearchСriterionsList(tree, ref hasErrors);
+            List<SqlSearchCriterion> searchCriterionsList = CreateSqlSearchCriterionsList(tree, ref hasErrors);
             if (hasErrors)
                 return false;
 
-            return QueryValuesIsValid(searchСriterionsList);
+            return QueryValuesIsValid(searchCriterionsList);
         }
 
         /// <summary>
@@ -907,13 +907,13 @@ namespace LordaRio.UI
         /// </summary>
         /// <param name="parseTree">Дерево разбора</param>
         /// <returns></returns>
-        public List<SqlSearchCriterion> CreateSqlSearchСriterionsList(ParseTree parseTree)
+        public List<SqlSearchCriterion> CreateSqlSearchCriterionsList(ParseTree parseTree)
         {
             bool hasErrors = false;
-            return CreateSqlSearchСriterionsList(parseTree, ref hasErrors);
+            return CreateSqlSearchCriterionsList(parseTree, ref hasErrors);
         }
 
-        public List<SqlSearchCriterion> CreateSqlSearchСriterionsList(ParseTree parseTree, ref bool hasErrors)
+        public List<SqlSearchCriterion> CreateSqlSearchCriterionsList(ParseTree parseTree, ref bool hasErrors)
         {
             List<SqlSearchCriterion> resultList = new List<SqlSearchCriterion>();
 
@@ -922,12 +922,12 @@ namespace LordaRio.UI
 
             foreach (ParseNode andExpressionNode in parseTree.Nodes[0].Nodes[0].Nodes)
             {
-                List<mSqlSearchСriterion> сriterions = new List<mSqlSearchСriterion>();
+                List<mSqlSearchCriterion> criterions = new List<mSqlSearchCriterion>();
                 foreach (ParseNode compareExprNode in andExpressionNode.Nodes)
                 {
                     if (compareExprNode.Nodes.Count == 3 && compareExprNode.Token.Type == TokenType.CompareExpr)
                     {
-                        mSqlSearchСriterion cr = new mSqlSearchСriterion();
+                        mSqlSearchCriterion cr = new mSqlSearchCriterion();
                         KeyField field = null;
                         foreach (ParseNode node in compareExprNode.Nodes)
                         {
@@ -963,7 +963,7 @@ namespace LordaRio.UI
                             }
                         }
                         if (!string.IsNullOrEmpty(cr.fieldId) && !string.IsNullOrEmpty(cr.condition))
-                            сriterions.Add(cr);
+                            criterions.Add(cr);
                         else
                         {
                             hasErrors = true;
@@ -974,7 +974,7 @@ namespace LordaRio.UI
                         hasErrors = true;
                     }
                 }
-                resultList.Add(new SqlSearchCriterion(сriterions));
+                resultList.Add(new SqlSearchCriterion(criterions));
             }
             return resultList;
         }
@@ -1231,11 +1231,11 @@ namespace LordaRio.UI
         /// </summary>
         /// <param name="searchСriterionsList">список критериев поиска</param>
         /// <returns></returns>
-        public bool QueryValuesIsValid(List<SqlSearchCriterion> searchСriterionsList)
+        public bool QueryValuesIsValid(List<SqlSearchCriterion> searchCriterionsList)
         {
-            foreach (SqlSearchCriterion searchСriterion in searchСriterionsList)
+            foreach (SqlSearchCriterion searchCriterion in searchCriterionsList)
             {
-                foreach (mSqlSearchСriterion criterion in searchСriterion.Сriterions)
+                foreach (mSqlSearchCriterion criterion in searchCriterion.Criterions)
                 {
                     KeyField field = GetFieldById(criterion.fieldId);
                     if (field != null)

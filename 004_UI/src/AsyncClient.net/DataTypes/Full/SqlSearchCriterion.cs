@@ -6,14 +6,14 @@ namespace AsyncClient.DataTypes.Full
     {
         public SqlSearchCriterion()
         {
-            Сriterions = new List<mSqlSearchСriterion>();
+            Criterions = new List<mSqlSearchCriterion>();
         }
 
-        public SqlSearchCriterion(List<mSqlSearchСriterion> criterions)
+        public SqlSearchCriterion(List<mSqlSearchCriterion> criterions)
         {
-            Сriterions = criterions;
+            Criterions = criterions;
         }
 
-        public List<mSqlSearchСriterion> Сriterions { get; set; }
+        public List<mSqlSearchCriterion> Criterions { get; set; }
     }
 }

@@ -6,24 +6,24 @@ namespace AsyncClient.DataTypes.Full
     {
         public SqlSearchRequest()
         {
-            SqlSearchСriterions = new List<SqlSearchCriterion>();
+            SqlSearchCriterions = new List<SqlSearchCriterion>();
         }
 
         public SqlSearchRequest(ObjId id, List<SqlSearchCriterion> criterions, string sqlRequest)
         {
             Id = id;
-            SqlSearchСriterions = criterions;
+            SqlSearchCriterions = criterions;
             SqlRequest = sqlRequest;
         }
 
         public ObjId Id { get; set; }
-        public List<SqlSearchCriterion> SqlSearchСriterions { get; set; }
+        public List<SqlSearchCriterion> SqlSearchCriterions { get; set; }
         public string SqlRequest { get; set; }
         public int SqlRequestId { get; set; }
 
         public bool IsNull()
         {
-            return Id == null || SqlSearchСriterions == null || SqlSearchСriterions.Count == 0;
+            return Id == null || SqlSearchCriterions == null || SqlSearchCriterions.Count == 0;
         }
     }
 }

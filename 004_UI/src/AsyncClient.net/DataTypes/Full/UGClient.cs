@@ -620,8 +620,8 @@ namespace AsyncClient.DataTypes.Full
             Enqueue(() =>
             {
                 var request = new List<object> { "sqlsearch", search.Id.Id, search.SqlRequestId };
-                for (int group = 0; group < search.SqlSearchСriterions.Count; group++)
-                    foreach (mSqlSearchСriterion c in search.SqlSearchСriterions[group].Сriterions)
+                for (int group = 0; group < search.SqlSearchCriterions.Count; group++)
+                    foreach (mSqlSearchCriterion c in search.SqlSearchCriterions[group].Criterions)
                         request.AddRange(new object[] { group, c.fieldId, c.condition, c.value });
                 List<NodeInfo> nodes = Nodes(request.ToArray());
                 foreach (NodeInfo node in nodes)

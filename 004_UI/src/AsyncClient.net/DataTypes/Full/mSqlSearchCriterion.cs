@@ -1,6 +1,6 @@
 namespace AsyncClient.DataTypes.Full
 {
-    public class mSqlSearchСriterion
+    public class mSqlSearchCriterion
     {
         public string fieldId;
         public string condition;
