@@ -12,7 +12,7 @@ using LordaRio.UI.Common;
 using Xunit;
 
 /// <summary>
-/// Licence jobs (issue 3). No valid key exists and the stand-in servers refuse, so each job runs to its refusal.
+/// Licence jobs. No valid key exists and the stand-in servers refuse, so each job runs to its refusal.
 /// </summary>
 public class LicenceTests
 {

@@ -14,7 +14,7 @@ using LordaRio.UI.UserForms;
 using belrara.src.UGNET.UGControls;
 using Xunit;
 
-// The main window jobs (issue 9): through DbMainForm, UGController, UGClient and the stand-in engine.
+// The main window jobs: through DbMainForm, UGController, UGClient and the stand-in engine.
 public class MainWindowTests
 {
     static void Open(MainWindowHost host, string file, bool parsed = true, string logs = "")
@@ -137,7 +137,7 @@ public class MainWindowTests
         }
     }
 
-    /// <summary>Issue 16: a page that was shown once lists its items again when it is asked for again.</summary>
+    /// <summary>A page that was shown once lists its items again when it is asked for again.</summary>
     [Fact]
     public void GoingBackToAnEarlierPageListsItsItemsAgain()
     {

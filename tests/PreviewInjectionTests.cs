@@ -20,7 +20,7 @@ using LordaRio.UI.UserControls;
 using LordaRio.UI.UserForms;
 using Xunit;
 
-// Preview, save and injection (issue 11): the main window's forms and controls, through UGController, the injectors and UGClient,
+// Preview, save and injection: the main window's forms and controls, through UGController, the injectors and UGClient,
 // on the stand-ins (engine, Exchange with its directory, SQL Server). The machine is made a member of the stand-in domain
 // as in ExchangeTests (hosts file, domain name).
 public class PreviewInjectionTests

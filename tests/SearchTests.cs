@@ -9,7 +9,7 @@ using LordaRio.UI.Controls;
 using LordaRio.UI.UserControls;
 using Xunit;
 
-// The search jobs (issue 10) in the main window, from their controls, over the stand-in engine (tests/data/backend).
+// The search jobs in the main window, from their controls, over the stand-in engine (tests/data/backend).
 public class SearchTests
 {
     // ServiceButtons.OpenFile(OpenFileParams) from the step after ProductManager.LastOpenDirectory (the integrity check).
