@@ -175,6 +175,7 @@ public class SqlServerTests : IDisposable
         Run("CREATE TABLE [dbo].[Orders]([Id] int NOT NULL, [ProductId] int NULL, [Note] nvarchar(20) NOT NULL, [Price] decimal(12,6) NULL)", "Sales");
         Run("INSERT INTO [dbo].[Orders] VALUES (1, NULL, N'', 1.234567)", "Sales");
         Run("CREATE TYPE [dbo].[Amount] FROM decimal(9,2) NOT NULL", "Sales");
+        Run("CREATE TABLE [dbo].[Tags]([Row] uniqueidentifier ROWGUIDCOL NOT NULL, [Ref] uniqueidentifier NULL)", "Sales");
         iInjector injector = Injector();
         ObjId sales = injector.Connect(host, "sa", Password, false).RootNodes.Find(n => n.Name == "Sales").Description.obj_id;
         ObjId orders = Node(injector, Node(injector, sales, "Tables").Description.obj_id, "dbo.Orders").Description.obj_id;
@@ -184,6 +185,9 @@ public class SqlServerTests : IDisposable
         Assert.Equal("INSERT [dbo].[Orders] ([Id], [ProductId], [Note], [Price])\r\n\tVALUES (1, NULL, N'', 1.234567)",
                      injector.GetDataItem(injector.GetItemsFirstPage(orders, ref page)[0].Description.obj_id).Views[0].StringValue);
         Assert.Contains("FROM decimal(9,2) NOT NULL", injector.GetDataNode(Node(injector, Node(injector, programmability, "UserTypes").Description.obj_id, "dbo.Amount").Description.obj_id).Views[0].StringValue);
+        string tags = injector.GetDataNode(Node(injector, Node(injector, sales, "Tables").Description.obj_id, "dbo.Tags").Description.obj_id).Views[0].StringValue;
+        Assert.Contains("[Row] [uniqueidentifier] ROWGUIDCOL NOT NULL", tags);
+        Assert.DoesNotContain("[Ref] [uniqueidentifier] ROWGUIDCOL", tags);
     }
 
     [Fact]

@@ -979,6 +979,16 @@ namespace injector.sqlwrapper
         }
         #endregion
 
+        #region GetTableRowGuidColumn
+        internal string GetTableRowGuidColumn(string dbName, ulong tableId)
+        {
+            var reader = ActiveConnection.ExecuteReader(string.Format("USE [{0}] select name from sys.columns where object_id = {1} and is_rowguidcol = 1", QuoteName(dbName), tableId), CommandBehavior.Default);
+            string name = reader.Read() ? reader["name"].ToString() : null;
+            reader.Close();
+            return name;
+        }
+        #endregion
+
         #region GetTableCollations
         internal List<ConstraintInfo> GetTableCollations(string dbName, ulong tableId)
         {

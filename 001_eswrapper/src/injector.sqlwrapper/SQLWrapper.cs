@@ -318,7 +318,7 @@ namespace injector.sqlwrapper
 
         private string CreateDescriptionForTable(ulong tableID, ulong parentId, DataTable schemaTable,
             List<IndexInfo> indexInfoList, List<ConstraintInfo> constraintInfoList,
-            List<ConstraintInfo> computedColumns, List<ConstraintInfo> userTypesList, List<ConstraintInfo> collationsList)
+            List<ConstraintInfo> computedColumns, List<ConstraintInfo> userTypesList, List<ConstraintInfo> collationsList, string rowGuidColumn)
         {
             if (_objectDescriptionTable.ContainsKey(parentId) && _objectDescriptionTable[parentId].ContainsKey(tableID))
             {
@@ -368,7 +368,7 @@ namespace injector.sqlwrapper
                         continue;
                     }
                 }
-                if ((string)row["DataTypeName"] == "uniqueidentifier")
+                if ((string)row["DataTypeName"] == "uniqueidentifier" && (string)row["ColumnName"] == rowGuidColumn)
                 {
                     keys += String.Format("\t\t[{0}] [{1}] ROWGUIDCOL {2},\r\n", row["ColumnName"], type, (bool)row["AllowDBNull"] ? "NULL" : "NOT NULL");
                     continue;
@@ -865,7 +865,8 @@ namespace injector.sqlwrapper
                             table.Namespace = objInfo.Schema;
 
                             data.StringValue = CreateDescriptionForTable(objInfo.Id, objInfo.ParentUIObj.Id, table,
-                                    indexInfoList, constraintInfoList, computedColumns, userTypesList, collationsList);
+                                    indexInfoList, constraintInfoList, computedColumns, userTypesList, collationsList,
+                                    server.GetTableRowGuidColumn(dbName, objInfo.Id));
                         }
                         data.Caption = "@@TabPagesNames/Script@@";
                         data.Type = EnumDefinesViewMode.VM_TEXT;
