@@ -161,7 +161,11 @@ public class ExchangeTests
         Assert.Equal("Monday Wednesday", weekly.DaysOfWeek.Trim());
         Assert.Equal(10, Assert.IsType<NumberedRecurrenceRangeType>(meeting.Recurrence.Item1).NumberOfOccurrences);
         Assert.Equal("agenda.txt", Assert.Single(meeting.Attachments).Name);
-        Assert.IsType<MonthlyRegeneratingPatternType>(((TaskType)alice.Folder("Tasks").Items[0]).Recurrence.Item);
+        TaskType task = (TaskType)alice.Folder("Tasks").Items[0];
+        Assert.IsType<MonthlyRegeneratingPatternType>(task.Recurrence.Item);
+        Assert.Equal(new DateTime(2024, 3, 25), task.StartDate);
+        Assert.Equal(TaskStatusType.InProgress, task.Status);
+        Assert.Equal(120, task.TotalWork);
 
         Assert.Throws<EswExportToMailboxRootException>(() => injector.CreateItemInFolder(mailbox, Xml("message.xml")));
         ExtendedPropertyType companies = Array.Find(alice.Folder("Journal").Items[0].ExtendedProperty, p => p.ExtendedFieldURI.PropertyId == 0x8539);

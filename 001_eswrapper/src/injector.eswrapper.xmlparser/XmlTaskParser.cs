@@ -68,6 +68,13 @@ namespace injector.eswrapper.xmlparser
                 task.DueDateSpecified = true;
             }
 
+            XmlNode startdate = this.m_node.SelectSingleNode("StartDate");
+            if (startdate != null)
+            {
+                task.StartDate = DateTime.Parse(startdate.InnerText, new System.Globalization.CultureInfo("de-DE", false));
+                task.StartDateSpecified = true;
+            }
+
             task.Mileage = GetNodeValueIfExist("Mileage", this.m_node,null);
 
             s = GetNodeValueIfExist("PercentComplete", this.m_node,null);
@@ -76,6 +83,22 @@ namespace injector.eswrapper.xmlparser
             {
                 task.PercentComplete = Convert.ToDouble(s, new System.Globalization.NumberFormatInfo());
                 task.PercentCompleteSpecified = true;
+            }
+
+            s = GetNodeValueIfExist("Status", this.m_node,null);
+
+            if (!string.IsNullOrEmpty(s))
+            {
+                task.Status = (TaskStatusType)Enum.Parse(typeof(TaskStatusType), s);
+                task.StatusSpecified = true;
+            }
+
+            s = GetNodeValueIfExist("TotalWork", this.m_node,null);
+
+            if (!string.IsNullOrEmpty(s))
+            {
+                task.TotalWork = Convert.ToInt32(s);
+                task.TotalWorkSpecified = true;
             }
 
             task.Recurrence = this.m_recurrenceParser.CreateTaskRecurrence("Recurrence", m_node);
@@ -157,7 +180,7 @@ namespace injector.eswrapper.xmlparser
             if (task.StartDateSpecified)
             {
                 XmlNode sd = ret.AppendChild(m_XmlDoc.CreateElement("StartDate"));
-                sd.InnerText = task.StartDate.ToString();
+                sd.InnerText = task.StartDate.ToString(new System.Globalization.CultureInfo("de-DE", false));
             }
             if (task.StatusSpecified)
             {
