@@ -514,8 +514,6 @@ namespace LordaRio.UI.UserControls
             relatedSearchControl.LoadCurrentSearchData(null, mPublisher.SqlController.SearchNode);
             sqlQuerySearchControl.LoadCurrentSearchData(mPublisher.SqlController.SearchNode);
             sqlQuerySearchControl.ClearIfNodeChanged();
-            SelectSavedSearch();
-            btClear.Enabled = CurrentSearchControl.ClearEnable;
             if (relatedSearchControl.DifferentFKeys.Count > 0)
             {
                 if (!tabControl.TabPages.Contains(tpRelated))
@@ -530,6 +528,8 @@ namespace LordaRio.UI.UserControls
                     tabControl.TabPages.Remove(tpRelated);
                 }
             }
+            SelectSavedSearch();
+            btClear.Enabled = CurrentSearchControl.ClearEnable;
         }
 
         private void SelectSavedSearch()
@@ -541,7 +541,10 @@ namespace LordaRio.UI.UserControls
                     tabControl.SelectTab(tpStandard.Name);
                     break;
                 case UGWorkspace.SearchFormSettings.TypeOfSearch.SqlRelated:                      
-                    tabControl.SelectTab(tpRelated.Name);
+                    if (tabControl.TabPages.Contains(tpRelated))
+                        tabControl.SelectTab(tpRelated.Name);
+                    else
+                        tabControl.SelectTab(0);
                     break;
                 case UGWorkspace.SearchFormSettings.TypeOfSearch.SqlQuery:
                     tabControl.SelectTab(tpSql.Name);
