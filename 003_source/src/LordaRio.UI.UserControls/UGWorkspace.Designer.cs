@@ -8,6 +8,10 @@ namespace LordaRio.UI.UserControls
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                RemoveFromPublisher();
+            }
             if (disposing && components != null)
             {
                 components.Dispose();

@@ -112,7 +112,10 @@ namespace LordaRio.UI.UserControls
             Disposed += UGWorkspace_Disposed;
         }
 
-        public new void Dispose()
+        /// <summary>
+        /// Takes the workspace out of the controller (Dispose, however it is reached).
+        /// </summary>
+        private void RemoveFromPublisher()
         {
             if (WorkspaceId > 0)
             {
@@ -132,7 +135,6 @@ namespace LordaRio.UI.UserControls
             }
 
             mPublisher.RemoveControls(this);
-            base.Dispose();
         }
         #endregion
 
