@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using LordaRio.ServiceClasses;
@@ -40,11 +41,11 @@ public class SearchTests
     }
 
     // The SQL database with a table selected in the tree: the search box is enabled once the table's keys came.
-    private static UGSearchComboBox OpenSqlTable(MainWindowHost host, string table)
+    private static UGSearchComboBox OpenSqlTable(MainWindowHost host, string table, string file = null, int tables = 2)
     {
-        Open(host, TestHost.Data("sales.mdf"));
+        Open(host, file ?? TestHost.Data("sales.mdf"));
         UGTree tree = MainTree(host);
-        Assert.True(MainWindowHost.WaitFor(() => tree.Nodes.Count > 0 && tree.Nodes[0].Nodes.Count == 2));
+        Assert.True(MainWindowHost.WaitFor(() => tree.Nodes.Count > 0 && tree.Nodes[0].Nodes.Count == tables));
         tree.SelectedNode = Child(tree.Nodes[0], table);
         var box = host.Find<UGSearchComboBox>("cbSearch");
         Assert.True(MainWindowHost.WaitFor(() => box.Enabled));
@@ -135,6 +136,11 @@ public class SearchTests
             Assert.True(MainWindowHost.WaitFor(() => FoundItems(tab).Count == 3));
             Assert.Equal(new[] { "Alice Smith/Inbox: Quarterly report", "Alice Smith/Sent Items: Re: Quarterly report", "Bob Jones/Inbox: Re: Quarterly report" },
                          FoundItems(tab));
+
+            var controls = TestHost.Field<List<Control>>(host.Controller, "Controls");
+            Assert.Contains(tab, controls);
+            tab.Parent.Dispose(); // the tab's page disposes the workspace as one of its controls
+            Assert.DoesNotContain(tab, controls);
         }
     }
 
@@ -225,7 +231,10 @@ public class SearchTests
     {
         using (var host = new MainWindowHost())
         {
-            Control form = SqlSearchForm(OpenSqlTable(host, "customers"), "tpRelated");
+            string file = Path.Combine(Path.GetTempPath(), "sales-notes.mdf");
+            File.WriteAllText(file, File.ReadAllText(TestHost.Data("sales.mdf")) + "table: notes\ncolumn: id int key\nrow: 1\n");
+            UGSearchComboBox box = OpenSqlTable(host, "customers", file, 3);
+            Control form = SqlSearchForm(box, "tpRelated");
             Assert.Equal(new[] { "orders" }, All<SqlTableField>(form).Where(t => t.IsChecked).Select(t => t.Table.Name));
             All<SqlSimpleField>(form).Single().Value = "1";
 
@@ -238,6 +247,19 @@ public class SearchTests
                          tree.Nodes.Cast<UGTreeNode>().Select(n => n.NodeInfo.Name + ":" + n.NodeInfo.ObjectsCount).OrderBy(s => s));
             Assert.Equal("orders", ((UGTreeNode)tree.SelectedNode).NodeInfo.Name);
             Assert.Equal(new[] { "10|1|120.50|first order", "11|1|80.00|NULL" }, Rows(tab, 2));
+
+            // the search tab keeps its related search: the form shown again on a table that has no foreign key, then on one that has
+            var tabs = (TabControl)form.Controls.Find("tabControl", true).Single();
+            foreach (string table in new[] { "notes", "customers" })
+            {
+                form.FindForm().Hide(); // the user clicked elsewhere
+                MainTree(host).SelectedNode = Child(MainTree(host).Nodes[0], table);
+                Assert.True(MainWindowHost.WaitFor(() => host.Controller.SqlController.SearchNode.Name == table));
+                box.SearchFieldFocus();
+                box.ShowAdvancedSearch();
+                Assert.True(form.FindForm().Visible);
+                Assert.Equal(table == "notes" ? "tpStandard" : "tpRelated", tabs.SelectedTab.Name);
+            }
         }
     }
 
