@@ -419,6 +419,14 @@ namespace LordaRio.UI.UserControls
                 count = state.Items.Count;
                 state.Props.PreviousFoundCnt = count;
                 _waitingItems.RemoveAll(i => i.SearchId == id);
+                foreach (DataId key in new List<DataId>(_requestedItems.Keys))
+                {
+                    var ids = new Queue<int>(Array.FindAll(_requestedItems[key].ToArray(), i => i != id));
+                    if (ids.Count > 0)
+                        _requestedItems[key] = ids;
+                    else
+                        _requestedItems.Remove(key);
+                }
             }
 
             string toTab = ((ControlOwned)id).ToString();
