@@ -168,8 +168,15 @@ namespace belrara.src.UGNET.UGControls
             {
                 foreach (ZlpDirectoryInfo dir in ZlpIOHelper.GetDirectories(path))
                 {
-                    if ((File.GetAttributes(dir.FullName) & FileAttributes.ReparsePoint) == 0)
-                        result.Add(dir.FullName);
+                    try
+                    {
+                        if ((File.GetAttributes(dir.FullName) & FileAttributes.ReparsePoint) == 0)
+                            result.Add(dir.FullName);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Log(LogType.Debug, "[FileSearcher]" + dir.FullName + ": " + ex.Message, false);
+                    }
                 }
             }
             catch (Exception ex)
