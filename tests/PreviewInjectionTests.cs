@@ -474,6 +474,11 @@ public class PreviewInjectionTests
                 TestHost.Field<Button>(form, "bAdvanced").PerformClick();
                 Assert.True(MainWindowHost.WaitFor(() => form.FoundMailboxes.Count == 1 && form.FoundMailboxes[0].Found && TestHost.Field<Button>(form, "btExport").Enabled));
                 matching = TestHost.Field<RichTextBox>(form, "mailboxesTable").Text;
+                var table = TestHost.Field<RichTextBox>(form, "mailboxesTable");
+                table.Clear(); // as a refresh leaves it while it looks for the mailboxes
+                table.ContextMenuStrip.Show(table, System.Drawing.Point.Empty);
+                Assert.False(table.ContextMenuStrip.Items[1].Enabled); // Copy all
+                table.ContextMenuStrip.Close();
                 TestHost.Field<Button>(form, "btExport").PerformClick();
             });
 

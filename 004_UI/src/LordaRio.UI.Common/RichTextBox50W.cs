@@ -129,8 +129,8 @@ namespace LordaRio.UI.Common
         {
             var menu = new ContextMenuStrip();
             var copy = menu.Items.Add(copyText, null, (sender, e) => Copy());
-            menu.Items.Add(copyAllText, null, (sender, e) => Clipboard.SetText(Text));
-            menu.Opening += (sender, e) => copy.Enabled = SelectionLength > 0;
+            var copyAll = menu.Items.Add(copyAllText, null, (sender, e) => Clipboard.SetText(Text));
+            menu.Opening += (sender, e) => { copy.Enabled = SelectionLength > 0; copyAll.Enabled = TextLength > 0; };
             ContextMenuStrip = menu;
         }
 
