@@ -366,12 +366,24 @@ public class MainWindowTests
         using (var host = new MainWindowHost())
         {
             string folder = Path.GetDirectoryName(TestHost.Data("mail.edb"));
+            // a second folder, deep down: one sub folder's path is too long to read, each of its siblings holds a database
+            string deep = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), parent = deep;
+            while (parent.Length < 3900)
+                parent = Path.Combine(parent, new string('d', 200));
+            string[] copies = Enumerable.Range(1, 5).Select(i => Path.Combine(parent, "s" + i, "mail.edb")).ToArray();
+            foreach (string copy in copies)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(TestHost.Data("mail.edb"), copy);
+            }
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mkdir", new string('l', 250)) { WorkingDirectory = parent, UseShellExecute = false }).WaitForExit();
             XmlManager.SaveAddedDirectory(folder); // Add folder, from the step after ProductManager.LastAddedDirectory (the integrity check)
+            XmlManager.SaveAddedDirectory(deep);
             string[] found = null;
             MainWindowHost.WhenShown<SearchFilesForm>(form =>
             {
                 foreach (ListViewItem location in TestHost.Field<ListView>(form, "lvDrives").Items)
-                    location.Checked = location.Text == folder;
+                    location.Checked = location.Text == folder || location.Text == deep;
                 TestHost.Field<Button>(form, "bStartSearch").PerformClick();
                 var files = TestHost.Field<ListView>(form, "lvFoundFiles");
                 var timer = new Timer { Interval = 100, Enabled = true };
@@ -386,7 +398,8 @@ public class MainWindowTests
                 };
             });
             host.Menu("mSearchEDBs").PerformClick();
-            Assert.Equal(new[] { TestHost.Data("mail.edb") }, found);
+            System.Diagnostics.Process.Start("rm", "-rf " + deep).WaitForExit();
+            Assert.Equal(new[] { TestHost.Data("mail.edb") }.Concat(copies.OrderBy(f => f)), found.Take(1).Concat(found.Skip(1).OrderBy(f => f)));
             Assert.Equal(folder, UserXml("LastOpenedDir")); // ServiceButtons.OpenFile(mail.edb) ran to the integrity check
         }
     }
@@ -461,11 +474,23 @@ public class MainWindowTests
         using (var host = new MainWindowHost())
         {
             UiCommon.src.AutoUpdateCommonResources.MainForm = host.Form; // Program.StartApplication
+            UiCommon.src.AutoUpdateCommonResources.CommandLineParams = new[] { @"C:\My Files\mail.edb", @"C:\Out\" };
             string[] answer = null;
-            MainWindowHost.WhenShown<ORMessageBox>(d => { answer = Texts(d); d.Close(); });
+            // the answer, or the error that the updater could not be started
+            MainWindowHost.WhenShown(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && (f is ORMessageBox || f is UGHyperLinkForm)), d => { answer = Texts(d); d.Close(); });
+            FieldInfo updater = typeof(UiCommon.src.AutoUpdateCommonResources).GetField("UpdateProcess", BindingFlags.NonPublic | BindingFlags.Static);
+            string arguments = null;
+            new System.Threading.Thread(() =>
+            {
+                for (var clock = System.Diagnostics.Stopwatch.StartNew(); arguments == null && clock.Elapsed.TotalSeconds < 30;)
+                    arguments = ((System.Diagnostics.Process)updater.GetValue(null))?.StartInfo.Arguments;
+            }) { IsBackground = true }.Start();
             host.Menu("mCheckForUpdates").PerformClick();
             Assert.True(MainWindowHost.WaitFor(() => answer != null));
+            UiCommon.src.AutoUpdateCommonResources.CommandLineParams = null;
             Assert.Contains("The latest version of Pelnerix Database Recovery is already installed.", answer);
+            // the command line for the restart after an update keeps each argument whole
+            Assert.EndsWith(@" /args=""\""C:\My Files\mail.edb\"" \""C:\Out\\\\\""""", arguments);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using LordaRio.ServiceClasses;
 using LordaRio.UI.Common;
@@ -61,6 +62,15 @@ namespace UiCommon.src
         }
 
         /// <summary>
+        /// The argument in quotes, read back whole by the command line rules: a quote and the backslashes before it escaped.
+        /// </summary>
+        private static string QuoteArgument(string argument)
+        {
+            string escaped = Regex.Replace(argument, @"(\\*)""", @"$1$1\""");
+            return "\"" + Regex.Replace(escaped, @"(\\+)$", "$1$1") + "\"";
+        }
+
+        /// <summary>
         /// Runs the update process and serves its requests until it ends (thread procedure; the argument tells
         /// whether a version the user chose not to be reminded of is offered again).
         /// </summary>
@@ -72,9 +82,9 @@ namespace UiCommon.src
             }
             try
             {
-                var arguments = string.Format("/product={0} /ignoredontremind={1} /args=\"{2}\"", ProductManager.InternalProductHandle,
+                var arguments = string.Format("/product={0} /ignoredontremind={1} /args={2}", ProductManager.InternalProductHandle,
                                               (bool)ignoreDontRemindVersion ? 1 : 0,
-                                              string.Join(" ", (CommandLineParams ?? new string[0]).Select(a => a.Replace("\"", "\\\""))));
+                                              QuoteArgument(string.Join(" ", (CommandLineParams ?? new string[0]).Select(QuoteArgument))));
                 var startInfo = new ProcessStartInfo(UpdateFilePath, arguments)
                                 {
                                     UseShellExecute = false,
