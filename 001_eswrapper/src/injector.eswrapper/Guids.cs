@@ -20,6 +20,7 @@ namespace injector.eswrapper
             {
                 case "Log": return DefaultExtendedPropertySet.Log;
                 case "Common": return DefaultExtendedPropertySet.Common;
+                case "Note": return DefaultExtendedPropertySet.Note;
                 case "Appointment": return DefaultExtendedPropertySet.Appointment;
                 case "Meeting": return DefaultExtendedPropertySet.Meeting;
                 case "Address": return DefaultExtendedPropertySet.Address;
