@@ -473,8 +473,8 @@ public class PreviewInjectionTests
                 WhenConnectShown(admin);
                 TestHost.Field<Button>(form, "bAdvanced").PerformClick();
                 Assert.True(MainWindowHost.WaitFor(() => form.FoundMailboxes.Count == 1 && form.FoundMailboxes[0].Found && TestHost.Field<Button>(form, "btExport").Enabled));
-                matching = TestHost.Field<RichTextBox>(form, "mailboxesTable").Text;
                 var table = TestHost.Field<RichTextBox>(form, "mailboxesTable");
+                matching = table.Text;
                 table.Clear(); // as a refresh leaves it while it looks for the mailboxes
                 table.ContextMenuStrip.Show(table, System.Drawing.Point.Empty);
                 Assert.False(table.ContextMenuStrip.Items[1].Enabled); // Copy all
